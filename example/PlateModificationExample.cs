@@ -56,24 +56,7 @@ namespace QuavoVan.Common.Example
             System.Console.WriteLine($"  profile {plate.Profile.ProfileString}, contour {points}");
         }
 
-        /// <summary>The host's solid of a plate: its contour swept by the thickness, placed by the depth position.</summary>
-        internal static List<Face3> PlateFaces(ContourPlate plate)
-        {
-            var thickness = double.Parse(new string(plate.Profile.ProfileString.Where(c => char.IsDigit(c) || c == '.').ToArray()),
-                System.Globalization.CultureInfo.InvariantCulture);
-            var contour = plate.Contour.ContourPoints.ToVector3List();
-            PlaneWithVector3.TryGetPlane(contour, out var plane);
-            var bottomOffset = plate.Position.Depth == Position.DepthEnum.FRONT ? 0 :
-                plate.Position.Depth == Position.DepthEnum.BEHIND ? -thickness : -thickness / 2;
-            var bottom = contour.Select(p => p + plane.Normal * bottomOffset).ToList();
-            var top = bottom.Select(p => p + plane.Normal * thickness).ToList();
-            var faces = new List<Face3> { new Face3(top), new Face3(Enumerable.Reverse(bottom).ToList()) };
-            for (var i = 0; i < contour.Count; i++)
-            {
-                var j = (i + 1) % contour.Count;
-                faces.Add(new Face3(new List<Vector3> { bottom[i], bottom[j], top[j], top[i] }));
-            }
-            return faces;
-        }
+        /// <summary>The faces of the plate's solid in the model.</summary>
+        internal static List<Face3> PlateFaces(ContourPlate plate) => plate.GetSolid().GetFaces().ToList();
     }
 }

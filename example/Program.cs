@@ -10,6 +10,7 @@ namespace QuavoVan.Common.Example
         {
             PlateModificationExample.Run();
             ProfileNameExample.Run();
+            FaceOrientationRebarExample.Run();
         }
     }
 }

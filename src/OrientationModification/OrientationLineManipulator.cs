@@ -5,6 +5,7 @@ using Tekla.BIM.DirectManipulation.Services.Snapping;
 using Tekla.Common.Geometry;
 using Tekla.Structures.Geometry3d;
 using Tekla.Structures.Model;
+using Model = Tekla.Structures.Model;
 
 namespace QuavoVan.Common.OrientationModification
 {

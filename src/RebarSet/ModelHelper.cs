@@ -8,6 +8,7 @@ using Tekla.Structures.Catalogs;
 using Tekla.Structures.DirectManipulation.Model;
 using Tekla.Structures.Geometry3d;
 using Tekla.Structures.Model;
+using Model = Tekla.Structures.Model;
 using Tekla.Structures.Solid;
 
 namespace QuavoVan.Common.RebarSet

@@ -59,6 +59,11 @@ namespace Tekla.Structures.Geometry3d
         public Matrix TransformationMatrixToLocal { get; }
     }
 
+    public partial class Point
+    {
+        public static Point operator +(Point a, Point b) => new Point(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
+    }
+
     public static partial class VectorConversions
     {
         public static List<Vector3> ToVector3List(this IEnumerable<Vector> vectors) => vectors.Select(v => v.ToVector3()).ToList();
