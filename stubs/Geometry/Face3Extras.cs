@@ -15,13 +15,16 @@ namespace Tekla.Common.Geometry
         public bool IsSelfIntersecting()
         {
             var count = Points.Count;
-            if (count < 4 || !PlaneWithVector3.TryGetPlane(Points, out var plane))
+            // The plane is taken from the first edge and the first point off its line: a bow-tie has no
+            // area-weighted normal.
+            var normal = Points.Skip(2).Select(p => (Points[1] - Points[0]).Cross(p - Points[0])).FirstOrDefault(n => !n.ZeroVector());
+            if (count < 4 || normal.ZeroVector())
             {
                 return false;
             }
 
             var axisX = (Points[1] - Points[0]).GetNormalized();
-            var axisY = plane.Normal.Cross(axisX);
+            var axisY = normal.GetNormalized().Cross(axisX);
             var flat = Points.Select(p => (X: (p - Points[0]).Dot(axisX), Y: (p - Points[0]).Dot(axisY))).ToList();
             for (var i = 0; i < count; i++)
             {
