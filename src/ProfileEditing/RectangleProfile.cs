@@ -6,6 +6,7 @@ using Tekla.BIM.Geometry;
 using Tekla.Common.Geometry;
 using Tekla.Structures.Model;
 using GeometryTolerance = Tekla.BIM.Geometry.GeometryTolerance;
+using Model = Tekla.Structures.Model;
 
 namespace QuavoVan.Common.ProfileEditing
 {

@@ -79,7 +79,7 @@ namespace Tekla.Structures.Model
         public void AddContourPoint(ContourPoint point) => Contour.AddContourPoint(point);
 
         /// <summary>Origin at the first contour point, X along the first edge, Z along the contour's normal.</summary>
-        public CoordinateSystem GetCoordinateSystem()
+        public override CoordinateSystem GetCoordinateSystem()
         {
             var points = Contour.ContourPoints.ToVector3List();
             PlaneWithVector3.TryGetPlane(points, out var plane);
