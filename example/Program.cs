@@ -11,6 +11,7 @@ namespace QuavoVan.Common.Example
             PlateModificationExample.Run();
             ProfileNameExample.Run();
             FaceOrientationRebarExample.Run();
+            ProfileEditingExample.Run();
         }
     }
 }

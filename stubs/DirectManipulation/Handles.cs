@@ -295,7 +295,7 @@ namespace Tekla.BIM.DirectManipulation.Services.Interaction
             segment = segment.Translate(translation);
             if (face != null)
             {
-                face = new Face3(face.Points.Select(p => p + translation).ToList());
+                face = face.Translated(translation);
             }
         }
     }

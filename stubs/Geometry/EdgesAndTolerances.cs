@@ -16,6 +16,9 @@ namespace Tekla.Common.Geometry
             Plane = new Plane3(normal, Points.Aggregate(Vector3.Zero, (sum, p) => sum + p) / Points.Count);
         }
 
+        /// <summary>The face moved by the translation; its normal stays as it was.</summary>
+        internal Face3 Translated(Vector3 translation) => new Face3(Points.Select(p => p + translation).ToList(), Normal);
+
         /// <summary>True when the segment runs parallel to the face's plane.</summary>
         public bool ParallelTo(Segment3 segment) => Math.Abs(Normal.Dot(segment.Direction)) < GeometryTolerance.Model.Angle;
     }
