@@ -1,4 +1,4 @@
-// Stand-in for the host program's geometry library (a small replacement written from the calls in src/): face edges, segment origins, collinearity, tolerance checks.
+// Stand-in for the host program's geometry library (a small replacement written from the calls in src/): segment origins, collinearity, faces parallel to segments, tolerance comparisons.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -47,11 +47,8 @@ namespace Tekla.Common.Geometry
         public bool Contains(Vector3 point) => Contains(point, GeometryTolerance.Model);
     }
 
-    /// <summary>Tolerance checks of plain lengths.</summary>
     public static partial class ScalarExtensions
     {
-        public static bool ZeroLength(this double length) => Math.Abs(length) < GeometryTolerance.Model.Distance;
-
         /// <summary>True when the value is smaller than the other by more than the model's distance tolerance.</summary>
         public static bool LessThan(this double value, double other) => value < other - GeometryTolerance.Model.Distance;
     }
@@ -59,11 +56,6 @@ namespace Tekla.Common.Geometry
 
 namespace Tekla.Structures.Geometry3d
 {
-    public partial class Point
-    {
-        public static Point operator +(Point a, Point b) => new Point(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
-    }
-
     public static partial class VectorConversions
     {
         public static Tekla.BIM.Geometry.CoordinateSystem3 ToCoordinateSystem3(this CoordinateSystem coordinateSystem)
