@@ -186,6 +186,31 @@ namespace QuavoVan.Common.Tests
             AssertVector(new Vector3(2015, 2000, 0), contour[2]);
         }
 
+        /// <summary>Each side face of the polybeam moves by the drag while the opposite side stays, tags 0 and 3 included.</summary>
+        [Theory]
+        [InlineData(SolidFaceType.Left)]
+        [InlineData(SolidFaceType.Top)]
+        [InlineData(SolidFaceType.Right)]
+        [InlineData(SolidFaceType.Bottom)]
+        public void PolyBeamSideFaceDragKeepsTheOppositeFace(SolidFaceType type)
+        {
+            var polyBeam = PolyBeam();
+            var manager = new ManipulatorManager();
+            new PolyBeamRectangleProfile(polyBeam, Info(polyBeam), new HandleInteractor(), new GraphicsContext(), manager).UpdateProfile(polyBeam, Info(polyBeam));
+            var handle = manager.Handles.OfType<Handle>().First(h => h.Face != null && (int)h.Tag == (int)type);
+            var normal = handle.Face.Normal;
+            var center = handle.Face.Center;
+            Face3 Nearest(IEnumerable<Face3> faces, double sign) =>
+                faces.Where(face => face.Normal.Dot(normal) * sign > 0.99).OrderBy(face => (face.Center - center).Length).First();
+            var opposite = Nearest(polyBeam.GetSolid().GetFaces(), -1);
+
+            handle.Drag(normal * 40);
+
+            var faces = ((PolyBeam)new Model().SelectModelObject(polyBeam.Identifier)).GetSolid().GetFaces();
+            Assert.Equal(handle.Face.Plane.Distance, Nearest(faces, 1).Plane.Distance, 6);
+            Assert.Equal(opposite.Plane.Distance, Nearest(faces, -1).Plane.Distance, 6);
+        }
+
         private static (RectangleManipulator Manipulator, ManipulatorManager Manager, List<ModifiedEventArgs> Modified) Rectangle()
         {
             var vertices = new List<Vector3> { new Vector3(0, 0, 0), new Vector3(0, 300, 0), new Vector3(400, 300, 0), new Vector3(400, 0, 0) };
