@@ -171,7 +171,7 @@ namespace QuavoVan.Common.PolygonManipulation
 		private ComplexGeometry ConstructComplexGeometry()
 		{
 			ComplexGeometry newGeometry = new ComplexGeometry();
-			Structures.Model.Polygon polygon = new Structures.Model.Polygon();
+			Tekla.Structures.Model.Polygon polygon = new Tekla.Structures.Model.Polygon();
 			Contour contour = new Contour();
 			foreach (LoopVertex loopPoint in Polygon.Vertices)
 			{

@@ -69,9 +69,9 @@ namespace QuavoVan.Common.PolygonManipulation
 				}
 				else
 				{
-					// Assumes a circular or linked neighbour; Link.Next is not null-checked, so at
-					// the end of a linear list this throws.
-					return Link.Next.Value;
+					// Wraps around at the list ends, so the closing segment of a loop links back
+					// to the first vertex.
+					return Link.Next().Value;
 				}
 			}
 		}
@@ -86,7 +86,7 @@ namespace QuavoVan.Common.PolygonManipulation
 				}
 				else
 				{
-					return Link.Previous.Value;
+					return Link.Previous().Value;
 				}
 			}
 		}

@@ -16,7 +16,7 @@ namespace QuavoVan.Common.PolygonManipulation
     /// <typeparam name="TPoint">Point type for the polygon nodes</typeparam>
     public abstract class OpenPolygonalObjectManipulator<TModelObject, TPoint> : PolygonalObjectManipulator<TModelObject, TPoint>
         where TModelObject : ModelObject
-        where TPoint : Geometry3d.Point, new()
+        where TPoint : Tekla.Structures.Geometry3d.Point, new()
     {
         private readonly PickEndVertexTool pickEndVertexTool;
 

@@ -23,7 +23,7 @@ namespace QuavoVan.Common.PolygonManipulation;
 /// </summary>
 /// <typeparam name="TPoint">Polygon point type</typeparam>
 public class PolygonManipulator<TPoint> : PolygonManipulatorBase<TPoint>
-    where TPoint : Geometry3d.Point, new()
+    where TPoint : Tekla.Structures.Geometry3d.Point, new()
 {
     /// <inheritdoc />
     public PolygonManipulator(bool closed, object parent, Func<ArrayList> verticesResolver = null) : base(closed, parent)

@@ -10,6 +10,7 @@ using Tekla.BIM.DirectManipulation.Services.Toleration;
 using Tekla.Common.Geometry;
 using QuavoVan.Common.PolygonManipulation.ContextualTools;
 using Tekla.Structures.Geometry3d;
+using Geometry3d = Tekla.Structures.Geometry3d;
 using Tekla.Structures.Model;
 using System;
 using System.Collections;
@@ -625,7 +626,7 @@ public abstract class PolygonManipulatorBase : Manipulator, ILoopNodeFactory
         this.AltDragging = inputModifiers.HasFlag(InputModifiers.Alt);
         // Copy-dragging with Ctrl only takes effect when the polygon allows it; Alt needs no such
         // permission.
-        this.CtrlDragging = inputModifiers.HasFlag(InputModifiers.Ctrl) && this.Polygon.AllowCtrlDragCopy;
+        this.CtrlDragging = inputModifiers.HasFlag(InputModifiers.Ctrl) && this.Configuration.AllowCtrlDragCopy;
 
         if(sender is LoopSegment or LoopComplexSegment && (this.CtrlDragging || this.AltDragging))
         {
@@ -742,7 +743,7 @@ public abstract class PolygonManipulatorBase : Manipulator, ILoopNodeFactory
                 eventArgs.Cancel = true;
             }
         }
-        else if (this.Polygon.AllowPolygonDelete)
+        else if (this.Configuration.AllowPolygonDelete)
         {
             // Remove all
             foreach (var vertex in this.Polygon.Vertices)

@@ -21,7 +21,7 @@ namespace QuavoVan.Common.PolygonManipulation
     [Localization("PolygonManipulation.ail", "DotNetDialogStrings.ail")]
     public abstract class PolygonalObjectManipulator<TModelObject, TPoint> : ModelObjectManipulator<TModelObject>
         where TModelObject : ModelObject
-        where TPoint : Geometry3d.Point, new()
+        where TPoint : Tekla.Structures.Geometry3d.Point, new()
     {
         private readonly PolygonManipulator<TPoint> polygonManipulator;
         private readonly ExpanderTool expander;
@@ -199,7 +199,7 @@ namespace QuavoVan.Common.PolygonManipulation
             ModelObject target = this.Target;
             // Short-circuit order: the model is committed only after Modify succeeds, and the
             // handles are updated only after the commit succeeds.
-            if (!target.Modify() || !new Model.Model().CommitChanges("TsCommand:Common.DirectModification") || !this.Polygon.Update(this.Vertices))
+            if (!target.Modify() || !new Tekla.Structures.Model.Model().CommitChanges("TsCommand:Common.DirectModification") || !this.Polygon.Update(this.Vertices))
             {
                 // On any failure the target is selected again and the manipulator is initialized
                 // again.

@@ -91,7 +91,7 @@ namespace QuavoVan.Common.PolygonManipulation.ContextualTools
 			UpdateImage(sender, node, dimensions);
 		}
 
-		private static void UpdateImage(BIM.DirectManipulation.Services.Controls.IControl control, LoopNode node, DimensionOrientationTypes types)
+		private static void UpdateImage(Tekla.BIM.DirectManipulation.Services.Controls.IControl control, LoopNode node, DimensionOrientationTypes types)
 		{
 			string image = node.Configuration.DimensionsConfiguration.VisibleAxes.HasFlag(types) ?
 				"Geometry.Eye" :
