@@ -12,6 +12,7 @@ namespace QuavoVan.Common.Example
             ProfileNameExample.Run();
             FaceOrientationRebarExample.Run();
             ProfileEditingExample.Run();
+            PolygonExample.Run();
         }
     }
 }

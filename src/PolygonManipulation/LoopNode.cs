@@ -204,7 +204,7 @@ namespace QuavoVan.Common.PolygonManipulation
 			DragStarted.Raise(this, dragSession, inputModifiers);
 		}
 
-		protected bool OnDeleteRequested(IHandle sender, HandleEventArgs eventArgs)
+		protected bool OnDeleteRequested(IHandle sender, HandleEventArgs handleEventArgs)
 		{
 			List<LoopVertex> deletingVertices = new List<LoopVertex>();
 			if (sender is IComplexHandle)

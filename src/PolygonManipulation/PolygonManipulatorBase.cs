@@ -6,6 +6,7 @@ using Tekla.BIM.DirectManipulation.Services.Graphics;
 using Tekla.BIM.DirectManipulation.Services.Interaction;
 using Tekla.BIM.DirectManipulation.Services.Localization;
 using Tekla.BIM.DirectManipulation.Services.Manipulators;
+using Tekla.BIM.DirectManipulation.Services.Session;
 using Tekla.BIM.DirectManipulation.Services.Toleration;
 using Tekla.Common.Geometry;
 using QuavoVan.Common.PolygonManipulation.ContextualTools;

@@ -120,3 +120,11 @@ namespace Tekla.BIM.Utilities
             (T)Enum.ToObject(typeof(T), Convert.ToInt64(value) ^ Convert.ToInt64(flags));
     }
 }
+
+namespace Tekla.BIM.Extensions
+{
+    /// <summary>Not part of the host's API: only makes the namespace exist for SetSegmentTolerationBehaviorTool.cs, which imports it but calls no member of it.</summary>
+    internal static class NamespaceMarker
+    {
+    }
+}

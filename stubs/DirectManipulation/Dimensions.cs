@@ -53,7 +53,9 @@ namespace Tekla.BIM.DirectManipulation.Services.Manipulators
             segment = InputDirection == DimensionInputDirection.Positive
                 ? new Segment3(segment.NegativeEnd, segment.PositiveEnd + direction * change)
                 : new Segment3(segment.NegativeEnd - direction * (change / 2), segment.PositiveEnd + direction * (change / 2));
+            Changing = true;
             MeasureChangeOngoing?.Invoke(this);
+            Changing = false;
             MeasureChanged?.Invoke(this);
         }
     }

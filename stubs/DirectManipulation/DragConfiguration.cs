@@ -80,7 +80,7 @@ namespace Tekla.BIM.DirectManipulation.Services.Snapping
 
     public partial class SnappingConfiguration
     {
-        /// <summary>Null for free movement, else the Line3, Plane3 or lines that the drag keeps to.</summary>
+        /// <summary>Null for free movement, else the direction (UnitVector3), plane (Plane3) or directions that the drag keeps to.</summary>
         public object SnapReference { get; private set; }
 
         public TolerationLimiter Limiter { get; set; }
@@ -89,23 +89,23 @@ namespace Tekla.BIM.DirectManipulation.Services.Snapping
 
         public void SetTolerationBehavior(TolerationBehavior behavior) => SnapReference = behavior.SnapReference;
 
-        public void SetTolerationBehavior(Line3 line) => SnapReference = line;
+        public void SetTolerationBehavior(Line3 line) => SnapReference = line.Direction;
 
         public void SetTolerationBehavior(Plane3 plane) => SnapReference = plane;
 
-        public void SetTolerationBehavior(IEnumerable<Line3> lines) => SnapReference = lines.ToList();
+        public void SetTolerationBehavior(IEnumerable<Line3> lines) => SnapReference = lines.Select(line => line.Direction).ToList();
 
         internal Vector3 Tolerate(Vector3 translation)
         {
             switch (SnapReference)
             {
-                case Line3 line:
-                    return line.Direction * translation.Dot(line.Direction);
+                case UnitVector3 direction:
+                    return direction * translation.Dot(direction);
                 case Plane3 plane:
                     return translation - plane.Normal * translation.Dot(plane.Normal);
-                case List<Line3> lines when lines.Count > 0:
-                    var best = lines.OrderByDescending(l => Math.Abs(translation.Dot(l.Direction))).First();
-                    return best.Direction * translation.Dot(best.Direction);
+                case List<UnitVector3> directions when directions.Count > 0:
+                    var best = directions.OrderByDescending(d => Math.Abs(translation.Dot(d))).First();
+                    return best * translation.Dot(best);
                 default:
                     return translation;
             }

@@ -169,7 +169,7 @@ namespace Tekla.BIM.DirectManipulation.Services.Interaction
     /// A handle of the stand-in host. The user's actions reach the library only through Drag, TypeValue, Select,
     /// Highlight, Delete and PressKey, which raise the events in the host's order.
     /// </summary>
-    public partial class Handle : ITranslationHandleEvents, IPointHandle, ISegmentHandle, IFaceHandle
+    public partial class Handle : ITranslationHandleEvents, ITranslationHandle
     {
         private readonly HandleInteractor owner;
         private Segment3 segment;
@@ -242,11 +242,11 @@ namespace Tekla.BIM.DirectManipulation.Services.Interaction
             Dragged = true;
             DragStarted?.Invoke(this, new HandleDragEventArgs(start, Vector3.Zero, Vector3.Zero, inputModifiers));
             var moved = ((DragConfiguration)DragConfiguration).Tolerate(start, translation);
-            Move(moved);
+            Location = start + moved;
             DragOngoing?.Invoke(this, new HandleDragEventArgs(start, moved, moved, inputModifiers));
             if (interrupted)
             {
-                Move(-moved);
+                Location = start;
             }
             Dragged = false;
             DragEnded?.Invoke(this, new HandleDragEndedEventArgs(start, interrupted ? Vector3.Zero : moved, inputModifiers, interrupted));
@@ -268,7 +268,12 @@ namespace Tekla.BIM.DirectManipulation.Services.Interaction
         public bool TypeCoordinates(Vector3 coordinates, NumericAxisPrefix axisPrefix = NumericAxisPrefix.None, bool canceled = false) =>
             NumericInputReceived?.Invoke(this, new NumericInputCompletedEventArgs(coordinates, axisPrefix, canceled)) ?? false;
 
-        public void Select(bool selected) => SetSelected(selected);
+        /// <summary>The user selects the handle (or releases it); a selected handle shows its contextual tools.</summary>
+        public void Select(bool selected)
+        {
+            SetSelected(selected);
+            ContextualTools = selected ? RequestContextualTools() : null;
+        }
 
         public void Highlight(bool highlighted) => HighlightChanged?.Invoke(this, new HandleStateEventArgs<bool>(highlighted));
 
@@ -300,6 +305,24 @@ namespace Tekla.BIM.DirectManipulation.Services.Interaction
         }
     }
 
+    /// <summary>A point handle: its location is its point.</summary>
+    public partial class PointHandle : Handle, IPointHandle
+    {
+        internal PointHandle(HandleInteractor owner, Vector3 location, HandleType type) : base(owner, location, type) { }
+    }
+
+    /// <summary>A segment handle: its location is the segment's midpoint.</summary>
+    public partial class SegmentHandle : Handle, ISegmentHandle
+    {
+        internal SegmentHandle(HandleInteractor owner, Segment3 segment, HandleType type) : base(owner, segment, type) { }
+    }
+
+    /// <summary>A face handle: its location is the face's centre.</summary>
+    public partial class FaceHandle : Handle, IFaceHandle
+    {
+        internal FaceHandle(HandleInteractor owner, Face3 face, HandleType type) : base(owner, face, type) { }
+    }
+
     public partial interface IHandleInteractorService
     {
         IPointHandle CreatePointHandle(Vector3 location, HandleLocationType locationType = default, HandleTargetType targetType = default, HandleCursorType cursorType = default);
@@ -321,14 +344,14 @@ namespace Tekla.BIM.DirectManipulation.Services.Interaction
         public IReadOnlyList<Handle> Handles => handles;
 
         public IPointHandle CreatePointHandle(Vector3 location, HandleLocationType locationType = default, HandleTargetType targetType = default, HandleCursorType cursorType = default) =>
-            Add(new Handle(this, location, new HandleType { Location = locationType, Target = targetType, Cursor = cursorType }));
+            (PointHandle)Add(new PointHandle(this, location, new HandleType { Location = locationType, Target = targetType, Cursor = cursorType }));
 
         public ISegmentHandle CreateSegmentHandle(Segment3 segment, HandleLocationType locationType, HandleTargetType targetType, bool snappable, HandleCursorType cursorType) =>
-            Add(new Handle(this, segment, new HandleType { Location = locationType, Target = targetType, Cursor = cursorType }));
+            (SegmentHandle)Add(new SegmentHandle(this, segment, new HandleType { Location = locationType, Target = targetType, Cursor = cursorType }));
 
         public IFaceHandle CreateFaceHandle(Face3 face, HandleLocationType locationType, HandleTargetType targetType, Line3 dragLine, HandleCursorType cursorType = default)
         {
-            var handle = Add(new Handle(this, face, new HandleType { Location = locationType, Target = targetType, Cursor = cursorType }));
+            var handle = (FaceHandle)Add(new FaceHandle(this, face, new HandleType { Location = locationType, Target = targetType, Cursor = cursorType }));
             handle.DragConfiguration.Snapping.SetTolerationBehavior(dragLine);
             return handle;
         }

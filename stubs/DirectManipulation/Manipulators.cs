@@ -47,7 +47,7 @@ namespace Tekla.BIM.DirectManipulation.Services.Manipulators
 
     public abstract partial class Manipulator : IDisposable
     {
-        private readonly object parent;
+        private object parent;
         private readonly HandleInteractor handleInteractor = new HandleInteractor();
         private readonly GraphicsContext graphicsContext = new GraphicsContext();
         private readonly ManipulatorManager manipulatorManager = new ManipulatorManager();
@@ -57,9 +57,9 @@ namespace Tekla.BIM.DirectManipulation.Services.Manipulators
             this.parent = parent;
         }
 
-        public virtual object Parent => parent;
+        public virtual object Parent { get => parent; set => parent = value; }
 
-        protected bool Initialized { get; private set; }
+        public bool Initialized { get; private set; }
 
         protected IHandleInteractorService HandleInteractor => handleInteractor;
 
@@ -131,6 +131,7 @@ namespace Tekla.Structures.DirectManipulation.Model
             }
             var oldInstance = Target;
             Target = updated;
+            Parent = updated;
             OnTargetObjectUpdated(oldInstance);
             return true;
         }

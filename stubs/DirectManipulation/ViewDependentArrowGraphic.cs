@@ -51,7 +51,7 @@ namespace Tekla.BIM.DirectManipulation.Services.Snapping
     public static partial class TolerationBehaviors
     {
         /// <summary>Lets the handle move freely in 3D (ortho references only help the user aim).</summary>
-        public static void SetFreeTolerationWithOrthoReferences(IHandle handle) =>
+        public static void SetFreeTolerationWithOrthoReferences(this IHandle handle) =>
             handle.DragConfiguration.Snapping.SetTolerationBehavior(FreeOn(null));
     }
 }

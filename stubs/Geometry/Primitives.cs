@@ -156,7 +156,10 @@ namespace Tekla.Common.Geometry
 
     public static class PlaneWithVector3
     {
-        /// <summary>Fits a plane through the points (Newell's method); false when they are collinear or too few.</summary>
+        /// <summary>
+        /// Fits a plane through the points (Newell's method); false when they are collinear or too few, or when
+        /// they don't lie in the fitted plane (the plane is still given).
+        /// </summary>
         public static bool TryGetPlane(IEnumerable<Vector3> points, out Plane3 plane)
         {
             var list = points.ToList();
@@ -169,7 +172,8 @@ namespace Tekla.Common.Geometry
             if (list.Count < 3 || normal.Length < 1e-9) return false;
             var centroid = list.Aggregate(Vector3.Zero, (sum, p) => sum + p) / list.Count;
             plane = new Plane3(normal, centroid);
-            return true;
+            var fitted = plane;
+            return list.All(p => Math.Abs(fitted.SignedDistanceTo(p)) <= GeometryTolerance.Model.Distance);
         }
     }
 }

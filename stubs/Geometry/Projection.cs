@@ -35,3 +35,11 @@ namespace Tekla.Structures.Geometry3d
         }
     }
 }
+
+namespace Tekla.Structures.Geometry3d.Extensions
+{
+    /// <summary>Not part of the host's API: only makes the namespace exist for PickEndVertexSession.cs, which imports it but calls no member of it.</summary>
+    internal static class NamespaceMarker
+    {
+    }
+}
