@@ -132,6 +132,21 @@ namespace QuavoVan.Common.Tests
         }
 
         [Theory]
+        [InlineData(true, "(1000, 500, 0) (500, 800, 0) (0, 500, 0)")]
+        [InlineData(false, "(1000, 0, 0) (1000, 500, 0) (500, 800, 0) (0, 500, 0)")]
+        public void DeletingTheFirstSegmentRemovesBothItsVerticesUnlessItEndsAnOpenOutline(bool closed, string expected)
+        {
+            var points = new (double, double)[] { (0, 0), (1000, 0), (1000, 500), (500, 800), (0, 500) };
+            Manipulator manipulator = closed ? new PlateManipulator(Insert(new ContourPlate(), points)) : new PolyBeamManipulator(Insert(new PolyBeam(), points));
+            manager.Attach(manipulator);
+            Segment(500, 0).Select(true);
+
+            Assert.True(Segment(500, 0).Delete());
+
+            Assert.Equal(expected, Stored((ModelObject)manipulator.Parent));
+        }
+
+        [Theory]
         [InlineData(false, "(0, 0, 0) (1000, 0, 0) (0, 500, 0)")]
         [InlineData(true, "")]
         public void BelowTheMinimumCountOnlyAnAllowedOutlineDeletionGoesAhead(bool allowPolygonDelete, string expected)

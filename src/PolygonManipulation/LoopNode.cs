@@ -225,11 +225,11 @@ namespace QuavoVan.Common.PolygonManipulation
 						// For a selected edge at an end of the chain, only the end vertex is
 						// deleted; otherwise both adjacent vertices are. AddIfNew keeps vertices
 						// shared by two selected edges from being listed twice.
-						if (node.Next.Link.Next == null)
+						if (node.Next.Next == null)
 						{
 							deletingVertices.AddIfNew((LoopVertex)node.Next);
 						}
-						else if (node.Previous.Link.Previous == null)
+						else if (node.Previous.Previous == null)
 						{
 							deletingVertices.AddIfNew((LoopVertex)node.Previous);
 						}

@@ -75,6 +75,7 @@ namespace Tekla.BIM.DirectManipulation.Services.Manipulators
 
         public virtual void Dispose()
         {
+            Initialized = false;
             manipulatorManager.Clear();
             handleInteractor.Clear();
             graphicsContext.Clear();
