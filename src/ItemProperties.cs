@@ -21,7 +21,7 @@ namespace QuavoVan.Common
     {
         private PlacingItemPreview itemPreview;
 
-        private Structures.Features.Common.WarehouseItem.WarehouseItemManipulator itemManipulator;
+        private QuavoVan.Common.WarehouseItem.WarehouseItemManipulator itemManipulator;
 
         /// <summary>
         /// The item model object in the model.
@@ -200,7 +200,7 @@ namespace QuavoVan.Common
         {
             // Changes only become permanent and undoable once committed; insertion and
             // modification are recorded under different command identifiers.
-            return new Model.Model().CommitChanges(insertingItem ? CreationCommandId : ModificationCommandId);
+            return new Tekla.Structures.Model.Model().CommitChanges(insertingItem ? CreationCommandId : ModificationCommandId);
         }
 
         /// <summary>
@@ -400,7 +400,7 @@ namespace QuavoVan.Common
             // The start point is read before the work plane changes, so it stays in the caller's
             // original coordinates.
             Point startPoint = GetStartPoint(item);
-            var model = new Model.Model();
+            var model = new Tekla.Structures.Model.Model();
 
             // Set the insertion plane temporary.
             var workPlaneHandler = model.GetWorkPlaneHandler();
@@ -491,7 +491,7 @@ namespace QuavoVan.Common
                 // The key of the connected faces is the identifier of the object the item is
                 // snapped to.
                 return new SnappedGeometry(
-                    new Model.Model().SelectModelObject(new Identifier(connectedFace.Value.Key)),
+                    new Tekla.Structures.Model.Model().SelectModelObject(new Identifier(connectedFace.Value.Key)),
                     firstFace.Plane,
                     snappedEdges.ToArray());
             }
@@ -570,7 +570,7 @@ namespace QuavoVan.Common
             {
                 // The manipulator is built from the preview, so the preview must exist and be up
                 // to date first.
-                itemManipulator = new Structures.Features.Common.WarehouseItem.WarehouseItemManipulator(itemPreview);
+                itemManipulator = new QuavoVan.Common.WarehouseItem.WarehouseItemManipulator(itemPreview);
                 itemManipulator.AdjustPositionString = GetAdjustPositionString();
 
                 // Set new item manipulator to be handled if a manipulator manager exists.

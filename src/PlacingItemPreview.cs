@@ -293,7 +293,7 @@ namespace QuavoVan.Common
             Point minPoint = Conversions.ToPoint(objectLocation - offset);
             Point maxPoint = Conversions.ToPoint(objectLocation + offset);
 
-            var objects = new Model.Model().GetObjectsByBoundingBoxFromView(minPoint, maxPoint);
+            var objects = new Tekla.Structures.Model.Model().GetObjectsByBoundingBoxFromView(minPoint, maxPoint);
             if (objects == null)
                 return;
 

@@ -172,7 +172,7 @@ namespace QuavoVan.Common.WarehouseItem
             {
                 Segment3 edge = reference.Segment;
                 Vector3 closestPoint = DistanceLine3.ClosestPointTo(edge.AsLine3(), originalOrigin);
-                references.Add(new EdgeReferencePoint(closestPoint, edge));
+                references.Add(new EdgeReferencePoint(closestPoint, edge, closestPoint.DistanceTo(originalOrigin)));
             }
 
             // This sets the faceNormal field, which GetMeasurementsZ reads. It must therefore run

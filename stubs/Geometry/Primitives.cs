@@ -23,7 +23,9 @@ namespace Tekla.Common.Geometry
 
         public Line3 AsLine3() => new Line3(NegativeEnd, Direction);
 
-        public bool Equivalent(Segment3 other) => NegativeEnd.Equivalent(other.NegativeEnd) && PositiveEnd.Equivalent(other.PositiveEnd);
+        /// <summary>The same segment, whichever end comes first (faces of a solid run along a shared edge in opposite directions).</summary>
+        public bool Equivalent(Segment3 other) => NegativeEnd.Equivalent(other.NegativeEnd) && PositiveEnd.Equivalent(other.PositiveEnd) ||
+            NegativeEnd.Equivalent(other.PositiveEnd) && PositiveEnd.Equivalent(other.NegativeEnd);
 
         public override string ToString() => NegativeEnd + "-" + PositiveEnd;
     }
@@ -102,6 +104,8 @@ namespace Tekla.Common.Geometry
 
     public static class DistanceLine3
     {
+        public static Vector3 ClosestPointTo(Line3 line, Vector3 point) => line.ClosestPointTo(point);
+
         /// <summary>The point of the first line closest to the second line.</summary>
         public static Vector3 ClosestPointTo(Line3 line, Line3 other)
         {

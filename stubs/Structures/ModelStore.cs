@@ -79,21 +79,21 @@ namespace Tekla.Structures.Model
         public virtual bool Insert()
         {
             Identifier = new Identifier(ModelStore.NewId()) { GUID = Guid.NewGuid() };
-            ModelStore.Objects[Identifier.ID] = ModelStore.DeepCopy(this);
+            ModelStore.Objects[Identifier.ID] = WorkPlaneCoordinates.ToGlobal(ModelStore.DeepCopy(this));
             return true;
         }
 
         public virtual bool Modify()
         {
             if (!ModelStore.Objects.ContainsKey(Identifier.ID)) return false;
-            ModelStore.Objects[Identifier.ID] = ModelStore.DeepCopy(this);
+            ModelStore.Objects[Identifier.ID] = WorkPlaneCoordinates.ToGlobal(ModelStore.DeepCopy(this));
             return true;
         }
 
         public virtual bool Select()
         {
             if (!ModelStore.Objects.TryGetValue(Identifier.ID, out var stored)) return false;
-            ModelStore.CopyFields(stored, this);
+            ModelStore.CopyFields(WorkPlaneCoordinates.ToLocal(ModelStore.DeepCopy(stored)), this);
             return true;
         }
 
@@ -118,7 +118,7 @@ namespace Tekla.Structures.Model
         public ModelObject SelectModelObject(Identifier identifier)
         {
             if (identifier == null || !ModelStore.Objects.TryGetValue(identifier.ID, out var stored)) return null;
-            return ModelStore.DeepCopy(stored);
+            return WorkPlaneCoordinates.ToLocal(ModelStore.DeepCopy(stored));
         }
     }
 }
