@@ -101,13 +101,12 @@ namespace QuavoVan.Common.Example
             Console.WriteLine($"job 3: interrupted drag by (-500, 0, 0): new commits {Model.CommittedCommands.Count - commits}, preview origin {preview.CoordinateSystem.Origin}");
             PrintCustomPart(crate.Identifier);
 
-            var dimensions = manager.AllManipulators.OfType<DimensionManipulator>().ToList();
-            var planeDimension = dimensions.First(d => d.Segment.Direction.ParallelTo(UnitVector3.UnitY));
-            planeDimension.EndPoint.TypeValue(250);
+            var planeDimension = manager.Dimensions.First(d => d.Segment.Direction.ParallelTo(UnitVector3.UnitY));
+            planeDimension.TypeMeasure(250);
             Console.WriteLine("job 3: typed 250 into the plane dimension along Y");
             PrintCustomPart(crate.Identifier);
-            var heightDimension = manager.AllManipulators.OfType<DimensionManipulator>().First(d => d.Segment.Direction.ParallelTo(UnitVector3.UnitZ));
-            heightDimension.EndPoint.TypeValue(100);
+            var heightDimension = manager.Dimensions.First(d => d.Segment.Direction.ParallelTo(UnitVector3.UnitZ));
+            heightDimension.TypeMeasure(100);
             Console.WriteLine("job 3: typed 100 into the height dimension");
             PrintCustomPart(crate.Identifier);
             PrintDimensions(manager);
@@ -136,10 +135,13 @@ namespace QuavoVan.Common.Example
                 $"finish {brep.Finish}, class {brep.Class}, part {brep.PartNumber.Prefix}/{brep.PartNumber.StartNumber}, " +
                 $"assembly {brep.AssemblyNumber.Prefix}/{brep.AssemblyNumber.StartNumber}, position {brep.Position.Depth} {brep.Position.Plane} {brep.Position.Rotation}");
 
-            var placing = new PlacingItemPreview(properties);
-            new ManipulatorManager().Attach(placing);
+            var placing = new PlacingItemPreview(properties, useOffsetPlaneGraphics: true);
+            var placingManager = new ManipulatorManager();
+            placingManager.Attach(placing);
             placing.CoordinateSystem = StandingAt(new Vector3(1000, 5400, 20));
             placing.UpdateSnappedGeometry();
+            placing.UpdateExtremaBoxGraphics();
+            Console.WriteLine($"job 5: offset plane fill: {string.Join("; ", placingManager.Drawn.OfType<DrawnMesh>())}");
             Console.WriteLine($"job 2: InsertItemIntoModel(1200): {placing.InsertItemIntoModel(1200)}; committed '{Model.CommittedCommands.Last()}'");
             PrintBrep(brep.Identifier);
 
@@ -174,6 +176,7 @@ namespace QuavoVan.Common.Example
                 ("ShapeGraphic Pallet", new ShapeGraphic("Pallet", direction, Angle.Zero, global, Vector3.Zero)),
                 ("CustomPartGraphic Crate", new CustomPartGraphic("Crate", direction, Angle.Zero, global, Vector3.Zero)),
                 ("ExtremaBoxGraphic 200 x 100", new ExtremaBoxGraphic(direction, 200, 100, Angle.Zero, global, Vector3.Zero)),
+                ("ExtremaBoxGraphic of the Crate's extrema", new ExtremaBoxGraphic(new AxisAlignedBox3(new Vector3(0, -150, -200), new Vector3(800, 150, 200)), Angle.Zero, global)),
             };
             foreach (var (name, graphic) in graphics)
             {
@@ -215,7 +218,7 @@ namespace QuavoVan.Common.Example
 
         private static void PrintDimensions(ManipulatorManager manager)
         {
-            foreach (var dimension in manager.AllManipulators.OfType<DimensionManipulator>())
+            foreach (var dimension in manager.Dimensions)
             {
                 Console.WriteLine($"   dimension {dimension.Segment} = {dimension.Segment.Length():0.#}");
             }
@@ -242,7 +245,7 @@ namespace QuavoVan.Common.Example
         {
             var c = Corners(min, max);
             var loops = new[] { new[] { 0, 3, 2, 1 }, new[] { 4, 5, 6, 7 }, new[] { 0, 1, 5, 4 }, new[] { 1, 2, 6, 5 }, new[] { 2, 3, 7, 6 }, new[] { 3, 0, 4, 7 } };
-            return new FacetedBrep(loops.Select(loop => new FacetedBrepFace(loop.Select(i => c[i].ToVector()), null)));
+            return new FacetedBrep(loops.Select(loop => new FacetedBrepFace(loop.Select(i => c[i].ToVector()), new FacetedBrepFaceHole[0])));
         }
 
         private static Vector3[] Corners(Vector3 min, Vector3 max) => new[]

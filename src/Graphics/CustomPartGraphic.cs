@@ -37,7 +37,9 @@ namespace QuavoVan.Common.Graphics
 
             this.CustomPart = customPart;
             CustomPartPropertySelector.GetCustomPartEdges(customPart, ref this.customPartEdges);
-            this.Edges = this.customPartEdges;
+            // The definition runs along local X; like ExtremaBoxGraphic, X and Z are swapped and the new Z negated so
+            // that the part runs along negative Z and the base turns it onto the direction.
+            this.Edges = this.customPartEdges?.Select(e => new Segment3(new Vector3(e.NegativeEnd.Z, e.NegativeEnd.Y, -e.NegativeEnd.X), new Vector3(e.PositiveEnd.Z, e.PositiveEnd.Y, -e.PositiveEnd.X))).ToList();
         }
 
         /// <summary> Gets the custom part name. </summary>

@@ -45,12 +45,12 @@ namespace Tekla.BIM.DirectManipulation.Services.Manipulators
             base.Dispose();
         }
 
-        /// <summary>The user types a new measure: the positive end moves along the segment (with Positive input), else both ends move by half.</summary>
+        /// <summary>The user types a new measure: the positive end moves along the segment (with Positive input, or when the start point is fixed), else both ends move by half.</summary>
         public void TypeMeasure(double measure)
         {
             var change = measure - segment.Length();
             var direction = segment.Direction;
-            segment = InputDirection == DimensionInputDirection.Positive
+            segment = InputDirection == DimensionInputDirection.Positive || StartFixed
                 ? new Segment3(segment.NegativeEnd, segment.PositiveEnd + direction * change)
                 : new Segment3(segment.NegativeEnd - direction * (change / 2), segment.PositiveEnd + direction * (change / 2));
             Changing = true;

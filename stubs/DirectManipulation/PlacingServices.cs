@@ -123,14 +123,7 @@ namespace Tekla.BIM.DirectManipulation.Services.Manipulators
     public partial class ManipulatorManager
     {
         /// <summary>The attached manipulators and, in turn, those they attached.</summary>
-        public IEnumerable<Manipulator> AllManipulators => manipulators.SelectMany(m => new[] { m }.Concat(m.Attached.AllManipulators));
-
-        internal void Detach(Manipulator manipulator) => manipulators.Remove(manipulator);
-    }
-
-    public abstract partial class Manipulator
-    {
-        internal ManipulatorManager Attached => manipulatorManager;
+        public IEnumerable<Manipulator> AllManipulators => manipulators.SelectMany(m => m.SelfAndDescendants);
     }
 
     public partial class AxisConfiguration
@@ -247,31 +240,13 @@ namespace Tekla.BIM.DirectManipulation.Services.Manipulators
         }
     }
 
-    public enum DimensionInputDirection { None, Normal, Opposite }
-
     /// <summary>
-    /// The host's dimension: a measured segment between two point handles. Dragging the end handle, or typing a
-    /// value into it (the new length from the start point), changes the measure.
+    /// The handles of a dimension: a point handle at each end. Dragging one (unless it is disabled) changes the
+    /// measure; a typed measure moves only the end point when the start point is disabled.
     /// </summary>
-    public abstract partial class DimensionManipulatorBase : Manipulator
+    public abstract partial class DimensionManipulatorBase
     {
-        private Segment3 segment;
         private UnitVector3 normal;
-        private int updateDepth;
-
-        protected DimensionManipulatorBase(object parent, Segment3 segment, UnitVector3 normal)
-            : base(parent)
-        {
-            this.segment = segment;
-            this.normal = normal;
-        }
-
-        public event Action<DimensionManipulatorBase> MeasureChangeOngoing;
-
-        /// <summary>The manager that the factory attached the dimension to; a disposed dimension leaves it.</summary>
-        internal ManipulatorManager Owner { get; set; }
-
-        public event Action<DimensionManipulatorBase> MeasureChanged;
 
         public Handle StartPoint { get; private set; }
 
@@ -279,57 +254,25 @@ namespace Tekla.BIM.DirectManipulation.Services.Manipulators
 
         public IDragConfiguration DragConfiguration => EndPoint.DragConfiguration;
 
-        public DimensionInputDirection InputDirection { get; set; }
-
         public DimensionInputDirection VisibleInputDirection { get; set; }
-
-        public Segment3 Segment
-        {
-            get => segment;
-            set
-            {
-                segment = value;
-                Refresh();
-            }
-        }
 
         public UnitVector3 Normal
         {
             get => normal;
-            set
-            {
-                normal = value;
-                Refresh();
-            }
+            set => SetValueAndUpdateView(ref normal, value);
         }
 
-        public IDisposable BeginUpdate()
-        {
-            updateDepth++;
-            return new UpdateBlock(() =>
-            {
-                if (--updateDepth == 0)
-                {
-                    InvokeUpdateView();
-                }
-            });
-        }
-
-        public override void Dispose()
-        {
-            base.Dispose();
-            Owner?.Detach(this);
-        }
+        private bool StartFixed => StartPoint != null && !StartPoint.Enabled;
 
         protected override void OnInitialize()
         {
             StartPoint = (Handle)HandleInteractor.CreatePointHandle(segment.NegativeEnd, HandleLocationType.Any, HandleTargetType.General, HandleCursorType.Movement);
             EndPoint = (Handle)HandleInteractor.CreatePointHandle(segment.PositiveEnd, HandleLocationType.Any, HandleTargetType.General, HandleCursorType.Movement);
+            MeasureChangeOngoing += sender => PlaceHandles();
             foreach (var handle in new[] { StartPoint, EndPoint })
             {
-                handle.DragOngoing += (sender, args) => OnHandleMoved(handle, MeasureChangeOngoing);
-                handle.DragEnded += (sender, args) => OnHandleMoved(handle, args.Interrupted ? null : MeasureChanged);
-                handle.LocationChanged += (sender, args) => OnHandleMoved(handle, MeasureChanged);
+                handle.DragOngoing += (sender, args) => OnHandleDragged(handle, false);
+                handle.DragEnded += (sender, args) => OnHandleDragged(handle, !args.Interrupted);
             }
         }
 
@@ -337,40 +280,34 @@ namespace Tekla.BIM.DirectManipulation.Services.Manipulators
         {
             GraphicsContext.Clear();
             GraphicsContext.DrawLine(segment, CurveType.Linear);
-            StartPoint.Location = segment.NegativeEnd;
-            EndPoint.Location = segment.PositiveEnd;
-            EndPoint.DragConfiguration.NumericInput.OffsetDirection = segment.Direction;
-            EndPoint.DragConfiguration.NumericInput.OffsetAbsoluteReference = segment.NegativeEnd;
-            StartPoint.DragConfiguration.NumericInput.OffsetDirection = -segment.Direction;
-            StartPoint.DragConfiguration.NumericInput.OffsetAbsoluteReference = segment.PositiveEnd;
+            PlaceHandles();
         }
 
-        private void OnHandleMoved(Handle handle, Action<DimensionManipulatorBase> measureEvent)
+        private void PlaceHandles()
+        {
+            StartPoint.Location = segment.NegativeEnd;
+            EndPoint.Location = segment.PositiveEnd;
+        }
+
+        private void OnHandleDragged(Handle handle, bool ended)
         {
             if (!handle.Enabled)
             {
-                InvokeUpdateView();
+                PlaceHandles();
                 return;
             }
 
             segment = handle == StartPoint ? new Segment3(handle.Location, segment.PositiveEnd) : new Segment3(segment.NegativeEnd, handle.Location);
-            measureEvent?.Invoke(this);
-        }
-
-        private void Refresh()
-        {
-            if (updateDepth == 0)
-            {
-                InvokeUpdateView();
-            }
+            (ended ? MeasureChanged : MeasureChangeOngoing)?.Invoke(this);
         }
     }
 
     public partial class DimensionManipulator : DimensionManipulatorBase
     {
         public DimensionManipulator(object parent, Segment3 segment, UnitVector3 normal)
-            : base(parent, segment, normal)
+            : base(parent, segment)
         {
+            Normal = normal;
         }
     }
 
@@ -379,7 +316,7 @@ namespace Tekla.BIM.DirectManipulation.Services.Manipulators
         /// <summary>Creates a dimension and attaches it to the manager.</summary>
         public static DimensionManipulator CreateDimensionManipulator(IManipulatorService manager, object parent, Segment3 segment, UnitVector3 normal)
         {
-            var dimension = new DimensionManipulator(parent, segment, normal) { Owner = manager as ManipulatorManager };
+            var dimension = new DimensionManipulator(parent, segment, normal);
             manager.Attach(dimension);
             return dimension;
         }

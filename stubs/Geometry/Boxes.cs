@@ -261,8 +261,6 @@ namespace Tekla.Structures.Geometry3d
     {
         public static Vector3 ToLocal(this Vector3 point, CoordinateSystem coordinateSystem) => Frame(coordinateSystem).ToLocal(point);
 
-        public static Vector3 ToGlobal(this Vector3 point, CoordinateSystem coordinateSystem) => Frame(coordinateSystem).ToGlobal(point);
-
         private static CoordinateSystem3 Frame(CoordinateSystem coordinateSystem)
         {
             var x = coordinateSystem.AxisX.ToVector3().GetNormalized();
