@@ -141,7 +141,7 @@ namespace QuavoVan.Common.Example
             placing.CoordinateSystem = StandingAt(new Vector3(1000, 5400, 20));
             placing.UpdateSnappedGeometry();
             placing.UpdateExtremaBoxGraphics();
-            Console.WriteLine($"job 5: offset plane fill: {string.Join("; ", placingManager.Drawn.OfType<DrawnMesh>())}");
+            Console.WriteLine($"job 5: offset plane fill: {string.Join("; ", placingManager.Drawn.OfType<DrawnMesh>().Select(m => $"{m.FaceType} {string.Join(" ", m.Face.Points)}"))}");
             Console.WriteLine($"job 2: InsertItemIntoModel(1200): {placing.InsertItemIntoModel(1200)}; committed '{Model.CommittedCommands.Last()}'");
             PrintBrep(brep.Identifier);
 

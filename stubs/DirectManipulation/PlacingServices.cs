@@ -9,17 +9,6 @@ using Tekla.Common.Geometry;
 
 namespace Tekla.BIM.DirectManipulation.Services.Graphics
 {
-    /// <summary>One filled polygon drawn by a graphics context.</summary>
-    public partial class DrawnMesh
-    {
-        public DrawnMesh(IList<Vector3> points, FaceType faceType) { Points = points.ToList(); FaceType = faceType; }
-
-        public IList<Vector3> Points { get; }
-        public FaceType FaceType { get; }
-
-        public override string ToString() => $"mesh {string.Join(" ", Points)} ({FaceType})";
-    }
-
     public partial interface IGraphicsContext
     {
         void DrawMesh(IList<Vector3> points, FaceType faceType, bool doubleSided);
@@ -27,7 +16,7 @@ namespace Tekla.BIM.DirectManipulation.Services.Graphics
 
     public partial class GraphicsContext
     {
-        public void DrawMesh(IList<Vector3> points, FaceType faceType, bool doubleSided) => drawn.Add(new DrawnMesh(points, faceType));
+        public void DrawMesh(IList<Vector3> points, FaceType faceType, bool doubleSided) => drawn.Add(new DrawnMesh(new Face3(points), faceType));
     }
 
     /// <summary>A value change of an advanced graphic redraws it, once at the end of an update block.</summary>
@@ -240,19 +229,51 @@ namespace Tekla.BIM.DirectManipulation.Services.Manipulators
         }
     }
 
-    /// <summary>
-    /// The handles of a dimension: a point handle at each end. Dragging one (unless it is disabled) changes the
-    /// measure; a typed measure moves only the end point when the start point is disabled.
-    /// </summary>
+    public partial class DimensionPoint
+    {
+        /// <summary>A disabled end stays in place: the user cannot drag it, and a typed measure moves the other end.</summary>
+        public bool Enabled { get; set; } = true;
+    }
+
     public abstract partial class DimensionManipulatorBase
     {
+        private DimensionPoint startPoint;
+
+        public DimensionPoint StartPoint => startPoint ?? (startPoint = new DimensionPoint(() => Segment.NegativeEnd, start => Segment = new Segment3(start, Segment.PositiveEnd)));
+
+        private bool StartFixed => startPoint != null && !startPoint.Enabled;
+
+        /// <summary>The user moved an end handle to the location: the measure changes (unless that end is disabled).</summary>
+        internal void OnEndDragged(bool start, Vector3 location, bool ended)
+        {
+            if (start && StartFixed)
+            {
+                InvokeUpdateView();
+                return;
+            }
+
+            segment = start ? new Segment3(location, segment.PositiveEnd) : new Segment3(segment.NegativeEnd, location);
+            (ended ? MeasureChanged : MeasureChangeOngoing)?.Invoke(this);
+        }
+    }
+
+    /// <summary>
+    /// The host's dimension created by the factory: a point handle at each end. Dragging one changes the measure;
+    /// an interrupted drag leaves it.
+    /// </summary>
+    public partial class DimensionManipulator : DimensionManipulatorBase
+    {
         private UnitVector3 normal;
+        private Handle startHandle;
+        private Handle endHandle;
 
-        public Handle StartPoint { get; private set; }
+        public DimensionManipulator(object parent, Segment3 segment, UnitVector3 normal)
+            : base(parent, segment)
+        {
+            this.normal = normal;
+        }
 
-        public Handle EndPoint { get; private set; }
-
-        public IDragConfiguration DragConfiguration => EndPoint.DragConfiguration;
+        public IDragConfiguration DragConfiguration => endHandle.DragConfiguration;
 
         public DimensionInputDirection VisibleInputDirection { get; set; }
 
@@ -262,52 +283,33 @@ namespace Tekla.BIM.DirectManipulation.Services.Manipulators
             set => SetValueAndUpdateView(ref normal, value);
         }
 
-        private bool StartFixed => StartPoint != null && !StartPoint.Enabled;
-
         protected override void OnInitialize()
         {
-            StartPoint = (Handle)HandleInteractor.CreatePointHandle(segment.NegativeEnd, HandleLocationType.Any, HandleTargetType.General, HandleCursorType.Movement);
-            EndPoint = (Handle)HandleInteractor.CreatePointHandle(segment.PositiveEnd, HandleLocationType.Any, HandleTargetType.General, HandleCursorType.Movement);
+            startHandle = (Handle)HandleInteractor.CreatePointHandle(Segment.NegativeEnd, HandleLocationType.Any, HandleTargetType.General, HandleCursorType.Movement);
+            endHandle = (Handle)HandleInteractor.CreatePointHandle(Segment.PositiveEnd, HandleLocationType.Any, HandleTargetType.General, HandleCursorType.Movement);
             MeasureChangeOngoing += sender => PlaceHandles();
-            foreach (var handle in new[] { StartPoint, EndPoint })
+            foreach (var handle in new[] { startHandle, endHandle })
             {
-                handle.DragOngoing += (sender, args) => OnHandleDragged(handle, false);
-                handle.DragEnded += (sender, args) => OnHandleDragged(handle, !args.Interrupted);
+                handle.DragOngoing += (sender, args) => OnEndDragged(handle == startHandle, handle.Location, false);
+                handle.DragEnded += (sender, args) =>
+                {
+                    if (args.Interrupted) InvokeUpdateView();
+                    else OnEndDragged(handle == startHandle, handle.Location, true);
+                };
             }
         }
 
         protected override void UpdateView()
         {
             GraphicsContext.Clear();
-            GraphicsContext.DrawLine(segment, CurveType.Linear);
+            GraphicsContext.DrawLine(Segment, CurveType.Linear);
             PlaceHandles();
         }
 
         private void PlaceHandles()
         {
-            StartPoint.Location = segment.NegativeEnd;
-            EndPoint.Location = segment.PositiveEnd;
-        }
-
-        private void OnHandleDragged(Handle handle, bool ended)
-        {
-            if (!handle.Enabled)
-            {
-                PlaceHandles();
-                return;
-            }
-
-            segment = handle == StartPoint ? new Segment3(handle.Location, segment.PositiveEnd) : new Segment3(segment.NegativeEnd, handle.Location);
-            (ended ? MeasureChanged : MeasureChangeOngoing)?.Invoke(this);
-        }
-    }
-
-    public partial class DimensionManipulator : DimensionManipulatorBase
-    {
-        public DimensionManipulator(object parent, Segment3 segment, UnitVector3 normal)
-            : base(parent, segment)
-        {
-            Normal = normal;
+            startHandle.Location = Segment.NegativeEnd;
+            endHandle.Location = Segment.PositiveEnd;
         }
     }
 
