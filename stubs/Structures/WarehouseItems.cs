@@ -22,7 +22,8 @@ namespace Tekla.Structures.Model
     /// <summary>
     /// A part or component placed by one or two input points. It keeps the axes of the work plane that it was
     /// written in: a two-point item has X from its start to its end point and Y towards that plane's Z axis; a
-    /// one-point item has that plane's X and Y axes.
+    /// one-point item has that plane's X axis, its Y axis against the plane's Z axis and its Z axis along the
+    /// plane's Y axis.
     /// </summary>
     internal static class PlacedAxes
     {
@@ -32,7 +33,7 @@ namespace Tekla.Structures.Model
             var planeY = (planeAxisY ?? new Vector(0, 1, 0)).ToVector3();
             if (onePoint)
             {
-                return new CoordinateSystem(new Point(start), planeX.ToVector(), planeY.ToVector());
+                return new CoordinateSystem(new Point(start), planeX.ToVector(), (-planeX.Cross(planeY)).ToVector());
             }
 
             if (!(end.ToVector3() - start.ToVector3()).TryGetNormalized(out var axisX))
