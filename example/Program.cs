@@ -13,6 +13,7 @@ namespace QuavoVan.Common.Example
             FaceOrientationRebarExample.Run();
             ProfileEditingExample.Run();
             PolygonExample.Run();
+            ContextualToolsExample.Run();
             PlacingExample.Run();
         }
     }

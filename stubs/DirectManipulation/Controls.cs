@@ -22,7 +22,10 @@ namespace Tekla.BIM.DirectManipulation.Services.Controls
         bool Checked { get; set; }
     }
 
-    /// <summary>A control of a contextual toolbar: it holds its values until the user acts on it.</summary>
+    /// <summary>
+    /// A control of a contextual toolbar: it holds its values until the user acts on it. Values set from code raise
+    /// no event (ChamferPropertiesTool fills fresh boxes from a vertex's chamfer, which must not be written back).
+    /// </summary>
     public abstract partial class ControlBase : IControl
     {
         public object Image { get; set; }

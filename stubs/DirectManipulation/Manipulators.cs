@@ -121,8 +121,13 @@ namespace Tekla.Structures.DirectManipulation.Model
 
         public TModelObject Target { get; private set; }
 
-        /// <summary>The host calls this when the target object changed in the model.</summary>
-        public bool Update(Tekla.Structures.Model.Identifier identifier) => UpdateTarget(identifier);
+        /// <summary>The host calls this when the target object changed in the model, and then redraws the manipulator.</summary>
+        public bool Update(Tekla.Structures.Model.Identifier identifier)
+        {
+            var updated = UpdateTarget(identifier);
+            InvokeUpdateView();
+            return updated;
+        }
 
         protected virtual bool UpdateTarget(Tekla.Structures.Model.Identifier identifier)
         {
