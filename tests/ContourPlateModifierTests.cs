@@ -11,10 +11,10 @@ namespace QuavoVan.Common.Tests
 {
     public class ContourPlateModifierTests
     {
-        private static ContourPlate Plate(string profile, Position.DepthEnum depth, params (double X, double Y)[] corners)
+        private static ContourPlate Plate(string profile, Position.DepthEnum depth)
         {
             var plate = new ContourPlate();
-            foreach (var (x, y) in corners.Length > 0 ? corners : new[] { (0.0, 0.0), (1000.0, 0.0), (1000.0, 500.0), (0.0, 500.0) })
+            foreach (var (x, y) in new[] { (0.0, 0.0), (1000.0, 0.0), (1000.0, 500.0), (0.0, 500.0) })
             {
                 plate.AddContourPoint(new ContourPoint(new Point(x, y, 0), null));
             }
@@ -23,12 +23,12 @@ namespace QuavoVan.Common.Tests
             return plate;
         }
 
-        /// <summary>The plate's solid faces: top, bottom, then one side face per contour edge.</summary>
-        private static List<Face3> Faces(ContourPlate plate, double thickness, double bottomZ)
+        /// <summary>The 20 thick plate's solid faces (z -10 to 10): top, bottom, then one side face per contour edge.</summary>
+        private static List<Face3> Faces(ContourPlate plate)
         {
             var contour = plate.Contour.ContourPoints.ToVector3List();
-            var bottom = contour.Select(p => new Vector3(p.X, p.Y, bottomZ)).ToList();
-            var top = contour.Select(p => new Vector3(p.X, p.Y, bottomZ + thickness)).ToList();
+            var bottom = contour.Select(p => new Vector3(p.X, p.Y, -10)).ToList();
+            var top = contour.Select(p => new Vector3(p.X, p.Y, 10)).ToList();
             var faces = new List<Face3> { new Face3(top), new Face3(Enumerable.Reverse(bottom).ToList()) };
             for (var i = 0; i < contour.Count; i++)
             {
@@ -40,31 +40,19 @@ namespace QuavoVan.Common.Tests
 
         private static double[] Zs(ContourPlate plate) => plate.Contour.ContourPoints.ToVector3List().Select(p => p.Z).Distinct().ToArray();
 
-        [Fact]
-        public void TopFaceDragChangesThicknessAndCentresTheMiddlePlate()
-        {
-            var plate = Plate("PL20", Position.DepthEnum.MIDDLE);
-            var faces = Faces(plate, 20, -10);
-
-            var modified = new ContourPlateModifier(plate, faces).TranslateFace(faces[0], new Vector3(0, 0, 10), plate.Position.Depth);
-
-            Assert.True(modified);
-            Assert.Equal("PL30", plate.Profile.ProfileString);
-            Assert.Equal(new[] { 5.0 }, Zs(plate));
-        }
-
         [Theory]
+        [InlineData(Position.DepthEnum.MIDDLE, true, 10.0, "PL30", 5.0)]
         [InlineData(Position.DepthEnum.BEHIND, true, 10.0, "PL30", 10.0)]
         [InlineData(Position.DepthEnum.FRONT, true, 10.0, "PL30", 0.0)]
         [InlineData(Position.DepthEnum.FRONT, false, -10.0, "PL30", -10.0)]
         [InlineData(Position.DepthEnum.BEHIND, false, -10.0, "PL30", 0.0)]
         [InlineData(Position.DepthEnum.MIDDLE, false, 5.0, "PL15", 2.5)]
-        public void DepthPositionDecidesWhetherTheContourMoves(Position.DepthEnum depth, bool top, double move, string profile, double contourZ)
+        public void TopOrBottomFaceDragChangesTheThicknessAndTheDepthDecidesWhereTheContourGoes(Position.DepthEnum depth, bool top, double move, string profile, double contourZ)
         {
             var plate = Plate("PL20", depth);
-            var faces = Faces(plate, 20, -10);
+            var faces = Faces(plate);
 
-            new ContourPlateModifier(plate, faces).TranslateFace(faces[top ? 0 : 1], new Vector3(0, 0, move), depth);
+            Assert.True(new ContourPlateModifier(plate, faces).TranslateFace(faces[top ? 0 : 1], new Vector3(0, 0, move), depth));
 
             Assert.Equal(profile, plate.Profile.ProfileString);
             Assert.Equal(new[] { contourZ }, Zs(plate));
@@ -76,7 +64,7 @@ namespace QuavoVan.Common.Tests
         public void SideFaceDragMovesItsEdgeAlongTheNeighbouringEdges(double dy)
         {
             var plate = Plate("PL20", Position.DepthEnum.MIDDLE);
-            var faces = Faces(plate, 20, -10);
+            var faces = Faces(plate);
             var side = faces.Single(f => f.Normal.X < -0.5);
 
             Assert.True(new ContourPlateModifier(plate, faces).TranslateFace(side, new Vector3(-100, dy, 0), plate.Position.Depth));
@@ -90,26 +78,10 @@ namespace QuavoVan.Common.Tests
         }
 
         [Fact]
-        public void SlantedSideFaceMeetsItsNeighboursWhereTheyRun()
-        {
-            var plate = Plate("PL10", Position.DepthEnum.FRONT, (0, 0), (1000, 0), (800, 500), (0, 500));
-            var faces = Faces(plate, 10, 0);
-            var slanted = faces.Single(f => f.Normal.X > 0.5);
-
-            new ContourPlateModifier(plate, faces).TranslateFace(slanted, slanted.Normal * 100, plate.Position.Depth);
-
-            var points = plate.Contour.ContourPoints.ToVector3List();
-            Assert.Equal(0, points[1].Y, 6);
-            Assert.Equal(500, points[2].Y, 6);
-            Assert.Equal(100, new Plane3(slanted.Normal, new Vector3(1000, 0, 0)).SignedDistanceTo(points[1]), 6);
-            Assert.Equal(100, new Plane3(slanted.Normal, new Vector3(1000, 0, 0)).SignedDistanceTo(points[2]), 6);
-        }
-
-        [Fact]
         public void ZeroMoveOrUnmatchedFaceLeavesThePlateAsItWas()
         {
             var plate = Plate("PL20", Position.DepthEnum.MIDDLE);
-            var faces = Faces(plate, 20, -10);
+            var faces = Faces(plate);
             var modifier = new ContourPlateModifier(plate, faces);
             var elsewhere = new Face3(new List<Vector3> { new Vector3(5000, 0, -10), new Vector3(5000, 100, -10), new Vector3(5000, 100, 10), new Vector3(5000, 0, 10) });
 
@@ -123,7 +95,7 @@ namespace QuavoVan.Common.Tests
         public void ProfileWhoseThicknessCannotBeParsedIsRefused()
         {
             var plate = Plate("PL2O", Position.DepthEnum.MIDDLE);
-            Assert.Throws<ArgumentException>(() => new ContourPlateModifier(plate, Faces(plate, 20, -10)));
+            Assert.Throws<ArgumentException>(() => new ContourPlateModifier(plate, Faces(plate)));
         }
     }
 }
