@@ -18,18 +18,8 @@ using Xunit;
 
 namespace QuavoVan.Common.Tests
 {
-    public class ContextualToolsTests : IDisposable
+    public class ContextualToolsTests : OutlineTests, IDisposable
     {
-        private sealed class PlateManipulator : ClosedPolygonalObjectManipulator<ContourPlate, ContourPoint>
-        {
-            public PlateManipulator(ContourPlate plate, bool complexHandle = false) : base(plate)
-            {
-                Polygon.CreateComplexSegmentHandle = complexHandle;
-            }
-
-            protected override ArrayList Vertices => Target.Contour.ContourPoints;
-        }
-
         private sealed class PolyBeamManipulator : OpenPolygonalObjectManipulator<PolyBeam, ContourPoint>
         {
             public PolyBeamManipulator(PolyBeam beam) : base(beam)
@@ -56,11 +46,7 @@ namespace QuavoVan.Common.Tests
             }
         }
 
-        private static readonly (double, double)[] Rectangle = { (0, 0), (1000, 0), (1000, 500), (0, 500) };
-
         private static readonly ISession TolerationStates = Session.Global.OpenContext("TolerationStates");
-
-        private readonly ManipulatorManager manager = new ManipulatorManager();
 
         public ContextualToolsTests() => ForgetSessionStates();
 
@@ -398,24 +384,6 @@ namespace QuavoVan.Common.Tests
 
         private static ToleratedFace Hit(Face3 face) => new ToleratedFace(new Identifier(), face, face.Center, face.Normal);
 
-        private static T Insert<T>(T part, params (double X, double Y)[] points) where T : Part
-        {
-            var contour = part is ContourPlate plate ? plate.Contour : ((PolyBeam)(object)part).Contour;
-            foreach (var (x, y) in points)
-            {
-                contour.AddContourPoint(new ContourPoint(new Point(x, y, 0), null));
-            }
-            part.Insert();
-            return part;
-        }
-
-        private static string Stored(ModelObject modelObject)
-        {
-            var stored = new Model().SelectModelObject(modelObject.Identifier);
-            var contour = stored is ContourPlate plate ? plate.Contour : ((PolyBeam)stored).Contour;
-            return string.Join(" ", contour.ContourPoints.Cast<Point>());
-        }
-
         private static List<Chamfer> StoredChamfers(ContourPlate plate) =>
             ((ContourPlate)new Model().SelectModelObject(plate.Identifier)).Contour.ContourPoints.Cast<ContourPoint>().Select(p => p.Chamfer).ToList();
 
@@ -430,13 +398,5 @@ namespace QuavoVan.Common.Tests
 
         private static void ClickOption(Handle handle, string tooltip) =>
             TolerationButton(handle).Children.Cast<ToggleButtonControl>().Single(b => b.Tooltip.Key == tooltip).Click();
-
-        private Handle[] Handles() => manager.Handles.OfType<Handle>().Where(h => h.Tag is LoopNode).Distinct().ToArray();
-
-        private Handle Vertex(double x, double y) =>
-            Handles().Single(h => h.Tag is LoopVertex && h.Location.Equivalent(new Vector3(x, y, 0)));
-
-        private Handle Segment(double x, double y) =>
-            Handles().Single(h => h.Tag is LoopSegment && h.Type.Location == HandleLocationType.Segment && h.Location.Equivalent(new Vector3(x, y, 0)));
     }
 }

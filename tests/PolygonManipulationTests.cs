@@ -11,28 +11,14 @@ using Xunit;
 
 namespace QuavoVan.Common.Tests
 {
-    public class PolygonManipulationTests
+    public class PolygonManipulationTests : OutlineTests
     {
-        private sealed class PlateManipulator : ClosedPolygonalObjectManipulator<ContourPlate, ContourPoint>
-        {
-            public PlateManipulator(ContourPlate plate, bool complexHandle = false) : base(plate)
-            {
-                Polygon.CreateComplexSegmentHandle = complexHandle;
-            }
-
-            protected override ArrayList Vertices => Target.Contour.ContourPoints;
-        }
-
         private sealed class PolyBeamManipulator : OpenPolygonalObjectManipulator<PolyBeam, ContourPoint>
         {
             public PolyBeamManipulator(PolyBeam beam) : base(beam) { }
 
             protected override ArrayList Vertices => Target.Contour.ContourPoints;
         }
-
-        private static readonly (double, double)[] Rectangle = { (0, 0), (1000, 0), (1000, 500), (0, 500) };
-
-        private readonly ManipulatorManager manager = new ManipulatorManager();
 
         [Fact]
         public void DraggingSelectedVerticesWritesTheContourAndCommits()
@@ -60,7 +46,7 @@ namespace QuavoVan.Common.Tests
 
             Assert.Equal("(0, 0, 0) (1000, 0, 0) (1000, 500, 0) (0, 500, 0)", Stored(plate));
             Assert.Equal(commits, Model.CommittedCommands.Count);
-            Assert.Single(Handles().Where(h => h.Tag is LoopVertex && h.Location.Equivalent(new Vector3(1000, 500, 0))));
+            Assert.Single(Handles(), h => h.Tag is LoopVertex && h.Location.Equivalent(new Vector3(1000, 500, 0)));
         }
 
         [Fact]
@@ -271,31 +257,5 @@ namespace QuavoVan.Common.Tests
 
             Assert.Equal(reported, modifiedDragEnded);
         }
-
-        private static T Insert<T>(T part, params (double X, double Y)[] points) where T : Part
-        {
-            var contour = part is ContourPlate plate ? plate.Contour : ((PolyBeam)(object)part).Contour;
-            foreach (var (x, y) in points)
-            {
-                contour.AddContourPoint(new ContourPoint(new Point(x, y, 0), null));
-            }
-            part.Insert();
-            return part;
-        }
-
-        private static string Stored(ModelObject modelObject)
-        {
-            var stored = new Model().SelectModelObject(modelObject.Identifier);
-            var contour = stored is ContourPlate plate ? plate.Contour : ((PolyBeam)stored).Contour;
-            return string.Join(" ", contour.ContourPoints.Cast<Point>());
-        }
-
-        private Handle[] Handles() => manager.Handles.OfType<Handle>().Where(h => h.Tag is LoopNode).ToArray();
-
-        private Handle Vertex(double x, double y) =>
-            Handles().Single(h => h.Tag is LoopVertex && h.Location.Equivalent(new Vector3(x, y, 0)));
-
-        private Handle Segment(double x, double y) =>
-            Handles().Single(h => h.Tag is LoopSegment && h.Type.Location == HandleLocationType.Segment && h.Location.Equivalent(new Vector3(x, y, 0)));
     }
 }
