@@ -15,8 +15,6 @@ namespace Tekla.BIM.DirectManipulation.Geometry
     {
         private readonly List<Segment3> segments = new List<Segment3>();
 
-        public IReadOnlyList<Segment3> Segments => segments;
-
         /// <summary>The centre of the segments' midpoints; setting it moves every segment.</summary>
         public Vector3 Location
         {

@@ -7,7 +7,7 @@ using Tekla.Common.Geometry;
 
 namespace Tekla.BIM.DirectManipulation.Services.Interaction
 {
-    public enum HandleColor { Default, Invalid }
+    public enum HandleColor { Default }
 
     public partial interface IDragConfiguration
     {

@@ -141,12 +141,11 @@ namespace Tekla.BIM.DirectManipulation.Services.Interaction
         Vector3 Location { get; set; }
         HandleType Type { get; }
         IDragConfiguration DragConfiguration { get; }
-        IHandleEvents Events { get; }
     }
 
     public partial interface ITranslationHandle : IHandle
     {
-        new ITranslationHandleEvents Events { get; }
+        ITranslationHandleEvents Events { get; }
     }
 
     public partial interface IPointHandle : ITranslationHandle
@@ -215,7 +214,6 @@ namespace Tekla.BIM.DirectManipulation.Services.Interaction
         public HandleType Type { get; }
         public IDragConfiguration DragConfiguration { get; }
         public ITranslationHandleEvents Events => this;
-        IHandleEvents IHandle.Events => this;
 
         /// <summary>A point handle's point; a segment handle's midpoint; a face handle's face centre.</summary>
         public Vector3 Location
@@ -373,5 +371,5 @@ namespace Tekla.BIM.DirectManipulation.Services.Interaction
 namespace Tekla.BIM.DirectManipulation.Services.Toleration
 {
     [Flags]
-    public enum InputModifiers { None = 0, Ctrl = 1, Alt = 2, Shift = 4 }
+    public enum InputModifiers { None = 0, Ctrl = 1, Alt = 2 }
 }

@@ -98,15 +98,6 @@ namespace Tekla.BIM.DirectManipulation.Services.Snapping
     }
 }
 
-namespace Tekla.BIM.DirectManipulation.Services.Interaction
-{
-    public partial class Handle
-    {
-        /// <summary>A disabled handle stays in place: the user cannot drag it.</summary>
-        public bool Enabled { get; set; } = true;
-    }
-}
-
 namespace Tekla.BIM.DirectManipulation.Services.Manipulators
 {
     public partial class ManipulatorManager

@@ -7,12 +7,6 @@ namespace Tekla.BIM.DirectManipulation.Services.Session
     public partial interface ISession : IDisposable
     {
         ISession OpenContext(string name);
-
-        bool Load<T>(string key, out T value);
-
-        void Save<T>(string key, T value);
-
-        void Start<T>(string key, Action<T> setter, Func<T> getter);
     }
 
     /// <summary>

@@ -40,7 +40,6 @@ namespace Tekla.Common.Geometry
     {
         public static Vector3 UnitX => new Vector3(1, 0, 0);
         public static Vector3 UnitY => new Vector3(0, 1, 0);
-        public static Vector3 UnitZ => new Vector3(0, 0, 1);
 
         /// <summary>The vector turned by the angle about the axis through the origin (right-hand rule).</summary>
         public Vector3 Rotate(Angle angle, UnitVector3 axis)

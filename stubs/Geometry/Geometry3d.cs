@@ -22,7 +22,6 @@ namespace Tekla.Structures.Geometry3d
 
     public partial class Vector : Point
     {
-        public Vector() { }
         public Vector(double x, double y, double z) : base(x, y, z) { }
         public Vector(Point point) : base(point) { }
 
@@ -33,12 +32,10 @@ namespace Tekla.Structures.Geometry3d
 
         public static Vector operator *(Vector v, double s) => new Vector(v.X * s, v.Y * s, v.Z * s);
         public static Vector operator *(double s, Vector v) => v * s;
-        public static Vector operator -(Vector v) => new Vector(-v.X, -v.Y, -v.Z);
     }
 
     public partial class CoordinateSystem
     {
-        public CoordinateSystem() : this(new Point(), new Vector(1, 0, 0), new Vector(0, 1, 0)) { }
         public CoordinateSystem(Point origin, Vector axisX, Vector axisY) { Origin = origin; AxisX = axisX; AxisY = axisY; }
 
         public Point Origin { get; set; }

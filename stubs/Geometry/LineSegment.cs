@@ -40,8 +40,6 @@ namespace Tekla.Structures.Geometry3d
     /// <summary>A coordinate system to work in: its matrices convert between its local and global coordinates.</summary>
     public partial class TransformationPlane
     {
-        public TransformationPlane() : this(new Point(), new Vector(1, 0, 0), new Vector(0, 1, 0)) { }
-
         public TransformationPlane(Point origin, Vector axisX, Vector axisY)
         {
             var x = axisX.ToVector3().GetNormalized();

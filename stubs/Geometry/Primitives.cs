@@ -61,8 +61,6 @@ namespace Tekla.Common.Geometry
         /// <summary>The signed distance of the plane from the origin along its normal.</summary>
         public double Distance { get; }
 
-        public Vector3 Origin => Normal * Distance;
-
         public double SignedDistanceTo(Vector3 point) => Normal.Dot(point) - Distance;
 
         public bool Contains(Vector3 point, GeometryTolerance tolerance) => Math.Abs(SignedDistanceTo(point)) <= tolerance.Distance;

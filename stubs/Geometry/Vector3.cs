@@ -23,8 +23,6 @@ namespace Tekla.Common.Geometry
 
         public Vector3 ToGlobal(CoordinateSystem3 cs) => cs.ToGlobal(this);
 
-        public Vector3 ToLocal(CoordinateSystem3 cs) => cs.ToLocal(this);
-
         public double DistanceTo(Vector3 other) => (other - this).Length;
 
         public bool ZeroVector() => Length < GeometryTolerance.Model.Distance;
@@ -99,12 +97,10 @@ namespace Tekla.Common.Geometry
         private Angle(double radians) { Radians = radians; }
 
         public double Radians { get; }
-        public double Degrees => Radians * 180.0 / Math.PI;
 
         public static Angle Zero => new Angle(0);
 
         public static Angle FromRadians(double radians) => new Angle(radians);
-        public static Angle FromDegrees(double degrees) => new Angle(degrees * Math.PI / 180.0);
 
         public bool ZeroAngle() => Math.Abs(Radians) < 1e-9;
     }

@@ -102,10 +102,6 @@ namespace Tekla.Structures.Model
 
     public partial class Model
     {
-        public bool GetConnectionStatus() => true;
-
-        public bool CommitChanges() => CommitChanges(string.Empty);
-
         public bool CommitChanges(string message)
         {
             ModelStore.Commits.Add(message);

@@ -17,7 +17,7 @@ namespace Tekla.Structures.Model
     /// <summary>The closed surface of an object, kept as planar faces whose normals point outwards.</summary>
     public partial class Solid : Tekla.Structures.Solid.ISolid
     {
-        public enum SolidCreationTypeEnum { NORMAL, RAW, FITTED, INTERNAL_USE }
+        public enum SolidCreationTypeEnum { NORMAL, INTERNAL_USE }
 
         private readonly List<Face3> faces;
 

@@ -147,8 +147,6 @@ namespace Tekla.Structures.Model
         public bool MoveNext() => ++index < objects.Count;
 
         public void Reset() => index = -1;
-
-        public int GetSize() => objects.Count;
     }
 
     public abstract partial class ModelObject
