@@ -1,8 +1,6 @@
 // Stand-in for the host program's direct-manipulation services (handles, their events and the handle interactor), written from the calls in src/.
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using Tekla.BIM.DirectManipulation.Services.Snapping;
 using Tekla.BIM.DirectManipulation.Services.Toleration;
 using Tekla.Common.Geometry;
 

@@ -5,7 +5,6 @@ using System.Linq;
 using Tekla.BIM.DirectManipulation.Services.Graphics;
 using Tekla.BIM.DirectManipulation.Services.Interaction;
 using Tekla.BIM.DirectManipulation.Services.Session;
-using Tekla.Structures.Model;
 
 namespace Tekla.BIM.DirectManipulation.Services.Manipulators
 {

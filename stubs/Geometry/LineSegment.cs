@@ -14,10 +14,10 @@ namespace Tekla.Structures.Geometry3d
         public Point Point2 { get; set; }
 
         /// <summary>The same point as <see cref="Point1"/>.</summary>
-        public Point StartPoint { get => Point1; set => Point1 = value; }
+        public Point StartPoint => Point1;
 
         /// <summary>The same point as <see cref="Point2"/>.</summary>
-        public Point EndPoint { get => Point2; set => Point2 = value; }
+        public Point EndPoint => Point2;
 
         public double Length() => new Vector(Point2 - Point1).GetLength();
 
