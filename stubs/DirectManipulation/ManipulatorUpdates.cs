@@ -1,4 +1,4 @@
-// Stand-in for the host program's direct-manipulation services (grouped property updates of manipulators), written from the calls in src/.
+// Stand-in for the host program's direct-manipulation services (grouped property updates of manipulators and advanced graphics), written from the calls in src/.
 using System;
 using System.Collections.Generic;
 
@@ -6,18 +6,33 @@ namespace Tekla.BIM.DirectManipulation.Services.Manipulators
 {
     public abstract partial class Manipulator
     {
-        private int updateDepth;
-        private bool updatePending;
+        private ViewUpdates updates;
 
         /// <summary>Holds back UpdateView until the returned scope is disposed; then the view is updated once if a value changed.</summary>
-        public IDisposable BeginUpdate()
-        {
-            updateDepth++;
-            return new UpdateScope(this);
-        }
+        public IDisposable BeginUpdate() => Updates.Begin();
 
         /// <summary>Stores a changed value and updates the view (once initialised, and not inside an update scope); false when the value is the same.</summary>
-        protected bool SetValueAndUpdateView<T>(ref T field, T value)
+        protected bool SetValueAndUpdateView<T>(ref T field, T value) => Updates.Set(ref field, value);
+
+        private ViewUpdates Updates => updates ?? (updates = new ViewUpdates(InvokeUpdateView));
+    }
+
+    /// <summary>Not part of the host's API: the update scopes of a manipulator or an advanced graphic.</summary>
+    internal sealed class ViewUpdates
+    {
+        private readonly Action updateView;
+        private int depth;
+        private bool pending;
+
+        internal ViewUpdates(Action updateView) => this.updateView = updateView;
+
+        internal IDisposable Begin()
+        {
+            depth++;
+            return new Scope(this);
+        }
+
+        internal bool Set<T>(ref T field, T value)
         {
             if (EqualityComparer<T>.Default.Equals(field, value))
             {
@@ -25,38 +40,53 @@ namespace Tekla.BIM.DirectManipulation.Services.Manipulators
             }
 
             field = value;
-            if (updateDepth > 0)
+            if (depth > 0)
             {
-                updatePending = true;
+                pending = true;
             }
             else
             {
-                InvokeUpdateView();
+                updateView();
             }
 
             return true;
         }
 
-        private void EndUpdate()
+        private void End()
         {
-            if (--updateDepth == 0 && updatePending)
+            if (--depth == 0 && pending)
             {
-                updatePending = false;
-                InvokeUpdateView();
+                pending = false;
+                updateView();
             }
         }
 
-        private sealed class UpdateScope : IDisposable
+        private sealed class Scope : IDisposable
         {
-            private Manipulator manipulator;
+            private ViewUpdates owner;
 
-            public UpdateScope(Manipulator manipulator) => this.manipulator = manipulator;
+            public Scope(ViewUpdates owner) => this.owner = owner;
 
             public void Dispose()
             {
-                manipulator?.EndUpdate();
-                manipulator = null;
+                owner?.End();
+                owner = null;
             }
         }
+    }
+}
+
+namespace Tekla.BIM.DirectManipulation.Services.Graphics
+{
+    /// <summary>A value change of an advanced graphic redraws it, once at the end of an update block.</summary>
+    public abstract partial class AdvancedGraphic
+    {
+        private Manipulators.ViewUpdates updates;
+
+        protected bool SetValueAndUpdateView<T>(ref T field, T value) => Updates.Set(ref field, value);
+
+        public IDisposable BeginUpdate() => Updates.Begin();
+
+        private Manipulators.ViewUpdates Updates => updates ?? (updates = new Manipulators.ViewUpdates(InvokeUpdateView));
     }
 }

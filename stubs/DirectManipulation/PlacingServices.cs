@@ -1,4 +1,4 @@
-// Stand-in for the host program's direct-manipulation services (coordinate-system and dimension manipulators, their factory, advanced-graphic updates, meshes, measurement geometry, user notifications), written from the calls in src/.
+// Stand-in for the host program's direct-manipulation services (coordinate-system and dimension manipulators, their factory, meshes, measurement geometry, user notifications), written from the calls in src/.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,59 +17,6 @@ namespace Tekla.BIM.DirectManipulation.Services.Graphics
     public partial class GraphicsContext
     {
         public void DrawMesh(IList<Vector3> points, FaceType faceType, bool doubleSided) => drawn.Add(new DrawnMesh(new Face3(points), faceType));
-    }
-
-    /// <summary>A value change of an advanced graphic redraws it, once at the end of an update block.</summary>
-    public abstract partial class AdvancedGraphic
-    {
-        private int updateDepth;
-        private bool updatePending;
-
-        protected bool SetValueAndUpdateView<T>(ref T field, T value)
-        {
-            if (EqualityComparer<T>.Default.Equals(field, value))
-            {
-                return false;
-            }
-
-            field = value;
-            if (updateDepth > 0)
-            {
-                updatePending = true;
-            }
-            else
-            {
-                InvokeUpdateView();
-            }
-
-            return true;
-        }
-
-        public IDisposable BeginUpdate()
-        {
-            updateDepth++;
-            return new UpdateBlock(() =>
-            {
-                if (--updateDepth == 0 && updatePending)
-                {
-                    updatePending = false;
-                    InvokeUpdateView();
-                }
-            });
-        }
-    }
-
-    internal sealed class UpdateBlock : IDisposable
-    {
-        private Action end;
-
-        internal UpdateBlock(Action end) { this.end = end; }
-
-        public void Dispose()
-        {
-            end?.Invoke();
-            end = null;
-        }
     }
 
     /// <summary>The geometry of a measurement: the measured segment and the normal of the plane it is shown in.</summary>
