@@ -78,6 +78,7 @@ namespace Tekla.Structures.Model
 
         public virtual bool Insert()
         {
+            OnWriting();
             Identifier = new Identifier(ModelStore.NewId()) { GUID = Guid.NewGuid() };
             ModelStore.Objects[Identifier.ID] = WorkPlaneCoordinates.ToGlobal(ModelStore.DeepCopy(this));
             return true;
@@ -85,6 +86,7 @@ namespace Tekla.Structures.Model
 
         public virtual bool Modify()
         {
+            OnWriting();
             if (!ModelStore.Objects.ContainsKey(Identifier.ID)) return false;
             ModelStore.Objects[Identifier.ID] = WorkPlaneCoordinates.ToGlobal(ModelStore.DeepCopy(this));
             return true;
@@ -98,6 +100,11 @@ namespace Tekla.Structures.Model
         }
 
         public virtual bool Delete() => ModelStore.Objects.Remove(Identifier.ID);
+
+        /// <summary>Called as the object is inserted or modified, before it is stored in global coordinates.</summary>
+        internal virtual void OnWriting()
+        {
+        }
     }
 
     public partial class Model

@@ -20,17 +20,20 @@ namespace Tekla.Structures.Model
     }
 
     /// <summary>
-    /// A part or component placed by one or two input points. It keeps the axes of the work plane that it was
-    /// written in: a two-point item has X from its start to its end point and Y towards that plane's Z axis; a
-    /// one-point item has that plane's X axis, its Y axis against the plane's Z axis and its Z axis along the
-    /// plane's Y axis.
+    /// A part or component placed by one or two input points keeps the axes of the work plane that it was last
+    /// written in (inserting or modifying it takes a new one): a two-point item has X from its start to its end
+    /// point and Y towards that plane's Z axis; a one-point item has that plane's X axis, its Y axis against the
+    /// plane's Z axis and its Z axis along the plane's Y axis.
     /// </summary>
-    internal static class PlacedAxes
+    internal sealed class PlacedAxes
     {
-        internal static CoordinateSystem Get(Point start, Point end, Vector planeAxisX, Vector planeAxisY, bool onePoint)
+        private Vector planeAxisX = new Vector(1, 0, 0);
+        private Vector planeAxisY = new Vector(0, 1, 0);
+
+        internal CoordinateSystem Get(Point start, Point end, bool onePoint)
         {
-            var planeX = (planeAxisX ?? new Vector(1, 0, 0)).ToVector3();
-            var planeY = (planeAxisY ?? new Vector(0, 1, 0)).ToVector3();
+            var planeX = planeAxisX.ToVector3();
+            var planeY = planeAxisY.ToVector3();
             if (onePoint)
             {
                 return new CoordinateSystem(new Point(start), planeX.ToVector(), (-planeX.Cross(planeY)).ToVector());
@@ -56,8 +59,7 @@ namespace Tekla.Structures.Model
     {
         private Point startPosition = new Point();
         private Point endPosition = new Point();
-        private Vector planeAxisX;
-        private Vector planeAxisY;
+        private PlacedAxes placedAxes;
 
         public CustomPart() { }
 
@@ -87,50 +89,25 @@ namespace Tekla.Structures.Model
         {
             var inputPoints = 0;
             GetUserProperty("usermacroinputlabel", ref inputPoints);
-            return PlacedAxes.Get(startPosition, endPosition, planeAxisX, planeAxisY, inputPoints == 1);
+            return (placedAxes ?? new PlacedAxes()).Get(startPosition, endPosition, inputPoints == 1);
         }
 
-        public override bool Insert()
-        {
-            planeAxisX = new Vector(1, 0, 0);
-            planeAxisY = new Vector(0, 1, 0);
-            return base.Insert();
-        }
-
-        public override bool Modify()
-        {
-            planeAxisX = new Vector(1, 0, 0);
-            planeAxisY = new Vector(0, 1, 0);
-            return base.Modify();
-        }
+        internal override void OnWriting() => placedAxes = new PlacedAxes();
     }
 
     /// <summary>A brep: a part whose shape comes from the shape catalog, placed between two points.</summary>
     public partial class Brep : Part
     {
-        private Vector planeAxisX;
-        private Vector planeAxisY;
+        private PlacedAxes placedAxes;
 
         public Point StartPoint { get; set; } = new Point();
         public Point EndPoint { get; set; } = new Point();
         public Offset StartPointOffset { get; set; } = new Offset();
         public Offset EndPointOffset { get; set; } = new Offset();
 
-        public override CoordinateSystem GetCoordinateSystem() => PlacedAxes.Get(StartPoint, EndPoint, planeAxisX, planeAxisY, false);
+        public override CoordinateSystem GetCoordinateSystem() => (placedAxes ?? new PlacedAxes()).Get(StartPoint, EndPoint, false);
 
-        public override bool Insert()
-        {
-            planeAxisX = new Vector(1, 0, 0);
-            planeAxisY = new Vector(0, 1, 0);
-            return base.Insert();
-        }
-
-        public override bool Modify()
-        {
-            planeAxisX = new Vector(1, 0, 0);
-            planeAxisY = new Vector(0, 1, 0);
-            return base.Modify();
-        }
+        internal override void OnWriting() => placedAxes = new PlacedAxes();
     }
 
     public partial class ModelObjectEnumerator : IEnumerator
