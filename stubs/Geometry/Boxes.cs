@@ -77,12 +77,7 @@ namespace Tekla.Common.Geometry
 
         public bool ParallelTo(UnitVector3 direction) => Direction.ParallelTo(direction);
 
-        public bool Contains(Vector3 point, GeometryTolerance tolerance)
-        {
-            var ab = PositiveEnd - NegativeEnd;
-            var t = ab.Length < 1e-12 ? 0 : Math.Max(0, Math.Min(1, (point - NegativeEnd).Dot(ab) / ab.Dot(ab)));
-            return (NegativeEnd + ab * t - point).Length <= tolerance.Distance;
-        }
+        public bool Contains(Vector3 point, GeometryTolerance tolerance) => DistanceTo(point) <= tolerance.Distance;
 
         public Segment3 Rotate(Angle angle, UnitVector3 axis) => new Segment3(NegativeEnd.Rotate(angle, axis), PositiveEnd.Rotate(angle, axis));
     }
@@ -112,7 +107,7 @@ namespace Tekla.Common.Geometry
         public Segment3[] GetClosestEdges(Vector3 point)
         {
             var edges = GetEdgeSegments().Where(edge => edge.Length() > GeometryTolerance.Model.Distance)
-                .OrderBy(edge => DistanceTo(edge, point)).ToList();
+                .OrderBy(edge => edge.DistanceTo(point)).ToList();
             if (edges.Count == 0)
             {
                 return new Segment3[0];
@@ -120,13 +115,6 @@ namespace Tekla.Common.Geometry
 
             var closest = edges[0];
             return new[] { closest }.Concat(edges.Where(edge => !edge.ParallelTo(closest.Direction)).Take(1)).ToArray();
-        }
-
-        private static double DistanceTo(Segment3 edge, Vector3 point)
-        {
-            var ab = edge.PositiveEnd - edge.NegativeEnd;
-            var t = Math.Max(0, Math.Min(1, (point - edge.NegativeEnd).Dot(ab) / ab.Dot(ab)));
-            return (edge.NegativeEnd + ab * t - point).Length;
         }
     }
 

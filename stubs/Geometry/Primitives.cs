@@ -23,6 +23,14 @@ namespace Tekla.Common.Geometry
 
         public Line3 AsLine3() => new Line3(NegativeEnd, Direction);
 
+        /// <summary>Not part of the host's API: the distance from the point to the closest point of the segment.</summary>
+        internal double DistanceTo(Vector3 point)
+        {
+            var ab = PositiveEnd - NegativeEnd;
+            var t = ab.Length < 1e-12 ? 0 : Math.Max(0, Math.Min(1, (point - NegativeEnd).Dot(ab) / ab.Dot(ab)));
+            return (NegativeEnd + ab * t - point).Length;
+        }
+
         /// <summary>The same segment, whichever end comes first (faces of a solid run along a shared edge in opposite directions).</summary>
         public bool Equivalent(Segment3 other) => NegativeEnd.Equivalent(other.NegativeEnd) && PositiveEnd.Equivalent(other.PositiveEnd) ||
             NegativeEnd.Equivalent(other.PositiveEnd) && PositiveEnd.Equivalent(other.NegativeEnd);
@@ -131,11 +139,7 @@ namespace Tekla.Common.Geometry
             var edgeDistance = double.MaxValue;
             for (var i = 0; i < face.Points.Count; i++)
             {
-                var a = face.Points[i];
-                var b = face.Points[(i + 1) % face.Points.Count];
-                var ab = b - a;
-                var t = ab.Length < 1e-12 ? 0 : Math.Max(0, Math.Min(1, (point - a).Dot(ab) / ab.Dot(ab)));
-                edgeDistance = Math.Min(edgeDistance, (point - (a + ab * t)).Length);
+                edgeDistance = Math.Min(edgeDistance, new Segment3(face.Points[i], face.Points[(i + 1) % face.Points.Count]).DistanceTo(point));
             }
             return edgeDistance;
         }

@@ -139,8 +139,9 @@ namespace Tekla.Structures.Model
         {
             var corner1 = CoordinateSystem3.WorkPlane.ToGlobal(minPoint.ToVector3());
             var corner2 = CoordinateSystem3.WorkPlane.ToGlobal(maxPoint.ToVector3());
-            var min = new Vector3(Math.Min(corner1.X, corner2.X), Math.Min(corner1.Y, corner2.Y), Math.Min(corner1.Z, corner2.Z));
-            var max = new Vector3(Math.Max(corner1.X, corner2.X), Math.Max(corner1.Y, corner2.Y), Math.Max(corner1.Z, corner2.Z));
+            var box = new AxisAlignedBox3(corner1, corner2);
+            var min = box.Min;
+            var max = box.Max;
             var found = ModelStore.Objects.OrderBy(pair => pair.Key).Select(pair => pair.Value)
                 .Where(modelObject => !modelObject.IsHidden())
                 .Where(modelObject => modelObject.GetObjectSolid() is Solid solid &&
