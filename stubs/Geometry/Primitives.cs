@@ -169,17 +169,25 @@ namespace Tekla.Common.Geometry
         public static bool TryGetPlane(IEnumerable<Vector3> points, out Plane3 plane)
         {
             var list = points.ToList();
-            var normal = Vector3.Zero;
-            for (var i = 0; i < list.Count; i++)
-            {
-                normal += list[i].Cross(list[(i + 1) % list.Count]);
-            }
+            var normal = Turning(list);
             plane = default;
             if (list.Count < 3 || normal.Length < 1e-9) return false;
             var centroid = list.Aggregate(Vector3.Zero, (sum, p) => sum + p) / list.Count;
             plane = new Plane3(normal, centroid);
             var fitted = plane;
             return list.All(p => Math.Abs(fitted.SignedDistanceTo(p)) <= GeometryTolerance.Model.Distance);
+        }
+
+        /// <summary>Not part of the host's API: the sum of the cross products of neighbouring points (Newell's method), along the normal of their turning.</summary>
+        internal static Vector3 Turning(IList<Vector3> points)
+        {
+            var turning = Vector3.Zero;
+            for (var i = 0; i < points.Count; i++)
+            {
+                turning += points[i].Cross(points[(i + 1) % points.Count]);
+            }
+
+            return turning;
         }
     }
 }

@@ -193,15 +193,6 @@ namespace Tekla.Structures.Model
         }
 
         /// <summary>A face whose points run clockwise as seen from outside: its normal is the reverse of the points' turning.</summary>
-        private static Face3 Outward(List<Vector3> points)
-        {
-            var turning = Vector3.Zero;
-            for (var i = 0; i < points.Count; i++)
-            {
-                turning += points[i].Cross(points[(i + 1) % points.Count]);
-            }
-
-            return new Face3(points, (-turning).GetNormalized());
-        }
+        private static Face3 Outward(List<Vector3> points) => new Face3(points, (-PlaneWithVector3.Turning(points)).GetNormalized());
     }
 }

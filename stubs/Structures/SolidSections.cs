@@ -41,8 +41,8 @@ namespace Tekla.Structures.Model
             }
 
             var loops = Chain(segments);
-            var outers = loops.Where(l => Normal(l).Dot(plane.Normal) > 0).ToList();
-            var holes = loops.Where(l => Normal(l).Dot(plane.Normal) <= 0).ToList();
+            var outers = loops.Where(l => PlaneWithVector3.Turning(l).Dot(plane.Normal) > 0).ToList();
+            var holes = loops.Where(l => PlaneWithVector3.Turning(l).Dot(plane.Normal) <= 0).ToList();
             return outers.Select(outer => new Face3(outer,
                 holes.Where(hole => Contains(outer, hole[0], plane.Normal)).Select(hole => new Face3(hole)).ToList())).ToList();
         }
@@ -86,13 +86,6 @@ namespace Tekla.Structures.Model
                 if (loop.Count >= 3) loops.Add(loop);
             }
             return loops;
-        }
-
-        private static Vector3 Normal(List<Vector3> loop)
-        {
-            var normal = Vector3.Zero;
-            for (var i = 0; i < loop.Count; i++) normal += loop[i].Cross(loop[(i + 1) % loop.Count]);
-            return normal;
         }
 
         /// <summary>Even-odd test of the point against the loop, seen along the normal.</summary>
