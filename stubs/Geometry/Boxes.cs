@@ -236,12 +236,8 @@ namespace Tekla.Structures.Geometry3d
     public static partial class MatrixFactory
     {
         /// <summary>The matrix that takes points from the coordinate system to global coordinates.</summary>
-        public static Matrix FromCoordinateSystem(CoordinateSystem coordinateSystem)
-        {
-            var x = coordinateSystem.AxisX.ToVector3().GetNormalized();
-            var z = x.Cross(coordinateSystem.AxisY.ToVector3()).GetNormalized();
-            return new Matrix(x, z.Cross(x), z, coordinateSystem.Origin.ToVector3());
-        }
+        public static Matrix FromCoordinateSystem(CoordinateSystem coordinateSystem) =>
+            new TransformationPlane(coordinateSystem.Origin, coordinateSystem.AxisX, coordinateSystem.AxisY).TransformationMatrixToGlobal;
     }
 
     public static partial class CoordinateSystemConversions
