@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Tekla.Common.Geometry;
 using Tekla.Structures.Geometry3d;
+using Tekla.Structures.Model.Internal;
 
 namespace Tekla.Structures.Model
 {
@@ -45,11 +46,8 @@ namespace Tekla.Structures.Model
     public partial class Solid
     {
         /// <summary>The solid of a stored part or pour object, or null.</summary>
-        internal static Solid OfStored(Identifier identifier)
-        {
-            if (identifier == null || !ModelStore.Objects.TryGetValue(identifier.ID, out var stored)) return null;
-            return stored is Part part ? part.GetSolid() : (stored as PourObject)?.GetSolid();
-        }
+        internal static Solid OfStored(Identifier identifier) =>
+            identifier != null && ModelStore.Objects.TryGetValue(identifier.ID, out var stored) ? stored.GetObjectSolid() : null;
     }
 
     /// <summary>The preview of the leg surface that a face of a concrete object would give.</summary>
