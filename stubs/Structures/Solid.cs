@@ -26,9 +26,9 @@ namespace Tekla.Structures.Model
             this.faces = faces.ToList();
         }
 
-        public Point MinimumPoint => new Point(faces.SelectMany(f => f.Points).Min(p => p.X), faces.SelectMany(f => f.Points).Min(p => p.Y), faces.SelectMany(f => f.Points).Min(p => p.Z));
+        public Point MinimumPoint => AxisAlignedBox3.Around(faces.SelectMany(f => f.Points)).Min.ToPoint();
 
-        public Point MaximumPoint => new Point(faces.SelectMany(f => f.Points).Max(p => p.X), faces.SelectMany(f => f.Points).Max(p => p.Y), faces.SelectMany(f => f.Points).Max(p => p.Z));
+        public Point MaximumPoint => AxisAlignedBox3.Around(faces.SelectMany(f => f.Points)).Max.ToPoint();
 
         public IList<Face3> GetFaces() => faces.ToList();
 

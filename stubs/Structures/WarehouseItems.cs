@@ -140,14 +140,10 @@ namespace Tekla.Structures.Model
             var corner1 = CoordinateSystem3.WorkPlane.ToGlobal(minPoint.ToVector3());
             var corner2 = CoordinateSystem3.WorkPlane.ToGlobal(maxPoint.ToVector3());
             var box = new AxisAlignedBox3(corner1, corner2);
-            var min = box.Min;
-            var max = box.Max;
             var found = ModelStore.Objects.OrderBy(pair => pair.Key).Select(pair => pair.Value)
                 .Where(modelObject => !modelObject.IsHidden())
                 .Where(modelObject => modelObject.GetObjectSolid() is Solid solid &&
-                    solid.MinimumPoint.X <= max.X && min.X <= solid.MaximumPoint.X &&
-                    solid.MinimumPoint.Y <= max.Y && min.Y <= solid.MaximumPoint.Y &&
-                    solid.MinimumPoint.Z <= max.Z && min.Z <= solid.MaximumPoint.Z)
+                    new AxisAlignedBox3(solid.MinimumPoint.ToVector3(), solid.MaximumPoint.ToVector3()).Overlaps(box))
                 .Select(modelObject => WorkPlaneCoordinates.ToLocal(ModelStore.DeepCopy(modelObject)));
             return new ModelObjectEnumerator(found);
         }
