@@ -130,11 +130,6 @@ namespace Tekla.BIM.DirectManipulation.Services.Interaction
 
         public void SetContextualTools(IHandle handle, bool show) => ((Handle)handle).ShowContextualTools(show);
     }
-
-    public partial class Handle
-    {
-        internal void ShowContextualTools(bool show) => ContextualTools = show ? RequestContextualTools() : null;
-    }
 }
 
 namespace Tekla.BIM.DirectManipulation.Services.Snapping

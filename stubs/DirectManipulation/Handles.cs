@@ -268,7 +268,7 @@ namespace Tekla.BIM.DirectManipulation.Services.Interaction
         public void Select(bool selected)
         {
             SetSelected(selected);
-            ContextualTools = selected ? RequestContextualTools() : null;
+            ShowContextualTools(selected);
         }
 
         public void Highlight(bool highlighted) => HighlightChanged?.Invoke(this, new HandleStateEventArgs<bool>(highlighted));
@@ -277,8 +277,8 @@ namespace Tekla.BIM.DirectManipulation.Services.Interaction
 
         public bool PressKey(Keys key) => KeyPressed?.Invoke(this, new HandleStateEventArgs<Keys>(key)) ?? false;
 
-        internal Tekla.BIM.DirectManipulation.Services.Controls.IControlsGroup RequestContextualTools() =>
-            ContextualToolsRequested?.Invoke(this, new HandleEventArgs());
+        internal void ShowContextualTools(bool show) =>
+            ContextualTools = show ? ContextualToolsRequested?.Invoke(this, new HandleEventArgs()) : null;
 
         internal bool SetSelected(bool selected)
         {
