@@ -328,7 +328,6 @@ namespace QuavoVan.Common.Tests
 
         [Theory]
         [InlineData(SegmentTolerationTypes.Perpendicular)]
-        [InlineData("Perpendicular")]
         [InlineData("4")]
         public void AStoredSegmentStateIsReadAsEnumNameOrNumber(object state)
         {

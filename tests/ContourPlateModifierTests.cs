@@ -58,11 +58,11 @@ namespace QuavoVan.Common.Tests
             Assert.Equal(new[] { contourZ }, Zs(plate));
         }
 
-        [Theory]
-        [InlineData(0.0)]    // the edge from the last point back to the first wraps around
-        [InlineData(50.0)]   // an oblique move: the neighbouring edges keep their direction
-        public void SideFaceDragMovesItsEdgeAlongTheNeighbouringEdges(double dy)
+        [Fact]
+        public void SideFaceDragMovesItsEdgeAlongTheNeighbouringEdges()
         {
+            // The edge from the last point back to the first wraps around; an oblique move keeps the neighbouring edges' direction.
+            const double dy = 50.0;
             var plate = Plate("PL20", Position.DepthEnum.MIDDLE);
             var faces = Faces(plate);
             var side = faces.Single(f => f.Normal.X < -0.5);

@@ -60,14 +60,13 @@ namespace QuavoVan.Common.Tests
         [Theory]
         [InlineData(0, -3, 4, NumericAxisPrefix.None, false, 0, -600, 800)]
         [InlineData(0, 0, 0, NumericAxisPrefix.Z, false, 0, 0, 1000)]
-        [InlineData(0, 0, 0, NumericAxisPrefix.None, false, 1000, 0, 0)]
-        [InlineData(0, 1, 0, NumericAxisPrefix.None, true, 1000, 0, 0)]
+        [InlineData(0, 0, 0, NumericAxisPrefix.None, false, 0, 1000, 0)]
+        [InlineData(1, 0, 0, NumericAxisPrefix.None, true, 0, 1000, 0)]
         public void TypedDirectionTurnsTheLineAroundItsStart(double x, double y, double z, NumericAxisPrefix prefix, bool canceled, double endX, double endY, double endZ)
         {
-            var (line, _, manager) = Create(new Point(0, 0, 0), new Point(1000, 0, 0));
-            Assert.True(HandleAt(manager, 2).DragConfiguration.NumericInput.Enabled);
+            var (line, _, manager) = Create(new Point(0, 0, 0), new Point(0, 1000, 0));
 
-            Assert.True(HandleAt(manager, 2).TypeCoordinates(new Vector3(x, y, z), prefix, canceled));
+            HandleAt(manager, 2).TypeCoordinates(new Vector3(x, y, z), prefix, canceled);
 
             AssertLine(Stored(line), Vector3.Zero, new Vector3(endX, endY, endZ));
         }

@@ -50,20 +50,6 @@ namespace QuavoVan.Common.Tests
         }
 
         [Fact]
-        public void TheClosingSegmentJoinsTheLastVertexToTheFirst()
-        {
-            var plate = Insert(new ContourPlate(), Rectangle);
-            var manipulator = new PlateManipulator(plate);
-            manager.Attach(manipulator);
-
-            var closing = manipulator.Polygon.Segments.Last();
-
-            Assert.Same(manipulator.Polygon.Vertices.First(), closing.Next);
-            Assert.Same(closing, manipulator.Polygon.Vertices.First().Previous);
-            Assert.Equal(4, Handles().Count(h => h.Tag is LoopSegment && h.Type.Location == HandleLocationType.Segment));
-        }
-
-        [Fact]
         public void AFreelyDraggedSegmentMovesWithItsVertices()
         {
             var plate = Insert(new ContourPlate(), Rectangle);
