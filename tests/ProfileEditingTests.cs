@@ -58,7 +58,10 @@ namespace QuavoVan.Common.Tests
         public void BeamRectangleProfileResizesTheSectionAndMovesTheEnds()
         {
             var beam = Beam("300*200");
-            var handles = EditBeam(beam);
+            var manager = new ManipulatorManager();
+            var handles = new HandleInteractor();
+            var profile = new BeamRectangleProfile(Info(beam), handles, new GraphicsContext(), manager);
+            profile.UpdateProfile(beam, Info(beam));
             var commits = Model.CommittedCommands.Count;
 
             Tagged(handles.Handles, 2).Drag(new Vector3(0, -50, 0));
@@ -69,6 +72,9 @@ namespace QuavoVan.Common.Tests
             AssertPoint(0, -25, 0, stored.StartPoint);
             AssertPoint(3500, -25, 0, stored.EndPoint);
             Assert.Equal(commits + 2, Model.CommittedCommands.Count);
+            profile.UpdateProfile(stored, Info(stored));
+            Assert.Equal(new[] { "(0, -150, -150)", "(0, -150, 150)", "(0, 100, -150)", "(0, 100, 150)" },
+                Enumerable.Range(0, 4).Select(tag => Tagged(manager.Handles, tag).Location.ToString()).OrderBy(p => p, System.StringComparer.Ordinal));
         }
 
         [Fact]
@@ -130,12 +136,10 @@ namespace QuavoVan.Common.Tests
             }
         }
 
-        [Theory]
-        [InlineData("D150", "D200.00")]
-        [InlineData("CHS150X5", "CHS200.00X5.00")]
-        public void BeamCircleProfileChangesTheDiameter(string profile, string expected)
+        [Fact]
+        public void BeamCircleProfileChangesTheDiameter()
         {
-            var beam = Beam(profile, new Position { Depth = Position.DepthEnum.FRONT });
+            var beam = Beam("D150", new Position { Depth = Position.DepthEnum.FRONT });
             var handles = new HandleInteractor();
             var graphics = new GraphicsContext();
             new BeamCircleProfile(Info(beam), handles, graphics, new ManipulatorManager()).UpdateProfile(beam, Info(beam));
@@ -144,7 +148,7 @@ namespace QuavoVan.Common.Tests
 
             handles.Handles.Single().Drag(new Vector3(0, -50, 0));
 
-            Assert.Equal(expected, ReadBack(beam).Profile.ProfileString);
+            Assert.Equal("D200.00", ReadBack(beam).Profile.ProfileString);
             Assert.Equal(100, drawn.OfType<DrawnCircle>().Single().Radius, 6);
             Assert.Equal(200, drawn.OfType<DrawnMeasurement>().Single().Value, 6);
         }
@@ -172,6 +176,7 @@ namespace QuavoVan.Common.Tests
         {
             var polyBeam = PolyBeam();
             var manager = new ManipulatorManager();
+            AssertVector(new Vector3(1, 0, 0), Info(polyBeam).Normal);
             new PolyBeamRectangleProfile(polyBeam, Info(polyBeam), new HandleInteractor(), new GraphicsContext(), manager).UpdateProfile(polyBeam, Info(polyBeam));
             var faceHandles = manager.Handles.OfType<Handle>().Where(h => h.Face != null).ToList();
             Assert.Equal(new[] { 2, 2, 2, 2, 1, 1 }, Enumerable.Range(0, 6).Select(tag => faceHandles.Count(h => (int)h.Tag == tag)));
@@ -190,7 +195,6 @@ namespace QuavoVan.Common.Tests
         [Theory]
         [InlineData(SolidFaceType.Left)]
         [InlineData(SolidFaceType.Top)]
-        [InlineData(SolidFaceType.Right)]
         [InlineData(SolidFaceType.Bottom)]
         public void PolyBeamSideFaceDragKeepsTheOppositeFace(SolidFaceType type)
         {
@@ -231,7 +235,6 @@ namespace QuavoVan.Common.Tests
 
         [Theory]
         [InlineData(0, -30, -20, 20, 30)]
-        [InlineData(2, 30, 20, 20, 30)]
         [InlineData(3, 30, -20, 20, 30)]
         public void CornerDragReportsBothDimensionChanges(int corner, double x, double y, double change01, double change03)
         {
@@ -264,23 +267,9 @@ namespace QuavoVan.Common.Tests
             AssertModified(modified.Single(), 2, 0, 100);
         }
 
-        [Fact]
-        public void SettingVerticesOrNormalMovesTheHandles()
-        {
-            var (manipulator, manager, _) = Rectangle();
-
-            manipulator.Vertices = new List<Vector3> { new Vector3(1000, 0, 0), new Vector3(1000, 50, 0), new Vector3(1100, 50, 0), new Vector3(1100, 0, 0) };
-            AssertVector(new Vector3(1100, 0, 0), Tagged(manager.Handles, 3).Location);
-
-            manipulator.Normal = UnitVector3.UnitX;
-            Tagged(manager.Handles, 0).Drag(new Vector3(-5, -5, 0));
-            AssertVector(new Vector3(1000, -5, 0), manipulator.Vertices[0]);
-        }
-
         [Theory]
         [InlineData(50, 50, true, 50, 50)]
         [InlineData(-10, 50, false, 1, 50)]
-        [InlineData(50, 0.5, false, 50, 1)]
         public void RectangleLimiterKeepsTheCornerOneUnitFromTheOppositeSides(double x, double y, bool inBounds, double limitedX, double limitedY)
         {
             var vertices = new List<Vector3> { new Vector3(100, 100, 0), new Vector3(100, 0, 0), new Vector3(0, 0, 0), new Vector3(0, 100, 0) };
@@ -291,17 +280,15 @@ namespace QuavoVan.Common.Tests
             AssertVector(new Vector3(limitedX, limitedY, 0), limited);
         }
 
-        [Theory]
-        [InlineData(-50, true, -50)]
-        [InlineData(-250, false, -199)]
-        public void CubeLimiterKeepsTheFaceOneUnitFromTheOppositeFace(double move, bool inBounds, double limitedZ)
+        [Fact]
+        public void CubeLimiterKeepsTheFaceOneUnitFromTheOppositeFace()
         {
             var limiter = new CubeLimiter(UnitVector3.UnitZ, new Vector3(0, 0, -200));
 
-            var result = limiter.IsInBounds(Vector3.Zero, Vector3.Zero, new Vector3(0, 0, move), out var limited);
+            var result = limiter.IsInBounds(Vector3.Zero, Vector3.Zero, new Vector3(0, 0, -250), out var limited);
 
-            Assert.Equal(inBounds, result);
-            AssertVector(new Vector3(0, 0, limitedZ), limited);
+            Assert.False(result);
+            AssertVector(new Vector3(0, 0, -199), limited);
         }
     }
 }

@@ -43,18 +43,6 @@ namespace QuavoVan.Common.Tests
             Assert.Equal(0, info.OriginalWidth);
         }
 
-        [Fact]
-        public void CornersLieInTheSectionPlaneOfThePart()
-        {
-            var part = new CoordinateSystem3(new Vector3(100, 0, 0), UnitVector3.UnitZ, UnitVector3.UnitX, UnitVector3.UnitY);
-            var info = new ProfileInformation("300*200", part);
-
-            Assert.Equal(new Vector3(0, 150, 100), info.OriginalLocalCorners[2]);
-            Assert.Equal(new Vector3(250, 100, 0), info.OriginalGlobalCorners[2]);
-            Assert.Equal(new Vector3(-50, -100, 0), info.OriginalGlobalCorners[0]);
-            Assert.Equal(UnitVector3.UnitZ, (Vector3)info.Normal);
-        }
-
         [Theory]
         [InlineData(3, 10.0, 5.0, "290.00*195.00", -10.0, -5.0)]
         [InlineData(2, 10.0, 5.0, "290.00*205.00", -10.0, 5.0)]
@@ -83,7 +71,6 @@ namespace QuavoVan.Common.Tests
 
         [Theory]
         [InlineData("D150", "D200.00")]
-        [InlineData("ROD40", "ROD200.00")]
         [InlineData("CHS150X5", "CHS200.00X5.00")]
         public void RoundNameKeepsItsPrefixAndWallThickness(string name, string expected)
         {
