@@ -152,7 +152,6 @@ namespace QuavoVan.Common.WarehouseItem
         protected override bool UpdateTarget(Identifier identifier)
         {
             var target = new CustomPart { Identifier = identifier };
-            var inputPointType = this.item.GetInputPointType();
 
             if (target.Select())
             {
