@@ -106,10 +106,10 @@ namespace QuavoVan.Common.WarehouseItem
 
         public override void UpdateModelObjectPosition(double length = 0)
         {
-            if (this.commandType == CommandType.WarehouseItemModification)
+            if (this.commandType == CommandType.WarehouseItemModification && this.appliedValuesItem != null)
             {
-                // appliedValuesItem is only assigned in SelectPreviewExtrema, so for warehouse
-                // modification Select must run first.
+                // appliedValuesItem is only assigned in SelectPreviewExtrema for an item not yet in
+                // the model; an item already there keeps its own position.
                 this.item.Position = this.appliedValuesItem.Position;
             }
 
