@@ -94,7 +94,7 @@ namespace Tekla.Structures.Model
 
         public virtual bool Select()
         {
-            if (!ModelStore.Objects.TryGetValue(Identifier.ID, out var stored)) return false;
+            if (!ModelStore.Objects.TryGetValue(Identifier.ID, out var stored) || stored.GetType() != GetType()) return false;
             ModelStore.CopyFields(WorkPlaneCoordinates.ToLocal(ModelStore.DeepCopy(stored)), this);
             return true;
         }
