@@ -176,16 +176,9 @@ namespace QuavoVan.Common.WarehouseItem
             }
 
             // This sets the faceNormal field, which GetMeasurementsZ reads. It must therefore run
-            // before GetMeasurementsZ, as UpdateView does. Parallel edges fall back to the box's
-            // third axis.
-            if (references.Count >= 2 && references[0].Edge.Direction.TryGetUnitCross(references[1].Edge.Direction, out faceNormal))
-            {
-                // face normal assigned
-            }
-            else
-            {
-                faceNormal = itemPreview.ExtremaBox.Axis2;
-            }
+            // before GetMeasurementsZ, as UpdateView does. It points away from the plane the item
+            // stands on, whichever reference edges were found.
+            faceNormal = itemPreview.OffsetPlane.Normal;
 
             var measurements = new List<MeasurementGraphicGeometry>();
             foreach (var item in references)
