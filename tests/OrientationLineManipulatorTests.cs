@@ -58,6 +58,22 @@ namespace QuavoVan.Common.Tests
         }
 
         [Theory]
+        [InlineData(1)]
+        [InlineData(2)]
+        public void AnInterruptedDragLeavesTheModelTheHandlesAndTheArrowAsTheyWere(int handle)
+        {
+            var (line, _, manager) = Create(new Point(0, 0, 0), new Point(1000, 0, 0));
+            var commits = Model.CommittedCommands.Count;
+
+            HandleAt(manager, handle).Drag(new Vector3(0, 1000, 0), interrupted: true);
+
+            AssertLine(Stored(line), Vector3.Zero, new Vector3(1000, 0, 0));
+            Assert.Equal(commits, Model.CommittedCommands.Count);
+            Assert.Equal(new[] { Vector3.Zero, new Vector3(1000, 0, 0), new Vector3(500, 0, 0) }, manager.Handles.Cast<Handle>().Select(h => h.Location));
+            Assert.True(Assert.Single(manager.Drawn.OfType<ViewDependentArrowGraphic>()).Direction.Equivalent(UnitVector3.UnitX));
+        }
+
+        [Theory]
         [InlineData(0, -3, 4, NumericAxisPrefix.None, false, 0, -600, 800)]
         [InlineData(0, 0, 0, NumericAxisPrefix.Z, false, 0, 0, 1000)]
         [InlineData(0, 0, 0, NumericAxisPrefix.None, false, 1000, 0, 0)]

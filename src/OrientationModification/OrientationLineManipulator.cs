@@ -157,10 +157,17 @@ namespace QuavoVan.Common.OrientationModification
         }
 
         /// <summary>
-        /// The model is changed and committed only when a drag ends, not on every drag step.
+        /// The model is changed and committed only when a drag ends, not on every drag step. An
+        /// interrupted drag commits nothing and puts the handles and the arrow back from the line.
         /// </summary>
         private void Events_DragEnded(ITranslationHandle sender, HandleDragEndedEventArgs eventArgs)
         {
+            if (eventArgs.Interrupted)
+            {
+                Refresh(orientationLine);
+                return;
+            }
+
             orientationLine.Point1 = startHandle.Location.ToPoint();
             orientationLine.Point2 = endHandle.Location.ToPoint();
 
