@@ -136,7 +136,7 @@ namespace QuavoVan.Common.Tests
         }
 
         [Fact]
-        public void TheCrossSectionOfAPourIsItsPartNearestThePosition()
+        public void TheCrossSectionOfAPourIsItsPartNearestThePositionForEitherNormal()
         {
             Slab(30000, 0, 34000, 1000, pourPhase: 71);
             Slab(30000, 2000, 34000, 3000, pourPhase: 71);
@@ -144,9 +144,11 @@ namespace QuavoVan.Common.Tests
             pour.Insert();
 
             Assert.True(new ModelHelper().CalculateCrossSection(new Vector3(31000, 2100, 0), UnitVector3.UnitX, pour, true, out var face, out _));
+            new ModelHelper().CalculateCrossSection(new Vector3(31000, 2100, 0), -UnitVector3.UnitX, pour, true, out var other, out _);
 
             Assert.Equal(new[] { 2000.0, 3000.0 }, face.Points.Select(p => p.Y).Distinct().OrderBy(y => y));
             Assert.True(face.Normal.Equivalent(UnitVector3.UnitX));
+            Assert.Equal(face.Points, other.Points);
         }
 
         [Fact]

@@ -178,7 +178,7 @@ namespace QuavoVan.Common.RebarSet
 
             if (concreteObject is PourObject)
             {
-                faces = PlaneIntersectPour(position, normal, concreteObject, actual, plane);
+                faces = PlaneIntersectPour(position, normalVector, concreteObject, actual, plane);
             }
             else if (concreteObject is Part)
             {
