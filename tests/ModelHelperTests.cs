@@ -151,6 +151,24 @@ namespace QuavoVan.Common.Tests
             Assert.Equal(face.Points, other.Points);
         }
 
+        /// <summary>One plate: a square whose opening comes within 0.5 of its left edge, and a slab left of it under the position.</summary>
+        [Fact]
+        public void TheCutIndexIsThatOfTheNearestFace()
+        {
+            var plate = new ContourPlate { Profile = { ProfileString = "200" } };
+            foreach (var (x, y) in new[] { (0, 250), (0, 0), (1000, 0), (1000, 1000), (0, 1000), (0, 250), (0.5, 250), (0.5, 500), (500, 500), (500, 0.5),
+                (0.5, 0.5), (0.5, 250), (0, 250), (-50, 250), (-50, 500), (-1000, 500), (-1000, 0), (-50, 0), (-50, 250) })
+            {
+                plate.AddContourPoint(new ContourPoint(new Point(60000 + x, y, 0), null));
+            }
+            plate.Insert();
+
+            Assert.True(new ModelHelper().CalculateCrossSection(new Vector3(59900, 300, 0), UnitVector3.UnitZ, plate, false, out var face, out var cutIndex));
+
+            Assert.Empty(face.Cuts);
+            Assert.Equal(-1, cutIndex);
+        }
+
         [Fact]
         public void NoCrossSectionForAnObjectThatIsNeitherPartNorPour()
         {

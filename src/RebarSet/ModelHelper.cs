@@ -200,14 +200,14 @@ namespace QuavoVan.Common.RebarSet
                     {
                         sectionFace = face;
                         minDistance = distance;
+                        cutIndex = -1;
 
                         foreach (Face3 cut in sectionFace.Cuts)
                         {
                             // The tolerance of 1.0 lets a cut that is nearly as close as the outer
                             // face win; when several cuts qualify, the last one in the list is
-                            // kept. The index is only updated when a closer face is found, so a
-                            // cut index set for an earlier face can remain after a later, closer
-                            // face without qualifying cuts is chosen.
+                            // kept. The index is reset for each closer face, so it always belongs
+                            // to the chosen face.
                             if (DistanceFace3.DistanceTo(cut, pickedPoint) < minDistance + 1.0)
                             {
                                 cutIndex = sectionFace.Cuts.IndexOf(cut);
