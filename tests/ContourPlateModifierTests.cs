@@ -91,10 +91,12 @@ namespace QuavoVan.Common.Tests
             Assert.Equal(new Vector3(1000, 500, 0), plate.Contour.ContourPoints.ToVector3List()[2]);
         }
 
-        [Fact]
-        public void ProfileWhoseThicknessCannotBeParsedIsRefused()
+        [Theory]
+        [InlineData("PL2O")]
+        [InlineData("PLATE")]
+        public void ProfileWhoseThicknessCannotBeParsedIsRefused(string profile)
         {
-            var plate = Plate("PL2O", Position.DepthEnum.MIDDLE);
+            var plate = Plate(profile, Position.DepthEnum.MIDDLE);
             Assert.Throws<ArgumentException>(() => new ContourPlateModifier(plate, Faces(plate)));
         }
     }

@@ -28,10 +28,10 @@ namespace QuavoVan.Common.PlateModification
 
             var digitIndices = new [] {'0', '1', '2', '3', '4', '5', '6', '7', '8', '9'};
             // The profile string is split at its first digit into a prefix and a numeric
-            // thickness, e.g. "PL20" gives prefix "PL" and value 20. With no digit, IndexOfAny
-            // returns -1 and Substring throws before the parse check is reached.
+            // thickness, e.g. "PL20" gives prefix "PL" and value 20. With no digit, the value is
+            // empty and the parse check refuses it.
             var digitIndex = plate.Profile.ProfileString.IndexOfAny(digitIndices);
-            var value = plate.Profile.ProfileString.Substring(digitIndex);
+            var value = digitIndex < 0 ? string.Empty : plate.Profile.ProfileString.Substring(digitIndex);
             if (digitIndex > 0) profilePrefix = plate.Profile.ProfileString.Substring(0, digitIndex);
             if (!double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out profileValue))
             {
