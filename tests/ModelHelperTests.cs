@@ -135,7 +135,7 @@ namespace QuavoVan.Common.Tests
         }
 
         [Fact]
-        public void TheCrossSectionOfAPourIsItsPartNearestThePosition()
+        public void TheCrossSectionOfAPourIsItsPartNearestThePositionForEitherNormal()
         {
             Slab(30000, 0, 34000, 1000, pourPhase: 71);
             Slab(30000, 2000, 34000, 3000, pourPhase: 71);
@@ -143,9 +143,29 @@ namespace QuavoVan.Common.Tests
             pour.Insert();
 
             Assert.True(new ModelHelper().CalculateCrossSection(new Vector3(31000, 2100, 0), UnitVector3.UnitX, pour, true, out var face, out _));
+            new ModelHelper().CalculateCrossSection(new Vector3(31000, 2100, 0), -UnitVector3.UnitX, pour, true, out var other, out _);
 
             Assert.Equal(new[] { 2000.0, 3000.0 }, face.Points.Select(p => p.Y).Distinct().OrderBy(y => y));
             Assert.True(face.Normal.Equivalent(UnitVector3.UnitX));
+            Assert.Equal(face.Points, other.Points);
+        }
+
+        /// <summary>One plate: a square whose opening comes within 0.5 of its left edge, and a slab left of it under the position.</summary>
+        [Fact]
+        public void TheCutIndexIsThatOfTheNearestFace()
+        {
+            var plate = new ContourPlate { Profile = { ProfileString = "200" } };
+            foreach (var (x, y) in new[] { (0, 250), (0, 0), (1000, 0), (1000, 1000), (0, 1000), (0, 250), (0.5, 250), (0.5, 500), (500, 500), (500, 0.5),
+                (0.5, 0.5), (0.5, 250), (0, 250), (-50, 250), (-50, 500), (-1000, 500), (-1000, 0), (-50, 0), (-50, 250) })
+            {
+                plate.AddContourPoint(new ContourPoint(new Point(60000 + x, y, 0), null));
+            }
+            plate.Insert();
+
+            Assert.True(new ModelHelper().CalculateCrossSection(new Vector3(59900, 300, 0), UnitVector3.UnitZ, plate, false, out var face, out var cutIndex));
+
+            Assert.Empty(face.Cuts);
+            Assert.Equal(-1, cutIndex);
         }
 
         [Fact]
