@@ -160,15 +160,23 @@ namespace QuavoVan.Common.Tests
         }
 
         [Fact]
-        public void TheComplexSegmentHandleMovesTheWholeOutline()
+        public void TheComplexSegmentHandleMovesTheWholeOutlineAndCommitsOnlyAValidMove()
         {
             var plate = Insert(new ContourPlate(), Rectangle);
             manager.Attach(new PlateManipulator(plate, complexHandle: true));
             Assert.DoesNotContain(Handles(), h => h.Type.Location == HandleLocationType.Segment);
+            var outline = Handles().Single(h => h.Tag is LoopComplexSegment);
 
-            Handles().Single(h => h.Tag is LoopComplexSegment).Drag(new Vector3(100, 200, 0));
+            outline.Drag(new Vector3(100, 200, 0));
+            outline.Drag(new Vector3(300, 300, 0), interrupted: true);
+            var commits = Model.CommittedCommands.Count;
+            outline.Drag(Vector3.Zero);
+            outline.Drag(new Vector3(0, -200, 0));
+            Vertex(1100, 500).Select(true);
+            Vertex(1100, 500).Drag(new Vector3(-1500, -800, 0));
 
-            Assert.Equal("(100, 200, 0) (1100, 200, 0) (1100, 700, 0) (100, 700, 0)", Stored(plate));
+            Assert.Equal("(100, 0, 0) (1100, 0, 0) (1100, 500, 0) (100, 500, 0)", Stored(plate));
+            Assert.Equal(commits + 1, Model.CommittedCommands.Count);
         }
 
         [Fact]

@@ -175,12 +175,9 @@ namespace QuavoVan.Common.PolygonManipulation
 			Contour contour = new Contour();
 			foreach (LoopVertex loopPoint in Polygon.Vertices)
 			{
-				// Writes the current vertex locations back into the shared contour points and
-				// marks them modified, so the geometry reflects drags.
-				loopPoint.Point.Modified = true;
-				ContourPoint contourPoint = loopPoint.Point.Point as ContourPoint;
-				contourPoint.SetPoint(loopPoint.Location.ToPoint());
-				contour.ContourPoints.Add(contourPoint);
+				// Copies of the points at the current vertex locations, so the geometry reflects
+				// drags while the vertices keep their original locations.
+				contour.ContourPoints.Add(new ContourPoint(loopPoint.Location.ToPoint(), (loopPoint.Point.Point as ContourPoint)?.Chamfer));
 			}
 
 			// If the contour cannot be turned into a polygon, falls back to straight segments;

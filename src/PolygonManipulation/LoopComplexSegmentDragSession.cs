@@ -11,14 +11,15 @@ namespace QuavoVan.Common.PolygonManipulation
 		public LoopComplexSegmentDragSession(ITranslationHandle draggedHandle)
 			: base(draggedHandle)
 		{
+			// The geometry marks the drag start: where the handle is when the drag starts.
+			Node.ComplexGeometry.Location = draggedHandle.Location;
 		}
 
 		protected override void Move(Vector3 newLocation)
 		{
-			// Translation is relative to the geometry's current location, so each step moves by
-			// the delta since the last call.
+			// Translation is relative to the drag start, so each step moves by the whole
+			// translation since the drag started.
 			Vector3 translation = newLocation - Node.ComplexGeometry.Location;
-			Node.ComplexGeometry.Location = newLocation;
 
 			// Segments are rebuilt from OriginalSegment rather than the current one, so the
 			// translation is not applied twice.

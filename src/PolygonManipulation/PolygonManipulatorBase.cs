@@ -223,14 +223,9 @@ public abstract class PolygonManipulatorBase : Manipulator, ILoopNodeFactory
         
         foreach (var loopVertex in this.Polygon.Vertices)
         {
-            // Marking each point modified makes the commit write it back even if only its location
-            // was synced here.
-            loopVertex.Point.Modified = true;
-            // Assumes the underlying point is a ContourPoint; with another point type this cast
-            // yields null and SetPoint throws.
-            var point = loopVertex.Point.Point as ContourPoint;
-            point.SetPoint(loopVertex.Location.ToPoint());
-            contour.ContourPoints.Add(point);
+            // A copy at the current location, with the vertex's chamfer, leaves the vertex's own
+            // point (its original location) untouched.
+            contour.ContourPoints.Add(new ContourPoint(loopVertex.Location.ToPoint(), (loopVertex.Point.Point as ContourPoint)?.Chamfer));
         }
 
         // A calculated polygon can include chamfer geometry; only when that fails is a straight
