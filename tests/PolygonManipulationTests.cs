@@ -211,6 +211,19 @@ namespace QuavoVan.Common.Tests
             Assert.Equal(3, manager.Drawn.Count());
         }
 
+        [Fact]
+        public void APolygonManipulatorOfPlainPointsMovesItsWholeOutline()
+        {
+            var manipulator = new PolygonManipulator<Point>(true, "sketch");
+            manipulator.Vertices.AddRange(new[] { new Point(0, 0, 0), new Point(300, 0, 0), new Point(300, 300, 0) });
+            manipulator.Polygon.CreateComplexSegmentHandle = true;
+            manager.Attach(manipulator);
+
+            Handles().Single(h => h.Tag is LoopComplexSegment).Drag(new Vector3(100, 0, 0));
+
+            Assert.Equal("(100, 0, 0) (400, 0, 0) (400, 300, 0)", string.Join(" ", manipulator.Vertices.Cast<Point>()));
+        }
+
         [Theory]
         [InlineData(0, -700, 0)]
         [InlineData(0, 0, 100)]
