@@ -225,13 +225,14 @@ namespace QuavoVan.Common.Tests
         }
 
         [Theory]
-        [InlineData(0, -700, 0)]
-        [InlineData(0, 0, 100)]
-        [InlineData(0, -499.8, 0)]
-        public void SelfIntersectingNonPlanarOrTooShortEditsAreShownInvalidAndRefused(double x, double y, double z)
+        [InlineData(0, -700, 0, false, 4)]
+        [InlineData(0, 0, 100, false, 4)]
+        [InlineData(0, -499.8, 0, false, 4)]
+        [InlineData(0, -700, 0, true, 1)]
+        public void SelfIntersectingNonPlanarOrTooShortEditsAreShownInvalidAndRefused(double x, double y, double z, bool complexHandle, int invalid)
         {
             var plate = Insert(new ContourPlate(), Rectangle);
-            manager.Attach(new PlateManipulator(plate));
+            manager.Attach(new PlateManipulator(plate, complexHandle));
             var handle = Vertex(1000, 500);
             handle.Select(true);
             var invalidWhileDragging = 0;
@@ -239,7 +240,7 @@ namespace QuavoVan.Common.Tests
 
             handle.Drag(new Vector3(x, y, z));
 
-            Assert.Equal(4, invalidWhileDragging);
+            Assert.Equal(invalid, invalidWhileDragging);
             Assert.Equal("(0, 0, 0) (1000, 0, 0) (1000, 500, 0) (0, 500, 0)", Stored(plate));
         }
 

@@ -191,6 +191,7 @@ namespace QuavoVan.Common.PolygonManipulation
             if (this.CreateComplexSegmentHandle)
             {
                 this.RefreshAnyComplexSegment();
+                this.ComplexSegment.Invalid = !this.Valid;
             }
 
             // Segments show the invalid state; vertices only refresh their view.
