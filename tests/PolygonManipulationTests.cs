@@ -133,17 +133,19 @@ namespace QuavoVan.Common.Tests
         }
 
         [Theory]
-        [InlineData(false, "(0, 0, 0) (1000, 0, 0) (0, 500, 0)")]
-        [InlineData(true, "")]
-        public void BelowTheMinimumCountOnlyAnAllowedOutlineDeletionGoesAhead(bool allowPolygonDelete, string expected)
+        [InlineData(false, false, "(0, 0, 0) (1000, 0, 0) (0, 500, 0)")]
+        [InlineData(true, false, "")]
+        [InlineData(true, true, "")]
+        public void BelowTheMinimumCountOnlyAnAllowedOutlineDeletionGoesAheadAndTheHostUpdatesAfterIt(bool allowPolygonDelete, bool complexHandle, string expected)
         {
             var plate = Insert(new ContourPlate(), (0, 0), (1000, 0), (0, 500));
-            var manipulator = new PlateManipulator(plate);
+            var manipulator = new PlateManipulator(plate, complexHandle);
             manipulator.Configuration.AllowPolygonDelete = allowPolygonDelete;
             manager.Attach(manipulator);
             Vertex(0, 0).Select(true);
 
             Assert.Equal(allowPolygonDelete, Vertex(0, 0).Delete());
+            manipulator.Update(plate.Identifier);
             Assert.Equal(expected, Stored(plate));
         }
 

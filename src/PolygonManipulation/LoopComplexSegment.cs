@@ -144,9 +144,9 @@ namespace QuavoVan.Common.PolygonManipulation
 
 				GraphicsContext.Clear();
 
-				// Draws an open chain from the first to the last vertex; the polygon must have at
-				// least one vertex or indexing fails.
-				Vector3 previousPoint = Polygon.Vertices[0].Point.Point.ToVector3();
+				// Draws an open chain from the first to the last vertex; with no vertex nothing is
+				// drawn.
+				Vector3 previousPoint = Polygon.Vertices.Select(vertex => vertex.Point.Point.ToVector3()).FirstOrDefault();
 				for (int index = 1; index < Polygon.Vertices.Count; index++)
 				{
 					Vector3 point = Polygon.Vertices[index].Point.Point.ToVector3();

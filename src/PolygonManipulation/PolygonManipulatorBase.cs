@@ -323,7 +323,7 @@ public abstract class PolygonManipulatorBase : Manipulator, ILoopNodeFactory
         {
             // Walks the loop vertex by vertex in parallel with the stored points; stops early if
             // the loop runs out before the points do.
-            var vertex = (LoopVertex) this.Polygon.First();
+            var vertex = (LoopVertex) this.Polygon.FirstOrDefault();
             foreach (Geometry3d.Point point in this.GetPoints())
             {
                 vertex.Point.Reset(point);
