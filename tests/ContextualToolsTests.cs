@@ -75,6 +75,7 @@ namespace QuavoVan.Common.Tests
 
             Assert.Equal(new[] { "CHAMFER_NONE 0", "CHAMFER_SQUARE 40", "CHAMFER_SQUARE 40", "CHAMFER_NONE 0" }, StoredChamfers(plate).Select(c => $"{c.Type} {c.X}"));
             Assert.Equal(commits + 2, Model.CommittedCommands.Count);
+            Assert.DoesNotContain(Handles(), h => h.Tag is LoopComplexSegment);
         }
 
         // Job 2

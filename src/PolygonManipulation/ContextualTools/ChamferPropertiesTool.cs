@@ -250,7 +250,8 @@ public sealed class ChamferPropertiesTool : ToolBase<LoopNode>
 
 		// Refreshed after all vertices are updated so complex segments are rebuilt once from the
 		// new chamfers.
-		targetNode.Polygon.RefreshAnyComplexSegment();
+		if (targetNode.Polygon.CreateComplexSegmentHandle)
+			targetNode.Polygon.RefreshAnyComplexSegment();
 		doCommitToModel.Invoke();
 	}
 
