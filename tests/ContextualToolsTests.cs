@@ -295,16 +295,18 @@ namespace QuavoVan.Common.Tests
         }
 
         [Fact]
-        public void APickedFacePlaneRestrictsTheVerticesAndCtrlIsIgnoredWhilePicking()
+        public void APickedFacePlaneRestrictsTheVerticesAfterReselectionAndCtrlIsIgnoredWhilePicking()
         {
             var beam = Insert(new PolyBeam(), (0, 0), (1000, 0), (1000, 1000));
             manager.Attach(new PolyBeamManipulator(beam));
             Vertex(1000, 0).Select(true);
+            ClickOption(Vertex(1000, 0), "tip_MoveInXYPlane");
             Controls(Vertex(1000, 0)).OfType<ToggleButtonControl>().Single(b => b.Tooltip.Key == "tip_MoveInSelectedPlane").Click();
             var wall = new Face3(new[] { new Vector3(0, 0, 0), new Vector3(0, 3000, 0), new Vector3(0, 3000, 1000) });
 
             var handledWhilePicking = Vertex(1000, 0).PressKey(Keys.Ctrl);
             PickerService.Host.Pick(new Vector3(0, 100, 100), Hit(wall));
+            foreach (var selected in new[] { false, true, false, true }) Vertex(1000, 0).Select(selected);
             Vertex(1000, 0).Drag(new Vector3(100, 100, 100));
 
             Assert.False(handledWhilePicking);

@@ -328,7 +328,7 @@ namespace QuavoVan.Common.Tools
         private void OnPickedFace(TTarget target, Face3 face)
         {
             SetCustomPlaneToleration(target, face.Plane);
-            OnTolerationBehaviorChanged(target, PointTolerationTypes.CustomPlane, false);
+            OnTolerationBehaviorChanged(target, PointTolerationTypes.CustomPlane, true);
             // Stored so the picked plane is reapplied, and its button checked, when controls are
             // next created.
             customPlaneState = GetTolerationState(target);
