@@ -349,6 +349,23 @@ namespace QuavoVan.Common.Tests
         }
 
         [Fact]
+        public void PerpendicularTolerationOfAVerticalSegmentIsShownAndKeptByTheNextToolbar()
+        {
+            var owner = new HandleOwner();
+            manager.Attach(owner);
+            owner.Segment.Segment = new Segment3(new Vector3(900, 0, 0), new Vector3(900, 0, 600));
+            var tool = new SetSegmentHandleTolerationBehaviorTool();
+            manager.Attach(tool);
+
+            ((ToggleButtonControl)tool.CreateNewControls(owner.Segment).Single()).Children.Cast<ToggleButtonControl>().Single(b => b.Tooltip.Key == "tip_MoveInPerpendicularDirection").Click();
+            var button = (ToggleButtonControl)tool.CreateNewControls(owner.Segment).Single();
+            owner.Segment.Drag(new Vector3(100, 100, 100));
+
+            Assert.Equal("tip_MoveInPerpendicularDirection", button.Tooltip.Key);
+            Assert.Equal("(1000, 100, 0)-(1000, 100, 600)", owner.Segment.Segment.ToString());
+        }
+
+        [Fact]
         public void TheComplexSegmentToolAppliesTheStoredSegmentStateToTheOutline()
         {
             var manipulator = new PlateManipulator(Insert(new ContourPlate(), Rectangle), complexHandle: true);

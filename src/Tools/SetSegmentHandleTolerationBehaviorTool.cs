@@ -55,6 +55,9 @@ namespace QuavoVan.Common.Tools
             var snapReference = target.DragConfiguration.Snapping.SnapReference;
             if (snapReference is UnitVector3)
                 return ((UnitVector3)snapReference).PerpendicularTo(target.Segment);
+            // A vertical segment gets a plane normal to it instead (see SetPerpendicularToleration).
+            if (snapReference is Plane3)
+                return ((Plane3)snapReference).Normal.ParallelTo(target.Segment);
             return false;
         }
 
