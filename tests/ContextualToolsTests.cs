@@ -93,6 +93,18 @@ namespace QuavoVan.Common.Tests
             Assert.Equal(0, next.Handles.OfType<Handle>().Count(h => h.Tag is LoopSegment && h.Type.Location == HandleLocationType.Extra));
         }
 
+        [Fact]
+        public void AnExpanderOpenedOnOneVertexIsOpenOnTheNextSelectedOne()
+        {
+            manager.Attach(new PlateManipulator(Insert(new ContourPlate(), Rectangle)));
+            Vertex(0, 0).Select(true);
+            Expander(Vertex(0, 0)).IsExpanded = true;
+
+            Vertex(1000, 0).Select(true);
+
+            Assert.True(Expander(Vertex(1000, 0)).IsExpanded);
+        }
+
         // Job 3
         [Fact]
         public void APickedEndPointMovesTheEndVertexIntoThePlaneAndInsertsAVertexAtItsOldPlace()

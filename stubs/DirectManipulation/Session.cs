@@ -11,13 +11,14 @@ namespace Tekla.BIM.DirectManipulation.Services.Session
 
     /// <summary>
     /// The host's session: values kept by key for as long as the host runs. Contexts opened by name share their
-    /// values; a started value is applied at once and saved again when the context is disposed.
+    /// values; a started value is applied at once, read from its getter by a later Start of its key (one getter
+    /// per key) and saved again when the context is disposed.
     /// </summary>
     public partial class Session : ISession
     {
         private static readonly Dictionary<string, Session> Contexts = new Dictionary<string, Session>();
         private readonly Dictionary<string, object> values = new Dictionary<string, object>();
-        private readonly List<Action> savers = new List<Action>();
+        private readonly Dictionary<string, Func<object>> getters = new Dictionary<string, Func<object>>();
 
         public static Session Global { get; } = new Session();
 
@@ -45,20 +46,24 @@ namespace Tekla.BIM.DirectManipulation.Services.Session
 
         public void Start<T>(string key, Action<T> setter, Func<T> getter)
         {
+            if (getters.TryGetValue(key, out var started))
+            {
+                Save(key, started());
+            }
             if (Load(key, out T value))
             {
                 setter(value);
             }
-            savers.Add(() => Save(key, getter()));
+            getters[key] = () => getter();
         }
 
         public void Dispose()
         {
-            foreach (var save in savers)
+            foreach (var started in getters)
             {
-                save();
+                Save(started.Key, started.Value());
             }
-            savers.Clear();
+            getters.Clear();
         }
     }
 }
