@@ -11,6 +11,7 @@ using Tekla.BIM.DirectManipulation.Services.Manipulators;
 using Tekla.BIM.DirectManipulation.Services.Picking;
 using Tekla.BIM.DirectManipulation.Services.Session;
 using Tekla.BIM.DirectManipulation.Services.Toleration;
+using Tekla.BIM.Geometry;
 using Tekla.Common.Geometry;
 using Tekla.Structures.Geometry3d;
 using Tekla.Structures.Model;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using QuavoVan.Common.PlateModification;
+using Tekla.BIM.Geometry;
 using Tekla.Common.Geometry;
 using Tekla.Structures.Geometry3d;
 using Tekla.Structures.Model;

@@ -3,6 +3,7 @@ using System.Linq;
 using QuavoVan.Common.FaceManipulation;
 using Tekla.BIM.DirectManipulation.Services.Interaction;
 using Tekla.BIM.DirectManipulation.Services.Manipulators;
+using Tekla.BIM.Geometry;
 using Tekla.Common.Geometry;
 using Tekla.Structures.Geometry3d;
 using Tekla.Structures.Model;

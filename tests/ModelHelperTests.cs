@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using QuavoVan.Common.RebarSet;
 using Tekla.BIM.DirectManipulation.Services.Toleration;
+using Tekla.BIM.Geometry;
 using Tekla.Common.Geometry;
 using Tekla.Structures.Catalogs;
 using Tekla.Structures.Geometry3d;

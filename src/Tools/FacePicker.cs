@@ -6,7 +6,6 @@ using Tekla.BIM.DirectManipulation.Services.Localization;
 using Tekla.BIM.DirectManipulation.Services.Manipulators;
 using Tekla.BIM.DirectManipulation.Services.Picking;
 using Tekla.BIM.Geometry;
-using Tekla.Common.Geometry;
 using Tekla.BIM.DirectManipulation.Services.Toleration;
 
 namespace QuavoVan.Common.Tools

@@ -6,6 +6,7 @@ using Tekla.BIM.DirectManipulation.Geometry;
 using Tekla.BIM.DirectManipulation.Services.Controls;
 using Tekla.BIM.DirectManipulation.Services.Graphics;
 using Tekla.BIM.DirectManipulation.Services.Picking;
+using Tekla.BIM.Geometry;
 using Tekla.Common.Geometry;
 
 namespace Tekla.BIM.DirectManipulation.Geometry

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using Tekla.BIM.DirectManipulation.Services.Toleration;
+using Tekla.BIM.Geometry;
 using Tekla.Common.Geometry;
 
 namespace Tekla.BIM.DirectManipulation.Services.Interaction

@@ -1,4 +1,5 @@
 // Stand-in for the host program's direct-manipulation toleration services, written from the calls in src/.
+using Tekla.BIM.Geometry;
 using Tekla.Common.Geometry;
 using Tekla.Structures.Model;
 

@@ -97,7 +97,10 @@ namespace Tekla.Common.Geometry
             return face.Points.All(point => plane.Contains(point, GeometryTolerance.Model));
         }
     }
+}
 
+namespace Tekla.BIM.Geometry
+{
     public partial class Face3
     {
         /// <summary>Whether the point lies on the face, its boundary included.</summary>
@@ -117,7 +120,10 @@ namespace Tekla.Common.Geometry
             return new[] { closest }.Concat(edges.Where(edge => !edge.ParallelTo(closest.Direction)).Take(1)).ToArray();
         }
     }
+}
 
+namespace Tekla.Common.Geometry
+{
     public static class ConvexHullVector3
     {
         /// <summary>The convex hull of the points projected on the plane, counter-clockwise about its normal.</summary>

@@ -3,8 +3,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Tekla.BIM.Geometry;
+using Tekla.Common.Geometry;
 
-namespace Tekla.Common.Geometry
+namespace Tekla.BIM.Geometry
 {
     public partial class Face3
     {
@@ -22,7 +23,10 @@ namespace Tekla.Common.Geometry
         /// <summary>True when the segment runs parallel to the face's plane.</summary>
         public bool ParallelTo(Segment3 segment) => Math.Abs(Normal.Dot(segment.Direction)) < GeometryTolerance.Model.Angle;
     }
+}
 
+namespace Tekla.Common.Geometry
+{
     public partial struct Segment3
     {
         /// <summary>The middle of the segment, from which its negative and positive ends extend.</summary>

@@ -3,8 +3,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Tekla.BIM.Geometry;
+using Tekla.Common.Geometry;
 
-namespace Tekla.Common.Geometry
+namespace Tekla.BIM.Geometry
 {
     public partial class Face3
     {
@@ -66,7 +67,10 @@ namespace Tekla.Common.Geometry
             return s1 == 0 && Within(a, b, c) || s2 == 0 && Within(a, b, d) || s3 == 0 && Within(c, d, a) || s4 == 0 && Within(c, d, b);
         }
     }
+}
 
+namespace Tekla.Common.Geometry
+{
     /// <summary>Tolerance checks of plain lengths and angles.</summary>
     public static partial class ScalarExtensions
     {

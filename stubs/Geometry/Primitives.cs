@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Tekla.BIM.Geometry;
+using Tekla.Common.Geometry;
 
 namespace Tekla.Common.Geometry
 {
@@ -82,7 +83,10 @@ namespace Tekla.Common.Geometry
             return line.Origin + line.Direction * (-SignedDistanceTo(line.Origin) / denominator);
         }
     }
+}
 
+namespace Tekla.BIM.Geometry
+{
     public partial class Face3
     {
         public Face3(IList<Vector3> points) : this(points, new List<Face3>())
@@ -107,7 +111,10 @@ namespace Tekla.Common.Geometry
         /// <summary>Distance from the point to the nearest point of the face's outer polygon.</summary>
         public double DistanceTo(Vector3 point) => DistanceFace3.DistanceTo(this, point);
     }
+}
 
+namespace Tekla.Common.Geometry
+{
     public static class DistanceLine3
     {
         public static Vector3 ClosestPointTo(Line3 line, Vector3 point) => line.ClosestPointTo(point);

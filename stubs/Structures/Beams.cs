@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using Tekla.BIM.Geometry;
 using Tekla.Common.Geometry;
 using Tekla.Structures.Geometry3d;
 
