@@ -11,6 +11,7 @@ using Tekla.BIM.DirectManipulation.Services.Manipulators;
 using Tekla.BIM.DirectManipulation.Services.Picking;
 using Tekla.BIM.DirectManipulation.Services.Session;
 using Tekla.BIM.DirectManipulation.Services.Toleration;
+using Tekla.BIM.Geometry;
 using Tekla.Common.Geometry;
 using Tekla.Structures.Geometry3d;
 using Tekla.Structures.Model;
@@ -75,6 +76,7 @@ namespace QuavoVan.Common.Tests
 
             Assert.Equal(new[] { "CHAMFER_NONE 0", "CHAMFER_SQUARE 40", "CHAMFER_SQUARE 40", "CHAMFER_NONE 0" }, StoredChamfers(plate).Select(c => $"{c.Type} {c.X}"));
             Assert.Equal(commits + 2, Model.CommittedCommands.Count);
+            Assert.DoesNotContain(Handles(), h => h.Tag is LoopComplexSegment);
         }
 
         // Job 2
@@ -90,6 +92,18 @@ namespace QuavoVan.Common.Tests
 
             Assert.Equal(0, Handles().Count(h => h.Type.Location == HandleLocationType.Extra));
             Assert.Equal(0, next.Handles.OfType<Handle>().Count(h => h.Tag is LoopSegment && h.Type.Location == HandleLocationType.Extra));
+        }
+
+        [Fact]
+        public void AnExpanderOpenedOnOneVertexIsOpenOnTheNextSelectedOne()
+        {
+            manager.Attach(new PlateManipulator(Insert(new ContourPlate(), Rectangle)));
+            Vertex(0, 0).Select(true);
+            Expander(Vertex(0, 0)).IsExpanded = true;
+
+            Vertex(1000, 0).Select(true);
+
+            Assert.True(Expander(Vertex(1000, 0)).IsExpanded);
         }
 
         // Job 3
@@ -294,16 +308,18 @@ namespace QuavoVan.Common.Tests
         }
 
         [Fact]
-        public void APickedFacePlaneRestrictsTheVerticesAndCtrlIsIgnoredWhilePicking()
+        public void APickedFacePlaneRestrictsTheVerticesAfterReselectionAndCtrlIsIgnoredWhilePicking()
         {
             var beam = Insert(new PolyBeam(), (0, 0), (1000, 0), (1000, 1000));
             manager.Attach(new PolyBeamManipulator(beam));
             Vertex(1000, 0).Select(true);
+            ClickOption(Vertex(1000, 0), "tip_MoveInXYPlane");
             Controls(Vertex(1000, 0)).OfType<ToggleButtonControl>().Single(b => b.Tooltip.Key == "tip_MoveInSelectedPlane").Click();
             var wall = new Face3(new[] { new Vector3(0, 0, 0), new Vector3(0, 3000, 0), new Vector3(0, 3000, 1000) });
 
             var handledWhilePicking = Vertex(1000, 0).PressKey(Keys.Ctrl);
             PickerService.Host.Pick(new Vector3(0, 100, 100), Hit(wall));
+            foreach (var selected in new[] { false, true, false, true }) Vertex(1000, 0).Select(selected);
             Vertex(1000, 0).Drag(new Vector3(100, 100, 100));
 
             Assert.False(handledWhilePicking);
@@ -343,6 +359,23 @@ namespace QuavoVan.Common.Tests
 
             Assert.Equal("tip_MoveInPerpendicularDirection", button.Tooltip.Key);
             Assert.Equal("(0, 100, 0)-(1000, 100, 0)", owner.Segment.Segment.ToString());
+        }
+
+        [Fact]
+        public void PerpendicularTolerationOfAVerticalSegmentIsShownAndKeptByTheNextToolbar()
+        {
+            var owner = new HandleOwner();
+            manager.Attach(owner);
+            owner.Segment.Segment = new Segment3(new Vector3(900, 0, 0), new Vector3(900, 0, 600));
+            var tool = new SetSegmentHandleTolerationBehaviorTool();
+            manager.Attach(tool);
+
+            ((ToggleButtonControl)tool.CreateNewControls(owner.Segment).Single()).Children.Cast<ToggleButtonControl>().Single(b => b.Tooltip.Key == "tip_MoveInPerpendicularDirection").Click();
+            var button = (ToggleButtonControl)tool.CreateNewControls(owner.Segment).Single();
+            owner.Segment.Drag(new Vector3(100, 100, 100));
+
+            Assert.Equal("tip_MoveInPerpendicularDirection", button.Tooltip.Key);
+            Assert.Equal("(1000, 100, 0)-(1000, 100, 600)", owner.Segment.Segment.ToString());
         }
 
         [Fact]

@@ -133,17 +133,19 @@ namespace QuavoVan.Common.Tests
         }
 
         [Theory]
-        [InlineData(false, "(0, 0, 0) (1000, 0, 0) (0, 500, 0)")]
-        [InlineData(true, "")]
-        public void BelowTheMinimumCountOnlyAnAllowedOutlineDeletionGoesAhead(bool allowPolygonDelete, string expected)
+        [InlineData(false, false, "(0, 0, 0) (1000, 0, 0) (0, 500, 0)")]
+        [InlineData(true, false, "")]
+        [InlineData(true, true, "")]
+        public void BelowTheMinimumCountOnlyAnAllowedOutlineDeletionGoesAheadAndTheHostUpdatesAfterIt(bool allowPolygonDelete, bool complexHandle, string expected)
         {
             var plate = Insert(new ContourPlate(), (0, 0), (1000, 0), (0, 500));
-            var manipulator = new PlateManipulator(plate);
+            var manipulator = new PlateManipulator(plate, complexHandle);
             manipulator.Configuration.AllowPolygonDelete = allowPolygonDelete;
             manager.Attach(manipulator);
             Vertex(0, 0).Select(true);
 
             Assert.Equal(allowPolygonDelete, Vertex(0, 0).Delete());
+            manipulator.Update(plate.Identifier);
             Assert.Equal(expected, Stored(plate));
         }
 
@@ -160,15 +162,23 @@ namespace QuavoVan.Common.Tests
         }
 
         [Fact]
-        public void TheComplexSegmentHandleMovesTheWholeOutline()
+        public void TheComplexSegmentHandleMovesTheWholeOutlineAndCommitsOnlyAValidMove()
         {
             var plate = Insert(new ContourPlate(), Rectangle);
             manager.Attach(new PlateManipulator(plate, complexHandle: true));
             Assert.DoesNotContain(Handles(), h => h.Type.Location == HandleLocationType.Segment);
+            var outline = Handles().Single(h => h.Tag is LoopComplexSegment);
 
-            Handles().Single(h => h.Tag is LoopComplexSegment).Drag(new Vector3(100, 200, 0));
+            outline.Drag(new Vector3(100, 200, 0));
+            outline.Drag(new Vector3(300, 300, 0), interrupted: true);
+            var commits = Model.CommittedCommands.Count;
+            outline.Drag(Vector3.Zero);
+            outline.Drag(new Vector3(0, -200, 0));
+            Vertex(1100, 500).Select(true);
+            Vertex(1100, 500).Drag(new Vector3(-1500, -800, 0));
 
-            Assert.Equal("(100, 200, 0) (1100, 200, 0) (1100, 700, 0) (100, 700, 0)", Stored(plate));
+            Assert.Equal("(100, 0, 0) (1100, 0, 0) (1100, 500, 0) (100, 500, 0)", Stored(plate));
+            Assert.Equal(commits + 1, Model.CommittedCommands.Count);
         }
 
         [Fact]
@@ -203,14 +213,28 @@ namespace QuavoVan.Common.Tests
             Assert.Equal(3, manager.Drawn.Count());
         }
 
+        [Fact]
+        public void APolygonManipulatorOfPlainPointsMovesItsWholeOutline()
+        {
+            var manipulator = new PolygonManipulator<Point>(true, "sketch");
+            manipulator.Vertices.AddRange(new[] { new Point(0, 0, 0), new Point(300, 0, 0), new Point(300, 300, 0) });
+            manipulator.Polygon.CreateComplexSegmentHandle = true;
+            manager.Attach(manipulator);
+
+            Handles().Single(h => h.Tag is LoopComplexSegment).Drag(new Vector3(100, 0, 0));
+
+            Assert.Equal("(100, 0, 0) (400, 0, 0) (400, 300, 0)", string.Join(" ", manipulator.Vertices.Cast<Point>()));
+        }
+
         [Theory]
-        [InlineData(0, -700, 0)]
-        [InlineData(0, 0, 100)]
-        [InlineData(0, -499.8, 0)]
-        public void SelfIntersectingNonPlanarOrTooShortEditsAreShownInvalidAndRefused(double x, double y, double z)
+        [InlineData(0, -700, 0, false, 4)]
+        [InlineData(0, 0, 100, false, 4)]
+        [InlineData(0, -499.8, 0, false, 4)]
+        [InlineData(0, -700, 0, true, 1)]
+        public void SelfIntersectingNonPlanarOrTooShortEditsAreShownInvalidAndRefused(double x, double y, double z, bool complexHandle, int invalid)
         {
             var plate = Insert(new ContourPlate(), Rectangle);
-            manager.Attach(new PlateManipulator(plate));
+            manager.Attach(new PlateManipulator(plate, complexHandle));
             var handle = Vertex(1000, 500);
             handle.Select(true);
             var invalidWhileDragging = 0;
@@ -218,7 +242,7 @@ namespace QuavoVan.Common.Tests
 
             handle.Drag(new Vector3(x, y, z));
 
-            Assert.Equal(4, invalidWhileDragging);
+            Assert.Equal(invalid, invalidWhileDragging);
             Assert.Equal("(0, 0, 0) (1000, 0, 0) (1000, 500, 0) (0, 500, 0)", Stored(plate));
         }
 
