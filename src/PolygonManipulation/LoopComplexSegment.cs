@@ -144,9 +144,9 @@ namespace QuavoVan.Common.PolygonManipulation
 
 				GraphicsContext.Clear();
 
-				// Draws an open chain from the first to the last vertex; the polygon must have at
-				// least one vertex or indexing fails.
-				Vector3 previousPoint = Polygon.Vertices[0].Point.Point.ToVector3();
+				// Draws an open chain from the first to the last vertex; with no vertex nothing is
+				// drawn.
+				Vector3 previousPoint = Polygon.Vertices.Select(vertex => vertex.Point.Point.ToVector3()).FirstOrDefault();
 				for (int index = 1; index < Polygon.Vertices.Count; index++)
 				{
 					Vector3 point = Polygon.Vertices[index].Point.Point.ToVector3();
@@ -175,12 +175,9 @@ namespace QuavoVan.Common.PolygonManipulation
 			Contour contour = new Contour();
 			foreach (LoopVertex loopPoint in Polygon.Vertices)
 			{
-				// Writes the current vertex locations back into the shared contour points and
-				// marks them modified, so the geometry reflects drags.
-				loopPoint.Point.Modified = true;
-				ContourPoint contourPoint = loopPoint.Point.Point as ContourPoint;
-				contourPoint.SetPoint(loopPoint.Location.ToPoint());
-				contour.ContourPoints.Add(contourPoint);
+				// Copies of the points at the current vertex locations, so the geometry reflects
+				// drags while the vertices keep their original locations.
+				contour.ContourPoints.Add(new ContourPoint(loopPoint.Location.ToPoint(), (loopPoint.Point.Point as ContourPoint)?.Chamfer));
 			}
 
 			// If the contour cannot be turned into a polygon, falls back to straight segments;
