@@ -32,10 +32,10 @@ namespace QuavoVan.Common.Tests
             return new ProfileInformation(part.Profile.ProfileString, new CoordinateSystem3(startFace.Center, axisX, axisY, axisX.Cross(axisY).GetNormalized()));
         }
 
-        private static HandleInteractor EditBeam(Beam beam, ManipulatorManager manager = null)
+        private static HandleInteractor EditBeam(Beam beam, ManipulatorManager manager = null, GraphicsContext graphics = null)
         {
             var handles = new HandleInteractor();
-            new BeamRectangleProfile(Info(beam), handles, new GraphicsContext(), manager ?? new ManipulatorManager()).UpdateProfile(beam, Info(beam));
+            new BeamRectangleProfile(Info(beam), handles, graphics ?? new GraphicsContext(), manager ?? new ManipulatorManager()).UpdateProfile(beam, Info(beam));
             return handles;
         }
 
@@ -58,7 +58,8 @@ namespace QuavoVan.Common.Tests
         public void BeamRectangleProfileResizesTheSectionAndMovesTheEnds()
         {
             var beam = Beam("300*200");
-            var handles = EditBeam(beam);
+            var graphics = new GraphicsContext();
+            var handles = EditBeam(beam, graphics: graphics);
             var commits = Model.CommittedCommands.Count;
 
             Tagged(handles.Handles, 2).Drag(new Vector3(0, -50, 0));
@@ -69,6 +70,7 @@ namespace QuavoVan.Common.Tests
             AssertPoint(0, -25, 0, stored.StartPoint);
             AssertPoint(3500, -25, 0, stored.EndPoint);
             Assert.Equal(commits + 2, Model.CommittedCommands.Count);
+            Assert.Empty(graphics.Drawn);
         }
 
         [Fact]

@@ -305,8 +305,7 @@ namespace QuavoVan.Common.ProfileEditing
         private void OnFaceHandleDragOngoing(IHandle sender, HandleDragEventArgs eventArgs)
         {
             int handleTag = (int)sender.Tag;
-            // The corner preview covers only tags 0 to 3. Tags 4 and 5 get no preview, and the
-            // previous one is not cleared for them.
+            // The corner preview covers only tags 0 to 3. Tags 4 and 5 get no preview.
             if (eventArgs.DeltaTranslation.ZeroVector() || handleTag <= -1 || handleTag >= 4)
             {
                 return;
@@ -350,6 +349,8 @@ namespace QuavoVan.Common.ProfileEditing
 
         private void OnFaceHandleDragEnded(IHandle sender, HandleDragEndedEventArgs eventArgs)
         {
+            GraphicsContext.Clear();
+
             if (eventArgs.Translation.Equivalent(Vector3.Zero))
             {
                 return;
