@@ -61,6 +61,7 @@ namespace QuavoVan.Common.Tests
         [InlineData(1, 10.0, 5.0, "310.00*205.00", 10.0, 5.0)]
         [InlineData(0, 10.0, 5.0, "310.00*195.00", 10.0, -5.0)]
         [InlineData(1, -400.0, 5.0, "300.00*205.00", 0.0, 5.0)]
+        [InlineData(1, -300.0, 5.0, "300.00*205.00", 0.0, 5.0)]
         public void DragBuildsTheNewNameWithTheHandlesSigns(int handle, double dy, double dz, string expected, double expectedHeight, double expectedWidth)
         {
             var info = new ProfileInformation("300*200", Global);

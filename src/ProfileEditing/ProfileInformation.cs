@@ -91,8 +91,7 @@ namespace QuavoVan.Common.ProfileEditing
 
         /// <summary>
         /// Builds the name from the original size plus the handle drag. If a dimension would go
-        /// below zero, it keeps its original value and its reported change is zeroed. Zero itself
-        /// is accepted.
+        /// down to zero or below, it keeps its original value and its reported change is zeroed.
         /// </summary>
         public string GetNewProfile(Vector3 handleStart, Vector3 handleEnd, int handleNumber,
             UnitVector3 profileDirY, UnitVector3 profileDirZ, out double heightChange, out double widthChange)
@@ -101,13 +100,13 @@ namespace QuavoVan.Common.ProfileEditing
                 out widthChange);
 
             var newProfileWidth = originalWidth + widthChange;
-            if (newProfileWidth < 0)
+            if (newProfileWidth <= 0)
             {
                 newProfileWidth = originalWidth;
                 widthChange = 0.0;
             }
             var newProfileHeight = originalHeight + heightChange;
-            if (newProfileHeight < 0)
+            if (newProfileHeight <= 0)
             {
                 newProfileHeight = originalHeight;
                 heightChange = 0.0;
