@@ -92,6 +92,7 @@ namespace QuavoVan.Common.Tests
 
             Assert.Equal(expected, info.GetNewProfile(200));
             Assert.Equal(200, info.NewWidth);
+            Assert.Equal(expected, info.GetNewProfile(-5));
         }
     }
 }

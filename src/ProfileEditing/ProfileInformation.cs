@@ -144,9 +144,9 @@ namespace QuavoVan.Common.ProfileEditing
             // CHS names keep their second number as wall thickness, so the original thickness is
             // appended after the diameter.
             if (Prefix.Equals("CHS"))
-                return Prefix + profileDiameter.ToString("0.00", CultureInfo.InvariantCulture) + Separator + OriginalThickness.ToString("0.00", CultureInfo.InvariantCulture);
+                return Prefix + NewHeight.ToString("0.00", CultureInfo.InvariantCulture) + Separator + OriginalThickness.ToString("0.00", CultureInfo.InvariantCulture);
 
-            return Prefix + profileDiameter.ToString("0.00", CultureInfo.InvariantCulture);
+            return Prefix + NewHeight.ToString("0.00", CultureInfo.InvariantCulture);
         }
         
         private static void GetHeightAndWidthToAdd(Vector3 handleStart, Vector3 handleEnd, int handleNumber,
