@@ -151,6 +151,20 @@ namespace QuavoVan.Common.Tests
             Assert.Equal(200, drawn.OfType<DrawnMeasurement>().Single().Value, 6);
         }
 
+        [Fact]
+        public void BeamCircleProfileUpdatedAfterTheBeamChangedKeepsOneHandle()
+        {
+            var beam = Beam("CHS168.3X8", new Position { Depth = Position.DepthEnum.FRONT });
+            var handles = new HandleInteractor();
+            var profile = new BeamCircleProfile(Info(beam), handles, new GraphicsContext(), new ManipulatorManager());
+            profile.UpdateProfile(beam, Info(beam));
+            beam.EndPoint = new Point(4000, 0, 0);
+
+            profile.UpdateProfile(beam, Info(beam));
+
+            Assert.Single(handles.Handles);
+        }
+
         private static PolyBeam PolyBeam()
         {
             var polyBeam = new PolyBeam();

@@ -58,6 +58,7 @@ namespace QuavoVan.Common.ProfileEditing
 
         private void InitializeRadialHandle(Vector3 location, Line3 tolerationLine)
         {
+            this.radialHandle?.Dispose();
             // The handle moves freely but is tolerated only near the line from the fixed point
             // through the center, so dragging mostly changes the radius.
             this.radialHandle = this.HandleInteractor.CreatePointHandle(location, HandleLocationType.FreeLocation, HandleTargetType.StrictlyOnTarget, tolerationLine, HandleCursorType.Arrow);
