@@ -152,17 +152,23 @@ namespace QuavoVan.Common.Tests
         }
 
         [Fact]
-        public void BeamCircleProfileUpdatedAfterTheBeamChangedKeepsOneHandle()
+        public void BeamCircleProfileKeepsOneHandleAndDropsAnInterruptedOrEmptyDrag()
         {
             var beam = Beam("CHS168.3X8", new Position { Depth = Position.DepthEnum.FRONT });
             var handles = new HandleInteractor();
             var profile = new BeamCircleProfile(Info(beam), handles, new GraphicsContext(), new ManipulatorManager());
             profile.UpdateProfile(beam, Info(beam));
             beam.EndPoint = new Point(4000, 0, 0);
-
             profile.UpdateProfile(beam, Info(beam));
+            var commits = Model.CommittedCommands.Count;
 
-            Assert.Single(handles.Handles);
+            handles.Handles.Single().Drag(new Vector3(0, -80, 0), interrupted: true);
+            handles.Handles.Single().Drag(Vector3.Zero);
+
+            Assert.Equal("CHS168.3X8", beam.Profile.ProfileString);
+            Assert.Equal(commits, Model.CommittedCommands.Count);
+            handles.Handles.Single().Drag(new Vector3(0, -50, 0));
+            Assert.Equal("CHS218.30X8.00", ReadBack(beam).Profile.ProfileString);
         }
 
         private static PolyBeam PolyBeam()

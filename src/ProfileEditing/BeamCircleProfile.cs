@@ -146,6 +146,16 @@ namespace QuavoVan.Common.ProfileEditing
         {
             this.GraphicsContext.Clear();
 
+            // An interrupted or empty drag commits nothing: the part is read back, and the size
+            // and the handle go back to the original.
+            if (eventArgs.Interrupted || eventArgs.Translation.Equivalent(Vector3.Zero))
+            {
+                this.Target.Select();
+                this.ProfileInformation.GetNewProfile(this.ProfileInformation.OriginalHeight);
+                this.Update();
+                return;
+            }
+
             // The size comes from the radius built up during the drag, not from the handle's final
             // location.
             var newHeight = this.radiusVector.Length * 2;
