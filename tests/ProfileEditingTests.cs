@@ -171,10 +171,10 @@ namespace QuavoVan.Common.Tests
             Assert.Equal("CHS218.30X8.00", ReadBack(beam).Profile.ProfileString);
         }
 
-        private static PolyBeam PolyBeam()
+        private static PolyBeam PolyBeam(int points = 3)
         {
             var polyBeam = new PolyBeam();
-            foreach (var (x, y) in new[] { (0.0, 0.0), (2000.0, 0.0), (2000.0, 1500.0) })
+            foreach (var (x, y) in new[] { (0.0, 0.0), (2000.0, 0.0), (2000.0, 1500.0) }.Take(points))
             {
                 polyBeam.Contour.AddContourPoint(new ContourPoint(new Point(x, y, 0), null));
             }
@@ -208,15 +208,19 @@ namespace QuavoVan.Common.Tests
             AssertVector(new Vector3(2015, 2000, 0), contour[2]);
         }
 
-        /// <summary>Each side face of the polybeam moves by the drag while the opposite side stays, tags 0 and 3 included.</summary>
+        /// <summary>Each side face of the polybeam, bent or straight, moves by the drag while the opposite side stays, tags 0 and 3 included.</summary>
         [Theory]
-        [InlineData(SolidFaceType.Left)]
-        [InlineData(SolidFaceType.Top)]
-        [InlineData(SolidFaceType.Right)]
-        [InlineData(SolidFaceType.Bottom)]
-        public void PolyBeamSideFaceDragKeepsTheOppositeFace(SolidFaceType type)
+        [InlineData(SolidFaceType.Left, 3)]
+        [InlineData(SolidFaceType.Top, 3)]
+        [InlineData(SolidFaceType.Right, 3)]
+        [InlineData(SolidFaceType.Bottom, 3)]
+        [InlineData(SolidFaceType.Left, 2)]
+        [InlineData(SolidFaceType.Top, 2)]
+        [InlineData(SolidFaceType.Right, 2)]
+        [InlineData(SolidFaceType.Bottom, 2)]
+        public void PolyBeamSideFaceDragKeepsTheOppositeFace(SolidFaceType type, int points)
         {
-            var polyBeam = PolyBeam();
+            var polyBeam = PolyBeam(points);
             var manager = new ManipulatorManager();
             new PolyBeamRectangleProfile(polyBeam, Info(polyBeam), new HandleInteractor(), new GraphicsContext(), manager).UpdateProfile(polyBeam, Info(polyBeam));
             var handle = manager.Handles.OfType<Handle>().First(h => h.Face != null && (int)h.Tag == (int)type);

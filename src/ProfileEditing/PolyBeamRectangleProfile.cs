@@ -136,8 +136,17 @@ namespace QuavoVan.Common.ProfileEditing
                 return;
             }
 
+            // A two-point contour has no inner point, so both of its points move along its one
+            // normal, with the signs used for inner points below.
+            if (oldPoints.Count == 2)
+            {
+                var change = (handleTag == 3 ? -modifiedHeightChange : modifiedHeightChange) + (handleTag == 0 ? -modifiedWidthChange : modifiedWidthChange);
+                newPoints[0].SetPoint((oldPoints[0] + change * faceNormals[0]).ToPoint());
+                newPoints[1].SetPoint((oldPoints[1] + change * faceNormals[0]).ToPoint());
+            }
+
             // Only inner points are visited. The overload also moves the first point when i is 1
-            // and the last when i is Count - 2, so a two-point contour gets no change.
+            // and the last when i is Count - 2.
             for (var i = 1; i < oldPoints.Count - 1; i++)
             {
                 var normal0 = faceNormals[i - 1];
