@@ -174,7 +174,7 @@ namespace QuavoVan.Common.Tests
         private static PolyBeam PolyBeam(int points = 3)
         {
             var polyBeam = new PolyBeam();
-            foreach (var (x, y) in new[] { (0.0, 0.0), (2000.0, 0.0), (2000.0, 1500.0) }.Take(points))
+            foreach (var (x, y) in new[] { (0.0, 0.0), (2000.0, 0.0), (2000.0, 1500.0), (0.0, 1500.0) }.Take(points))
             {
                 polyBeam.Contour.AddContourPoint(new ContourPoint(new Point(x, y, 0), null));
             }
@@ -235,6 +235,20 @@ namespace QuavoVan.Common.Tests
             var faces = ((PolyBeam)new Model().SelectModelObject(polyBeam.Identifier)).GetSolid().GetFaces();
             Assert.Equal(handle.Face.Plane.Distance, Nearest(faces, 1).Plane.Distance, 6);
             Assert.Equal(opposite.Plane.Distance, Nearest(faces, -1).Plane.Distance, 6);
+        }
+
+        [Fact]
+        public void InterruptedPolyBeamSideDragPutsTheOtherHandlesOfTheSideBack()
+        {
+            var polyBeam = PolyBeam(4);
+            var manager = new ManipulatorManager();
+            new PolyBeamRectangleProfile(polyBeam, Info(polyBeam), new HandleInteractor(), new GraphicsContext(), manager).UpdateProfile(polyBeam, Info(polyBeam));
+            IEnumerable<Handle> Left() => manager.Handles.OfType<Handle>().Where(h => h.Face != null && (int)h.Tag == (int)SolidFaceType.Left);
+            var locations = Left().Select(h => h.Location).ToList();
+
+            Left().First().Drag(Left().First().Face.Normal * 30, interrupted: true);
+
+            Assert.Equal(locations, Left().Select(h => h.Location));
         }
 
         private static (RectangleManipulator Manipulator, ManipulatorManager Manager, List<ModifiedEventArgs> Modified) Rectangle()

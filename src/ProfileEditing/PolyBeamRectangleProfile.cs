@@ -276,6 +276,13 @@ namespace QuavoVan.Common.ProfileEditing
 
         private void OnDragEnded(IHandle sender, HandleDragEndedEventArgs e)
         {
+            // The classifier moved the other handles of the dragged side along with it, so an
+            // interrupted drag rebuilds the handles from the unchanged part.
+            if (e != null && e.Interrupted)
+            {
+                this.Update();
+            }
+
             // A zero drag ends here, so a click without movement never rewrites the contour.
             if (sender == null || e == null || e.Translation.Equivalent(Vector3.Zero))
             {
