@@ -302,6 +302,23 @@ namespace QuavoVan.Common.Tests
             manager.Dimensions.Single().TypeMeasure(500);
 
             AssertModified(modified.Single(), 2, 0, 100);
+            Tagged(manager.Handles, 0, segment: true).TypeValue(600);
+            AssertModified(modified.Last(), 0, 0, 100);
+        }
+
+        [Fact]
+        public void HandlesAndTypedEdgesFollowTheVerticesAfterEachChange()
+        {
+            var (manipulator, manager, modified) = Rectangle();
+            void AssertHandlesOnVertices() => Assert.All(Enumerable.Range(0, 4), corner => AssertVector(manipulator.Vertices[corner], Tagged(manager.Handles, corner).Location));
+
+            Tagged(manager.Handles, 0).Drag(new Vector3(-50, -50, 0), interrupted: true);
+            AssertHandlesOnVertices();
+            Tagged(manager.Handles, 2).Drag(new Vector3(30, 0, 0));
+            Tagged(manager.Handles, 0, segment: true).TypeValue(500);
+
+            AssertModified(modified.Last(), 0, 0, 70);
+            AssertHandlesOnVertices();
         }
 
         [Fact]

@@ -135,6 +135,7 @@ public class RectangleManipulator : manipulator
         Vertices[1] = pointHandles[1].Location;
         Vertices[2] = pointHandles[2].Location;
         Vertices[3] = pointHandles[3].Location;
+        UpdatePointHandlesAndRectangleSegments(true);
 
         if (handleTag == 0 || handleTag == 2)
         {
@@ -356,6 +357,7 @@ public class RectangleManipulator : manipulator
         int nextHandleTag = handleTag == 3 ? 0 : handleTag + 1;
         Vertices[handleTag] += translation;
         Vertices[nextHandleTag] += translation;
+        UpdatePointHandlesAndRectangleSegments(true);
 
         var eventArgs = GetModifiedEventArgsWhenSegmentHandleMoved(handleTag, translation);
         if (eventArgs != null)
@@ -458,6 +460,8 @@ public class RectangleManipulator : manipulator
             Vertices[nextHandleTag] +=
                 direction01 * eventArgs.Translation.Dot(direction01);
         }
+
+        UpdatePointHandlesAndRectangleSegments(true);
 
         var eventArgsOut =
             GetModifiedEventArgsWhenPointHandleDragEnded(handleTag, eventArgs.Translation);
