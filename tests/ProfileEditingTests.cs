@@ -32,10 +32,10 @@ namespace QuavoVan.Common.Tests
             return new ProfileInformation(part.Profile.ProfileString, new CoordinateSystem3(startFace.Center, axisX, axisY, axisX.Cross(axisY).GetNormalized()));
         }
 
-        private static HandleInteractor EditBeam(Beam beam, ManipulatorManager manager = null)
+        private static HandleInteractor EditBeam(Beam beam, ManipulatorManager manager = null, GraphicsContext graphics = null)
         {
             var handles = new HandleInteractor();
-            new BeamRectangleProfile(Info(beam), handles, new GraphicsContext(), manager ?? new ManipulatorManager()).UpdateProfile(beam, Info(beam));
+            new BeamRectangleProfile(Info(beam), handles, graphics ?? new GraphicsContext(), manager ?? new ManipulatorManager()).UpdateProfile(beam, Info(beam));
             return handles;
         }
 
@@ -58,7 +58,8 @@ namespace QuavoVan.Common.Tests
         public void BeamRectangleProfileResizesTheSectionAndMovesTheEnds()
         {
             var beam = Beam("300*200");
-            var handles = EditBeam(beam);
+            var graphics = new GraphicsContext();
+            var handles = EditBeam(beam, graphics: graphics);
             var commits = Model.CommittedCommands.Count;
 
             Tagged(handles.Handles, 2).Drag(new Vector3(0, -50, 0));
@@ -69,6 +70,7 @@ namespace QuavoVan.Common.Tests
             AssertPoint(0, -25, 0, stored.StartPoint);
             AssertPoint(3500, -25, 0, stored.EndPoint);
             Assert.Equal(commits + 2, Model.CommittedCommands.Count);
+            Assert.Empty(graphics.Drawn);
         }
 
         [Fact]
@@ -149,10 +151,30 @@ namespace QuavoVan.Common.Tests
             Assert.Equal(200, drawn.OfType<DrawnMeasurement>().Single().Value, 6);
         }
 
-        private static PolyBeam PolyBeam()
+        [Fact]
+        public void BeamCircleProfileKeepsOneHandleAndDropsAnInterruptedOrEmptyDrag()
+        {
+            var beam = Beam("CHS168.3X8", new Position { Depth = Position.DepthEnum.FRONT });
+            var handles = new HandleInteractor();
+            var profile = new BeamCircleProfile(Info(beam), handles, new GraphicsContext(), new ManipulatorManager());
+            profile.UpdateProfile(beam, Info(beam));
+            beam.EndPoint = new Point(4000, 0, 0);
+            profile.UpdateProfile(beam, Info(beam));
+            var commits = Model.CommittedCommands.Count;
+
+            handles.Handles.Single().Drag(new Vector3(0, -80, 0), interrupted: true);
+            handles.Handles.Single().Drag(Vector3.Zero);
+
+            Assert.Equal("CHS168.3X8", beam.Profile.ProfileString);
+            Assert.Equal(commits, Model.CommittedCommands.Count);
+            handles.Handles.Single().Drag(new Vector3(0, -50, 0));
+            Assert.Equal("CHS218.30X8.00", ReadBack(beam).Profile.ProfileString);
+        }
+
+        private static PolyBeam PolyBeam(int points = 3)
         {
             var polyBeam = new PolyBeam();
-            foreach (var (x, y) in new[] { (0.0, 0.0), (2000.0, 0.0), (2000.0, 1500.0) })
+            foreach (var (x, y) in new[] { (0.0, 0.0), (2000.0, 0.0), (2000.0, 1500.0), (0.0, 1500.0) }.Take(points))
             {
                 polyBeam.Contour.AddContourPoint(new ContourPoint(new Point(x, y, 0), null));
             }
@@ -186,15 +208,19 @@ namespace QuavoVan.Common.Tests
             AssertVector(new Vector3(2015, 2000, 0), contour[2]);
         }
 
-        /// <summary>Each side face of the polybeam moves by the drag while the opposite side stays, tags 0 and 3 included.</summary>
+        /// <summary>Each side face of the polybeam, bent or straight, moves by the drag while the opposite side stays, tags 0 and 3 included.</summary>
         [Theory]
-        [InlineData(SolidFaceType.Left)]
-        [InlineData(SolidFaceType.Top)]
-        [InlineData(SolidFaceType.Right)]
-        [InlineData(SolidFaceType.Bottom)]
-        public void PolyBeamSideFaceDragKeepsTheOppositeFace(SolidFaceType type)
+        [InlineData(SolidFaceType.Left, 3)]
+        [InlineData(SolidFaceType.Top, 3)]
+        [InlineData(SolidFaceType.Right, 3)]
+        [InlineData(SolidFaceType.Bottom, 3)]
+        [InlineData(SolidFaceType.Left, 2)]
+        [InlineData(SolidFaceType.Top, 2)]
+        [InlineData(SolidFaceType.Right, 2)]
+        [InlineData(SolidFaceType.Bottom, 2)]
+        public void PolyBeamSideFaceDragKeepsTheOppositeFace(SolidFaceType type, int points)
         {
-            var polyBeam = PolyBeam();
+            var polyBeam = PolyBeam(points);
             var manager = new ManipulatorManager();
             new PolyBeamRectangleProfile(polyBeam, Info(polyBeam), new HandleInteractor(), new GraphicsContext(), manager).UpdateProfile(polyBeam, Info(polyBeam));
             var handle = manager.Handles.OfType<Handle>().First(h => h.Face != null && (int)h.Tag == (int)type);
@@ -209,6 +235,20 @@ namespace QuavoVan.Common.Tests
             var faces = ((PolyBeam)new Model().SelectModelObject(polyBeam.Identifier)).GetSolid().GetFaces();
             Assert.Equal(handle.Face.Plane.Distance, Nearest(faces, 1).Plane.Distance, 6);
             Assert.Equal(opposite.Plane.Distance, Nearest(faces, -1).Plane.Distance, 6);
+        }
+
+        [Fact]
+        public void InterruptedPolyBeamSideDragPutsTheOtherHandlesOfTheSideBack()
+        {
+            var polyBeam = PolyBeam(4);
+            var manager = new ManipulatorManager();
+            new PolyBeamRectangleProfile(polyBeam, Info(polyBeam), new HandleInteractor(), new GraphicsContext(), manager).UpdateProfile(polyBeam, Info(polyBeam));
+            IEnumerable<Handle> Left() => manager.Handles.OfType<Handle>().Where(h => h.Face != null && (int)h.Tag == (int)SolidFaceType.Left);
+            var locations = Left().Select(h => h.Location).ToList();
+
+            Left().First().Drag(Left().First().Face.Normal * 30, interrupted: true);
+
+            Assert.Equal(locations, Left().Select(h => h.Location));
         }
 
         private static (RectangleManipulator Manipulator, ManipulatorManager Manager, List<ModifiedEventArgs> Modified) Rectangle()
@@ -262,6 +302,23 @@ namespace QuavoVan.Common.Tests
             manager.Dimensions.Single().TypeMeasure(500);
 
             AssertModified(modified.Single(), 2, 0, 100);
+            Tagged(manager.Handles, 0, segment: true).TypeValue(600);
+            AssertModified(modified.Last(), 0, 0, 100);
+        }
+
+        [Fact]
+        public void HandlesAndTypedEdgesFollowTheVerticesAfterEachChange()
+        {
+            var (manipulator, manager, modified) = Rectangle();
+            void AssertHandlesOnVertices() => Assert.All(Enumerable.Range(0, 4), corner => AssertVector(manipulator.Vertices[corner], Tagged(manager.Handles, corner).Location));
+
+            Tagged(manager.Handles, 0).Drag(new Vector3(-50, -50, 0), interrupted: true);
+            AssertHandlesOnVertices();
+            Tagged(manager.Handles, 2).Drag(new Vector3(30, 0, 0));
+            Tagged(manager.Handles, 0, segment: true).TypeValue(500);
+
+            AssertModified(modified.Last(), 0, 0, 70);
+            AssertHandlesOnVertices();
         }
 
         [Fact]
