@@ -608,8 +608,8 @@ public class RectangleManipulator : manipulator
     }
 
     /// <summary>
-    /// Runs when Vertices or Normal is set. No forced redraw happens here, unlike the rollback
-    /// after a rejected dimension edit.
+    /// Runs when Vertices or Normal is set. No forced redraw happens here, unlike the updates
+    /// after a drag or typed change and the rollback after a rejected dimension edit.
     /// </summary>
     protected override void UpdateView() => UpdatePointHandlesAndRectangleSegments(false);
 
