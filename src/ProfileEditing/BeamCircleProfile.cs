@@ -58,6 +58,7 @@ namespace QuavoVan.Common.ProfileEditing
 
         private void InitializeRadialHandle(Vector3 location, Line3 tolerationLine)
         {
+            this.radialHandle?.Dispose();
             // The handle moves freely but is tolerated only near the line from the fixed point
             // through the center, so dragging mostly changes the radius.
             this.radialHandle = this.HandleInteractor.CreatePointHandle(location, HandleLocationType.FreeLocation, HandleTargetType.StrictlyOnTarget, tolerationLine, HandleCursorType.Arrow);
@@ -144,6 +145,16 @@ namespace QuavoVan.Common.ProfileEditing
         private void OnRadialHandleDragEnded(IHandle sender, HandleDragEndedEventArgs eventArgs)
         {
             this.GraphicsContext.Clear();
+
+            // An interrupted or empty drag commits nothing: the part is read back, and the size
+            // and the handle go back to the original.
+            if (eventArgs.Interrupted || eventArgs.Translation.Equivalent(Vector3.Zero))
+            {
+                this.Target.Select();
+                this.ProfileInformation.GetNewProfile(this.ProfileInformation.OriginalHeight);
+                this.Update();
+                return;
+            }
 
             // The size comes from the radius built up during the drag, not from the handle's final
             // location.
