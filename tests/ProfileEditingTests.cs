@@ -110,6 +110,22 @@ namespace QuavoVan.Common.Tests
             Assert.Empty(EditBeam(Beam("PL20*300")).Handles);
         }
 
+        [Fact]
+        public void UpdateThatMapsNoFaceToASideLeavesNoHandles()
+        {
+            var beam = Beam("200*200");
+            var handles = new HandleInteractor();
+            var info = Info(beam);
+            var profile = new BeamRectangleProfile(info, handles, new GraphicsContext(), new ManipulatorManager());
+            profile.UpdateProfile(beam, info);
+            Assert.Equal(6, handles.Handles.Count);
+
+            beam.Position.RotationOffset = 45;
+            profile.UpdateProfile(beam, info);
+
+            Assert.Empty(handles.Handles);
+        }
+
         public static IEnumerable<object[]> Positions() =>
             from Position.RotationEnum rotation in System.Enum.GetValues(typeof(Position.RotationEnum))
             from Position.DepthEnum depth in System.Enum.GetValues(typeof(Position.DepthEnum))

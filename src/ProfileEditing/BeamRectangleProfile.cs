@@ -165,9 +165,9 @@ namespace QuavoVan.Common.ProfileEditing
 
         private void UpdateFaceHandles(Solid solid)
         {
-            // Handles from the previous Update are disposed before new ones are built, so no stale
-            // handle keeps its event subscriptions.
-            DisposeFaceHandles();
+            // Handles from the previous Update are disposed and their slots cleared before new ones
+            // are built, so no stale handle keeps its event subscriptions or fills a tag left empty.
+            ResetFaceHandlesAndFaces();
 
             UnitVector3 axisX = Target.GetCoordinateSystem().AxisX.ToVector3().GetNormalized();
             foreach (Face3 face in solid.GetFaces())
