@@ -32,7 +32,7 @@ namespace QuavoVan.Common.Graphics
 
             // The orientation runs one unit along local X from the origin, so rotation and edge
             // placement have an axis even though no direction was passed to the base.
-            this.Orientation = new Segment3(this.CoordinateSystem.Origin, this.CoordinateSystem.UnitX);
+            this.Orientation = new Segment3(this.CoordinateSystem.Origin, this.CoordinateSystem.Origin + this.CoordinateSystem.UnitX);
             // Local X and Z are swapped and the new Z is negated, so a box spanning X 0..500
             // becomes Z 0..-500; the preview then runs along negative Z like the profile shapes.
             this.ExtremaBox = new AxisAlignedBox3(

@@ -189,7 +189,7 @@ namespace QuavoVan.Common.WarehouseItem
                 if (item.PointOnEdge.Equivalent(originalOrigin))
                 {
                     item.Edge.Direction.TryGetUnitCross(faceNormal, out var cross);
-                    measurementSegment = new Segment3(originalOrigin, cross);
+                    measurementSegment = new Segment3(originalOrigin, originalOrigin + cross);
                 }
                 else
                 {
@@ -216,7 +216,7 @@ namespace QuavoVan.Common.WarehouseItem
             UnitVector3 normal = faceNormal;
             // When the centre lies on the plane, the height segment would have zero length. It
             // then falls back to a segment from the centre along faceNormal.
-            Segment3 zAxis = !originalOrigin.Equivalent(projectedOrigin) ? new Segment3(projectedOrigin, originalOrigin) : new Segment3(originalOrigin, normal);
+            Segment3 zAxis = !originalOrigin.Equivalent(projectedOrigin) ? new Segment3(projectedOrigin, originalOrigin) : new Segment3(originalOrigin, originalOrigin + normal);
 
             var segments = new List<Segment3> { zAxis };
             Func<Segment3, UnitVector3> doGetNormal = (Segment3 segment) => segment.ParallelTo(faceNormal) ? segment.Direction.GetLocalX() : faceNormal;

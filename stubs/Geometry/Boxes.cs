@@ -69,12 +69,6 @@ namespace Tekla.Common.Geometry
 
     public partial struct Segment3
     {
-        /// <summary>The segment from the start point one unit along the direction.</summary>
-        public Segment3(Vector3 start, UnitVector3 direction)
-            : this(start, start + direction)
-        {
-        }
-
         public bool ParallelTo(UnitVector3 direction) => Direction.ParallelTo(direction);
 
         public bool Contains(Vector3 point, GeometryTolerance tolerance) => DistanceTo(point) <= tolerance.Distance;
