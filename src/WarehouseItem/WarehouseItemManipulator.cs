@@ -237,9 +237,6 @@ namespace QuavoVan.Common.WarehouseItem
         private void OnCoordSysChangeOngoing(CoordinateSystemManipulator sender)
         {
             CoordinateSystem3 systemBeforeEdit = CoordinateSystem;
-            // Assigning this property calls UpdateView. The axis comparison therefore uses the
-            // system saved before the assignment.
-            CoordinateSystem = sender.CoordSys;
             if (!systemBeforeEdit.UnitX.Equivalent(sender.CoordSys.UnitX) ||
                 !systemBeforeEdit.UnitY.Equivalent(sender.CoordSys.UnitY))
             {
@@ -249,6 +246,9 @@ namespace QuavoVan.Common.WarehouseItem
                 }
                 dimensions.Clear();
             }
+            // Assigning this property calls UpdateView, which rebuilds any dimensions disposed
+            // above for the new axes.
+            CoordinateSystem = sender.CoordSys;
         }
 
         private void OnCoordSysChangeEnded(CoordinateSystemManipulator sender, bool interrupted)

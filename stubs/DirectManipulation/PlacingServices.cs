@@ -68,7 +68,8 @@ namespace Tekla.BIM.DirectManipulation.Services.Manipulators
 
     /// <summary>
     /// The host's coordinate-system manipulator: the origin handle drags the system freely, each axis handle
-    /// along its axis. An interrupted drag puts the system back where the drag started.
+    /// along its axis, and the user can turn it about its origin. An interrupted drag puts the system back where
+    /// the drag started.
     /// </summary>
     public partial class CoordinateSystemManipulator : Manipulator
     {
@@ -136,6 +137,16 @@ namespace Tekla.BIM.DirectManipulation.Services.Manipulators
                 axis.Handle.DragConfiguration.Snapping.SetTolerationBehavior(new Line3(coordSys.Origin, direction));
                 GraphicsContext.DrawLine(axis.Handle.Segment, CurveType.Linear);
             }
+        }
+
+        /// <summary>The user turns the system about its origin by the angle around the axis, and releases it.</summary>
+        public void Turn(Angle angle, UnitVector3 axis)
+        {
+            ChangeStarted?.Invoke(this);
+            UnitVector3 Turned(Vector3 direction) => direction.Rotate(angle, axis).GetNormalized();
+            CoordSys = new CoordinateSystem3(coordSys.Origin, Turned(coordSys.UnitX), Turned(coordSys.UnitY), Turned(coordSys.UnitZ));
+            ChangeOngoing?.Invoke(this);
+            ChangeEnded?.Invoke(this, false);
         }
 
         private IEnumerable<(CoordinateSystemAxis Axis, UnitVector3 Direction)> Axes() =>
