@@ -71,7 +71,7 @@ namespace QuavoVan.Common.WarehouseItem
 
         /// <summary>
         /// Existing dimensions are matched to the new measurements by direction. If any direction
-        /// has no match, all dimensions are built again.
+        /// has no match, all dimensions are disposed of and built again.
         /// </summary>
         protected override void UpdateView()
         {
@@ -96,6 +96,11 @@ namespace QuavoVan.Common.WarehouseItem
                 if (dimension == null)
                 {
                     Trace.TraceError("DM Placing tool: Could not update dimensions");
+                    foreach (var staleDimension in dimensions)
+                    {
+                        staleDimension.Dispose();
+                    }
+                    dimensions.Clear();
                     InitializeDimensions(measurementsOnPlane, measurementsZ);
                     return;
                 }
