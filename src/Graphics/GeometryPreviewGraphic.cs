@@ -91,8 +91,9 @@ namespace QuavoVan.Common.Graphics
                 // direction along X it is plain Y.
                 var p = segment.Direction.ToVector() - UnitVector3.UnitX.ToVector();
                 var upVector = Vector3.UnitY + p.ToVector3();
-                // A zero up vector cannot define a plane, so nothing is drawn for this frame.
-                if (!upVector.TryGetNormalized(out var normalized))
+                // A zero up vector, or one parallel to the direction (a direction along plus or
+                // minus Y minus X), cannot define a plane, so nothing is drawn for this frame.
+                if (!upVector.TryGetNormalized(out var normalized) || normalized.ParallelTo(segment.Direction))
                 {
                     return;
                 }
