@@ -71,7 +71,7 @@ namespace QuavoVan.Common.WarehouseItem
 
         /// <summary>
         /// Existing dimensions are matched to the new measurements by direction. If any direction
-        /// has no match, all dimensions are built again.
+        /// has no match, all dimensions are disposed of and built again.
         /// </summary>
         protected override void UpdateView()
         {
@@ -96,6 +96,11 @@ namespace QuavoVan.Common.WarehouseItem
                 if (dimension == null)
                 {
                     Trace.TraceError("DM Placing tool: Could not update dimensions");
+                    foreach (var staleDimension in dimensions)
+                    {
+                        staleDimension.Dispose();
+                    }
+                    dimensions.Clear();
                     InitializeDimensions(measurementsOnPlane, measurementsZ);
                     return;
                 }
@@ -189,7 +194,7 @@ namespace QuavoVan.Common.WarehouseItem
                 if (item.PointOnEdge.Equivalent(originalOrigin))
                 {
                     item.Edge.Direction.TryGetUnitCross(faceNormal, out var cross);
-                    measurementSegment = new Segment3(originalOrigin, cross);
+                    measurementSegment = new Segment3(originalOrigin, originalOrigin + cross);
                 }
                 else
                 {
@@ -216,7 +221,7 @@ namespace QuavoVan.Common.WarehouseItem
             UnitVector3 normal = faceNormal;
             // When the centre lies on the plane, the height segment would have zero length. It
             // then falls back to a segment from the centre along faceNormal.
-            Segment3 zAxis = !originalOrigin.Equivalent(projectedOrigin) ? new Segment3(projectedOrigin, originalOrigin) : new Segment3(originalOrigin, normal);
+            Segment3 zAxis = !originalOrigin.Equivalent(projectedOrigin) ? new Segment3(projectedOrigin, originalOrigin) : new Segment3(originalOrigin, originalOrigin + normal);
 
             var segments = new List<Segment3> { zAxis };
             Func<Segment3, UnitVector3> doGetNormal = (Segment3 segment) => segment.ParallelTo(faceNormal) ? segment.Direction.GetLocalX() : faceNormal;
@@ -237,9 +242,6 @@ namespace QuavoVan.Common.WarehouseItem
         private void OnCoordSysChangeOngoing(CoordinateSystemManipulator sender)
         {
             CoordinateSystem3 systemBeforeEdit = CoordinateSystem;
-            // Assigning this property calls UpdateView. The axis comparison therefore uses the
-            // system saved before the assignment.
-            CoordinateSystem = sender.CoordSys;
             if (!systemBeforeEdit.UnitX.Equivalent(sender.CoordSys.UnitX) ||
                 !systemBeforeEdit.UnitY.Equivalent(sender.CoordSys.UnitY))
             {
@@ -249,6 +251,9 @@ namespace QuavoVan.Common.WarehouseItem
                 }
                 dimensions.Clear();
             }
+            // Assigning this property calls UpdateView, which rebuilds any dimensions disposed
+            // above for the new axes.
+            CoordinateSystem = sender.CoordSys;
         }
 
         private void OnCoordSysChangeEnded(CoordinateSystemManipulator sender, bool interrupted)
