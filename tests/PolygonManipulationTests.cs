@@ -20,6 +20,16 @@ namespace QuavoVan.Common.Tests
             protected override ArrayList Vertices => Target.Contour.ContourPoints;
         }
 
+        private sealed class FactoryWithoutNodes : ILoopNodeFactory
+        {
+            public LoopComplexSegment ConstructComplexSegment() => null;
+            public LoopSegment ConstructSegment() => null;
+            public LoopVertex ConstructVertex(PolygonPoint polygonPoint) => null;
+            public LoopVertex ConstructVertex(Vector3 vertexLocation) => null;
+            public LoopVertex ConstructVertex(IPointHandle vertexHandle, System.Action<LoopNode> doInsert) => null;
+            public void InitializeNode(LoopNode loopNode) { }
+        }
+
         [Fact]
         public void DraggingSelectedVerticesWritesTheContourAndCommits()
         {
@@ -165,6 +175,18 @@ namespace QuavoVan.Common.Tests
 
             Assert.Equal("(100, 0, 0) (1100, 0, 0) (1100, 500, 0) (100, 500, 0)", Stored(plate));
             Assert.Equal(commits + 1, Model.CommittedCommands.Count);
+        }
+
+        [Fact]
+        public void AnOutlineWhoseFactoryGivesNoComplexSegmentStillResetsAndUpdatesItsView()
+        {
+            var outline = new LoopNodeCollection(new FactoryWithoutNodes()) { CreateComplexSegmentHandle = true };
+
+            outline.Reset(Enumerable.Empty<PolygonPoint>());
+            outline.UpdateView();
+
+            Assert.True(outline.Valid);
+            Assert.Null(outline.ComplexSegment);
         }
 
         [Fact]

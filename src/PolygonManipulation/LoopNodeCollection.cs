@@ -191,7 +191,7 @@ namespace QuavoVan.Common.PolygonManipulation
             if (this.CreateComplexSegmentHandle)
             {
                 this.RefreshAnyComplexSegment();
-                this.ComplexSegment.Invalid = !this.Valid;
+                this.ComplexSegment?.Invalid = !this.Valid;
             }
 
             // Segments show the invalid state; vertices only refresh their view.
@@ -211,8 +211,8 @@ namespace QuavoVan.Common.PolygonManipulation
                 }
             }
 
-            // Dereferences ComplexSegment even when the factory returned null for it.
-            this.ComplexSegment.RefreshView();
+            // The factory may return no complex segment; then there is nothing to refresh.
+            this.ComplexSegment?.RefreshView();
         }
 
         /// <summary>
