@@ -100,6 +100,22 @@ namespace QuavoVan.Common.Tests
         }
 
         [Fact]
+        public void AnInsertedVertexDraggedOntoTheLastVertexTakesItsPlace()
+        {
+            var plate = Insert(new ContourPlate(), Rectangle);
+            var manipulator = new PlateManipulator(plate);
+            manipulator.Polygon.Requirements.MinimumEdgeLength = 0;
+            manipulator.Polygon.Requirements.SelfIntersectable = true;
+            manager.Attach(manipulator);
+            var insertion = Handles().Single(h => h.Type.Location == HandleLocationType.Extra && h.Location.Equivalent(new Vector3(0, 250, 0)));
+            insertion.Select(true);
+
+            insertion.Drag(new Vector3(0, 250, 0));
+
+            Assert.Equal("(0, 0, 0) (1000, 0, 0) (1000, 500, 0) (0, 500, 0)", Stored(plate));
+        }
+
+        [Fact]
         public void DeletingAVertexOrASegmentRemovesItsVertices()
         {
             var plate = Insert(new ContourPlate(), (0, 0), (500, -100), (1000, 0), (1000, 500), (500, 600), (0, 500));

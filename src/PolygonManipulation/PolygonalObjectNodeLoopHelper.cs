@@ -120,11 +120,11 @@ namespace QuavoVan.Common.PolygonManipulation
                 index++;
             }
 
-            // Trailing entries beyond the node count are cut; for example, 5 list entries and 4
-            // vertices leaves 4.
-            while (existingPoints.Count < vertices.Count)
+            // Trailing entries beyond the matched vertices are cut, new vertices not counted; for
+            // example, 5 list entries and 4 existing vertices leaves 4.
+            while (index < vertices.Count)
             {
-                vertices.RemoveAt(existingPoints.Count);
+                vertices.RemoveAt(index);
                 updated = true;
             }
 
