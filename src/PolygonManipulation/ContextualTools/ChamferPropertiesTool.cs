@@ -37,9 +37,9 @@ public sealed class ChamferPropertiesTool : ToolBase<LoopNode>
 		// and DisableArcPoint must be set before controls are created to take effect.
 		Initialize();
 
-		// Populating happens before targetNode is set, so the StateChanged events raised while
-		// filling the boxes reach ApplyChanges with the previous target, or with null on first
-		// use, where nothing is written.
+		// The target is cleared while the boxes are filled, so the StateChanged events raised
+		// meanwhile write nothing, to the previous target or the new one.
+		this.targetNode = null;
 		PopulateControls(targetNode);
 
 		this.targetNode = targetNode as LoopVertex;
