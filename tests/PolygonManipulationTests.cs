@@ -206,6 +206,18 @@ namespace QuavoVan.Common.Tests
         }
 
         [Fact]
+        public void AVertexCreatedFromAHandleIsIdentifiedByTheGivenParent()
+        {
+            var plate = Insert(new ContourPlate(), Rectangle);
+            manager.Attach(new PlateManipulator(Insert(new ContourPlate(), Rectangle)));
+
+            var vertex = LoopVertex.CreateFromHandle(plate, new LoopNodeCollection(new FactoryWithoutNodes()), new PolygonalObjectManipulatorConfiguration(),
+                new PolygonPoint(new Point(0, 0, 0)), node => { new System.Collections.Generic.LinkedList<LoopNode>().AddLast(node.Link); manager.Attach(node); }, (IPointHandle)Vertex(0, 0));
+
+            Assert.Equal(plate.Identifier.ID, ((Tekla.Structures.Internal.dotIdentifier_t)vertex.Parent).ID);
+        }
+
+        [Fact]
         public void AnOpenPolyBeamHasEndVerticesAndCommitsItsDrags()
         {
             var beam = Insert(new PolyBeam(), (0, 0), (1000, 0), (1000, 1000));

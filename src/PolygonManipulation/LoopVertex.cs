@@ -105,7 +105,7 @@ namespace QuavoVan.Common.PolygonManipulation
             Action<LoopVertex> doInitializeVertex,
             IPointHandle pointHandle)
         {
-            var vertex = new LoopVertex(owningPolygon, configuration, location);
+            var vertex = new LoopVertex(owningPolygon, configuration, location) { Parent = parent };
 
             doInitializeVertex.Invoke(vertex);
 
