@@ -375,6 +375,7 @@ namespace QuavoVan.Common.Tests
 
             Assert.Equal("tip_MoveInPerpendicularDirection", button.Tooltip.Key);
             Assert.Equal("(1000, 100, 0)-(1000, 100, 600)", owner.Segment.Segment.ToString());
+            Assert.True(((Plane3)owner.Segment.DragConfiguration.Snapping.SnapReference).Contains(owner.Segment.Location));
         }
 
         [Fact]

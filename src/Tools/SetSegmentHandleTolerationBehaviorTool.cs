@@ -71,7 +71,7 @@ namespace QuavoVan.Common.Tools
             if (UnitVector3.UnitZ.TryGetUnitCross(target.Segment.Direction, out unitCross))
                 target.DragConfiguration.Snapping.SetTolerationBehavior(new Line3(target.Location, unitCross));
             else
-                target.DragConfiguration.Snapping.SetTolerationBehavior(new Plane3(target.Segment.Direction, 0d));
+                target.DragConfiguration.Snapping.SetTolerationBehavior(new Plane3(target.Segment.Direction, target.Location));
             return true;
         }
     }
