@@ -19,12 +19,12 @@ namespace QuavoVan.Common.PolygonManipulation
         {
             get
             {
-                // The index is found by comparing locations, so with two vertices at the same
-                // location the first match wins; -1 means no vertex matched.
+                // The index is found by the shared list link, so a vertex at the same location as
+                // another is not taken for it; -1 means no vertex matched.
                 ReadOnlyCollection<LoopVertex> vertices = this.Polygon.Vertices;
                 for (int i = 0; i < vertices.Count; i++)
                 {
-                    if (vertices[i].Location.Equals(this.Location))
+                    if (vertices[i].Link == this.Link)
                     {
                         return i;
                     }
