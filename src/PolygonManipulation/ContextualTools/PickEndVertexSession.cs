@@ -54,9 +54,9 @@ public class PickEndVertexSession : Manipulator
 		if (snappedLocation != null)
 		{
 			var vertex = (OpenLoopEndVertex)sender.Tag;
-			// The preview point is kept on the polygon plane through the vertex's original
+			// The preview point is kept on the polygon plane through the vertex's current
 			// location, matching where the picked point will end up.
-			snappedLocation = CheckAndProjectPoint(new Plane3(vertex.Polygon.Plane.Normal, vertex.Point.OriginalLocation), snappedLocation.Value);
+			snappedLocation = CheckAndProjectPoint(new Plane3(vertex.Polygon.Plane.Normal, vertex.Location), snappedLocation.Value);
 		}
 
 		if (snappedLocation != null)
