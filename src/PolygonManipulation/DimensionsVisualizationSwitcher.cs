@@ -40,7 +40,7 @@ namespace QuavoVan.Common.PolygonManipulation
 
 		public void ToggleDimension(bool isEnabled)
 		{
-			state = isEnabled ? SwitchState.Switched : SwitchState.None;
+			SetStateFlag(SwitchState.Switched, isEnabled);
 		}
 
 		public void OnHighlightChanged(bool highlighted)
