@@ -745,8 +745,12 @@ public abstract class PolygonManipulatorBase : Manipulator, ILoopNodeFactory
             foreach (var vertex in this.Polygon.Vertices)
                 this.Polygon.Remove(vertex, true);
 
-            // Update the profile
-            this.Commit();
+            // Update the profile; a failed commit restores the object
+            if (!this.Commit())
+            {
+                eventArgs.Cancel = true;
+                return;
+            }
 
             if (!this.Initialized) return;
 
