@@ -20,6 +20,16 @@ namespace QuavoVan.Common.Tests
             protected override ArrayList Vertices => Target.Contour.ContourPoints;
         }
 
+        private sealed class FactoryWithoutNodes : ILoopNodeFactory
+        {
+            public LoopComplexSegment ConstructComplexSegment() => null;
+            public LoopSegment ConstructSegment() => null;
+            public LoopVertex ConstructVertex(PolygonPoint polygonPoint) => null;
+            public LoopVertex ConstructVertex(Vector3 vertexLocation) => null;
+            public LoopVertex ConstructVertex(IPointHandle vertexHandle, System.Action<LoopNode> doInsert) => null;
+            public void InitializeNode(LoopNode loopNode) { }
+        }
+
         [Fact]
         public void DraggingSelectedVerticesWritesTheContourAndCommits()
         {
@@ -87,6 +97,22 @@ namespace QuavoVan.Common.Tests
 
             Assert.Equal("(0, 0, 0) (500, -100, 0) (1000, 0, 0) (1000, 500, 0) (0, 500, 0)", Stored(plate));
             Assert.Equal(5, Handles().Count(h => h.Tag is LoopVertex));
+        }
+
+        [Fact]
+        public void AnInsertedVertexDraggedOntoTheLastVertexTakesItsPlace()
+        {
+            var plate = Insert(new ContourPlate(), Rectangle);
+            var manipulator = new PlateManipulator(plate);
+            manipulator.Polygon.Requirements.MinimumEdgeLength = 0;
+            manipulator.Polygon.Requirements.SelfIntersectable = true;
+            manager.Attach(manipulator);
+            var insertion = Handles().Single(h => h.Type.Location == HandleLocationType.Extra && h.Location.Equivalent(new Vector3(0, 250, 0)));
+            insertion.Select(true);
+
+            insertion.Drag(new Vector3(0, 250, 0));
+
+            Assert.Equal("(0, 0, 0) (1000, 0, 0) (1000, 500, 0) (0, 500, 0)", Stored(plate));
         }
 
         [Fact]
@@ -165,6 +191,30 @@ namespace QuavoVan.Common.Tests
 
             Assert.Equal("(100, 0, 0) (1100, 0, 0) (1100, 500, 0) (100, 500, 0)", Stored(plate));
             Assert.Equal(commits + 1, Model.CommittedCommands.Count);
+        }
+
+        [Fact]
+        public void AnOutlineWhoseFactoryGivesNoComplexSegmentStillResetsAndUpdatesItsView()
+        {
+            var outline = new LoopNodeCollection(new FactoryWithoutNodes()) { CreateComplexSegmentHandle = true };
+
+            outline.Reset(Enumerable.Empty<PolygonPoint>());
+            outline.UpdateView();
+
+            Assert.True(outline.Valid);
+            Assert.Null(outline.ComplexSegment);
+        }
+
+        [Fact]
+        public void AVertexCreatedFromAHandleIsIdentifiedByTheGivenParent()
+        {
+            var plate = Insert(new ContourPlate(), Rectangle);
+            manager.Attach(new PlateManipulator(Insert(new ContourPlate(), Rectangle)));
+
+            var vertex = LoopVertex.CreateFromHandle(plate, new LoopNodeCollection(new FactoryWithoutNodes()), new PolygonalObjectManipulatorConfiguration(),
+                new PolygonPoint(new Point(0, 0, 0)), node => { new System.Collections.Generic.LinkedList<LoopNode>().AddLast(node.Link); manager.Attach(node); }, (IPointHandle)Vertex(0, 0));
+
+            Assert.Equal(plate.Identifier.ID, ((Tekla.Structures.Internal.dotIdentifier_t)vertex.Parent).ID);
         }
 
         [Fact]
