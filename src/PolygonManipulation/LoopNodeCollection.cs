@@ -191,7 +191,10 @@ namespace QuavoVan.Common.PolygonManipulation
             if (this.CreateComplexSegmentHandle)
             {
                 this.RefreshAnyComplexSegment();
-                this.ComplexSegment?.Invalid = !this.Valid;
+                if (this.ComplexSegment != null)
+                {
+                    this.ComplexSegment.Invalid = !this.Valid;
+                }
             }
 
             // Segments show the invalid state; vertices only refresh their view.
