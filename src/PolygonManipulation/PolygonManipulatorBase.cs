@@ -842,7 +842,7 @@ public abstract class PolygonManipulatorBase<TPoint> : PolygonManipulatorBase
     protected override IEnumerable<Geometry3d.Point> GetPoints()
     {
         // Initialize the polygon according to the profile (includes polygonal handles)
-        return ((IEnumerable) this.Vertices).Cast<TPoint>();
+        return this.Vertices.Cast<TPoint>();
     }
 
     /// <inheritdoc/>
