@@ -60,18 +60,18 @@ namespace QuavoVan.Common.PolygonManipulation
                 return;
             }
 
-            var line1 = precedingSegment != null ? GetOffsettedLine(precedingSegment, offset) : new Line3(vertex.OriginalLocation, GetPositiveOffsetDirection(succeedingSegment));
-            var line2 = succeedingSegment != null ? GetOffsettedLine(succeedingSegment, offset) : new Line3(vertex.OriginalLocation, GetPositiveOffsetDirection(precedingSegment));
+            var precedingLine = precedingSegment != null ? GetOffsettedLine(precedingSegment, offset) : new Line3(vertex.OriginalLocation, GetPositiveOffsetDirection(succeedingSegment));
+            var succeedingLine = succeedingSegment != null ? GetOffsettedLine(succeedingSegment, offset) : new Line3(vertex.OriginalLocation, GetPositiveOffsetDirection(precedingSegment));
             // Collinear neighbours have no single intersection, so the vertex is simply shifted by
             // the offset along the neighbour's offset direction.
-            if (line1.ParallelTo(line2))
+            if (precedingLine.ParallelTo(succeedingLine))
             {
                 var direction = precedingSegment != null ? GetPositiveOffsetDirection(precedingSegment) : GetPositiveOffsetDirection(succeedingSegment);
                 vertex.Location = vertex.OriginalLocation + offset * direction;
                 return;
             }
 
-            vertex.Location = line1.ClosestPointTo(line2);
+            vertex.Location = precedingLine.ClosestPointTo(succeedingLine);
         }
     }
 }
