@@ -42,16 +42,16 @@ namespace QuavoVan.Common.PolygonManipulation
             }
 
             loopSegment.Segment = drivingSegment;
-            foreach (Func<LoopNode, LoopNode> neighborVertex in new Func<LoopNode, LoopNode>[] { node => node.Previous, node => node.Next })
+            foreach (Func<LoopNode, LoopNode> neighbor in new Func<LoopNode, LoopNode>[] { node => node.Previous, node => node.Next })
             {
-                var loopVertex = (LoopVertex)neighborVertex(loopSegment);
-                var neighborSegment = (LoopSegment)neighborVertex(loopVertex);
+                var loopVertex = (LoopVertex)neighbor(loopSegment);
+                var neighborSegment = (LoopSegment)neighbor(loopVertex);
                 Vector3 offset = loopVertex.Location - loopVertex.OriginalLocation;
                 if (offset.TryGetNormalized(out var dir))
                 {
                     if (neighborSegment != null && neighborSegment.OriginalSegment.PerpendicularTo(dir, new GeometryTolerance(0.01, 0.01)))
                     {
-                        LoopVertex vertex = (LoopVertex)neighborVertex(neighborSegment);
+                        LoopVertex vertex = (LoopVertex)neighbor(neighborSegment);
                         vertex.Location = vertex.OriginalLocation + offset;
                     }
                 }
