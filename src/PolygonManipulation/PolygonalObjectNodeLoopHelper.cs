@@ -88,8 +88,8 @@ namespace QuavoVan.Common.PolygonManipulation
         {
             var verticesToRemove = nodeCollection.Vertices
                 .Select(currentVertex => new { currentVertex, nextVertex = currentVertex.NextVertex() })
-                .Where(b => b.nextVertex != null && b.currentVertex.Next is LoopSegment && b.currentVertex.Location.Equivalent(b.nextVertex.Location))
-                .Select(b => b.currentVertex)
+                .Where(pair => pair.nextVertex != null && pair.currentVertex.Next is LoopSegment && pair.currentVertex.Location.Equivalent(pair.nextVertex.Location))
+                .Select(pair => pair.currentVertex)
                 .ToList();
 
             verticesToRemove.ForEach(vertex => nodeCollection.Remove(vertex, true));
