@@ -1,4 +1,10 @@
-namespace QuavoVan.Common.PolygonManipulation { using System; using Tekla.BIM; using Tekla.BIM.DirectManipulation.Services.Interaction; using Tekla.BIM.Geometry; using Tekla.Common.Geometry;
+namespace QuavoVan.Common.PolygonManipulation;
+
+using System;
+using Tekla.BIM;
+using Tekla.BIM.DirectManipulation.Services.Interaction;
+using Tekla.BIM.Geometry;
+using Tekla.Common.Geometry;
 
 /// <summary>
 /// Ties one dragged handle to its node and turns handle movement into Move calls and forwarded
@@ -53,4 +59,4 @@ public abstract class LoopNodeDragSession<TNode> : ILoopNodeDragSession where TN
         this.Move(sender.Location);
         this.Ongoing.Raise(this, new LoopNodeDragEventArgs(this.Node, eventArgs.InputModifiers, false));
     }
-} }
+}

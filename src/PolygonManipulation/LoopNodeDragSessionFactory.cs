@@ -1,4 +1,6 @@
-namespace QuavoVan.Common.PolygonManipulation { using Tekla.BIM.DirectManipulation.Services.Interaction;
+namespace QuavoVan.Common.PolygonManipulation;
+
+using Tekla.BIM.DirectManipulation.Services.Interaction;
 
 public static class LoopNodeDragSessionFactory
 {
@@ -25,4 +27,4 @@ public static class LoopNodeDragSessionFactory
                    ? (ILoopNodeDragSession)new LoopSegmentOffsetSession(draggedHandle) 
                    : new LoopSegmentDragSession(draggedHandle);
     }
-} }
+}
