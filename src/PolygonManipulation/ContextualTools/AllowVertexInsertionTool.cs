@@ -40,16 +40,16 @@ namespace QuavoVan.Common.PolygonManipulation.ContextualTools
 				isOn = targetNode.Configuration.EnabledHandleTypes.HasFlag(LoopNodeTypes.InsertionPoint);
 			}
 
-			var twistArcBracingCreationBehaviorButton = new ToggleButtonControl(null, null)
+			var insertionHandlesButton = new ToggleButtonControl(null, null)
 			{
 				Checked = isOn,
 				Image = (Image)Modify.EnableMidPointHandles,
 				Tooltip = (LocalizedString)"tip_PointInsertionHandles",
 				Tag = targetNode,
 			};
-			twistArcBracingCreationBehaviorButton.Clicked += OnShowAddPointHandles;
+			insertionHandlesButton.Clicked += OnShowAddPointHandles;
 
-			yield return twistArcBracingCreationBehaviorButton;
+			yield return insertionHandlesButton;
 		}
 
 		private void OnShowAddPointHandles(ControlBase sender)
