@@ -34,14 +34,14 @@ namespace QuavoVan.Common.PolygonManipulation.ContextualTools
 				"Orthogonal_Dimensions",
 				targetNode,
 				DimensionOrientationTypes.All);
-			var changeHyperbolicButton = GetDimensionChangeButton(
+			var changeTotalButton = GetDimensionChangeButton(
 				"Total_Dimensions",
 				targetNode,
 				DimensionOrientationTypes.Total);
 			return new ToggleButtonControl(
 				null,
 				ToolbarBitmaps.Modify.VisibleNonAxisAlignedDimensions,
-				new IControl[] { changeOrthogonalButton, changeHyperbolicButton })
+				new IControl[] { changeOrthogonalButton, changeTotalButton })
 			{
 				Tooltip = "albl_Dimensions"
 			}.AsArray();
