@@ -91,7 +91,7 @@ public class PickEndVertexSession : Manipulator
 		{
 			var endVertex = (OpenLoopEndVertex)sender.Tag;
 			var oldLocation = endVertex.Location;
-			var loopNode = endVertex.Polygon;
+			var polygon = endVertex.Polygon;
 			endVertex.Location = e.Point.BehavedPoint.Point;
 			// The plane goes through the old location, which is on the polygon, so the new point
 			// lands in the polygon's plane.
@@ -105,11 +105,11 @@ public class PickEndVertexSession : Manipulator
 			// it; otherwise it is the head and goes after it.
 			if (endVertex.Next == null)
 			{
-				loopNode.AddBefore(endVertex, oldLocation);
+				polygon.AddBefore(endVertex, oldLocation);
 			}
 			else
 			{
-				loopNode.AddAfter(endVertex, oldLocation);
+				polygon.AddAfter(endVertex, oldLocation);
 			}
 		}
 
