@@ -86,18 +86,18 @@ public sealed class ChamferPropertiesTool : ToolBase<LoopNode>
 	private void Initialize()
 	{
 		chamferList = new DropDownListControl { Tooltip = "albl_Chamfer" };
-		LocalizedString s_albl_x = "albl_x";
-		LocalizedString s_albl_y = "albl_y";
-		LocalizedString s_albl_dz1 = "albl_dz1";
-		LocalizedString s_albl_dz2 = "albl_dz2";
-		valueBoxX = new ValueBoxControl(0.0) { Tooltip = s_albl_x };
-		valueBoxY = new ValueBoxControl(0.0) { Tooltip = s_albl_y };
-		valueBoxDz1 = new ValueBoxControl(0.0) { Tooltip = s_albl_dz1 };
-		valueBoxDz2 = new ValueBoxControl(0.0) { Tooltip = s_albl_dz2 };
-		valueBoxX.SetTitleText(s_albl_x.ToLocalString());
-		valueBoxY.SetTitleText(s_albl_y.ToLocalString());
-		valueBoxDz1.SetTitleText(s_albl_dz1.ToLocalString());
-		valueBoxDz2.SetTitleText(s_albl_dz2.ToLocalString());
+		LocalizedString xTitle = "albl_x";
+		LocalizedString yTitle = "albl_y";
+		LocalizedString dz1Title = "albl_dz1";
+		LocalizedString dz2Title = "albl_dz2";
+		valueBoxX = new ValueBoxControl(0.0) { Tooltip = xTitle };
+		valueBoxY = new ValueBoxControl(0.0) { Tooltip = yTitle };
+		valueBoxDz1 = new ValueBoxControl(0.0) { Tooltip = dz1Title };
+		valueBoxDz2 = new ValueBoxControl(0.0) { Tooltip = dz2Title };
+		valueBoxX.SetTitleText(xTitle.ToLocalString());
+		valueBoxY.SetTitleText(yTitle.ToLocalString());
+		valueBoxDz1.SetTitleText(dz1Title.ToLocalString());
+		valueBoxDz2.SetTitleText(dz2Title.ToLocalString());
 
 		chamferList.Items.Add(new LabelControl("albl_None", ToolbarBitmaps.Modify.Chamfer_none));
 		chamferList.Items.Add(new LabelControl("albl_Line", ToolbarBitmaps.Modify.Chamfer_line));
