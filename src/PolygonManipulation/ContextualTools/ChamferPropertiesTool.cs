@@ -135,19 +135,19 @@ public sealed class ChamferPropertiesTool : ToolBase<LoopNode>
 		}
 	}
 
-	private void SelectChamferType(Chamfer.ChamferTypeEnum chamfer)
+	private void SelectChamferType(Chamfer.ChamferTypeEnum chamferType)
 	{
-		var selectedChamfer = chamfer;
+		var selectedChamferType = chamferType;
 		// A type the list cannot show is displayed as None, so touching any control afterwards
 		// writes None back to the point.
-		if (DisableLineAndArc && chamfer == Chamfer.ChamferTypeEnum.CHAMFER_LINE_ARC)
-			selectedChamfer = Chamfer.ChamferTypeEnum.CHAMFER_NONE;
-		if (DisableArcPoint && chamfer == Chamfer.ChamferTypeEnum.CHAMFER_ARC_POINT)
-			selectedChamfer = Chamfer.ChamferTypeEnum.CHAMFER_NONE;
+		if (DisableLineAndArc && chamferType == Chamfer.ChamferTypeEnum.CHAMFER_LINE_ARC)
+			selectedChamferType = Chamfer.ChamferTypeEnum.CHAMFER_NONE;
+		if (DisableArcPoint && chamferType == Chamfer.ChamferTypeEnum.CHAMFER_ARC_POINT)
+			selectedChamferType = Chamfer.ChamferTypeEnum.CHAMFER_NONE;
 
 		// Item indices here must match the insertion order in Initialize and the mapping in
 		// GetSelectedChamferType.
-		switch (selectedChamfer)
+		switch (selectedChamferType)
 		{
 			default:
 				chamferList.SelectedItem = chamferList.Items[0];
