@@ -43,8 +43,8 @@ namespace QuavoVan.Common.PolygonManipulation.ContextualTools
 			var insertionHandlesButton = new ToggleButtonControl(null, null)
 			{
 				Checked = isOn,
-				Image = (Image)Modify.EnableMidPointHandles,
-				Tooltip = (LocalizedString)"tip_PointInsertionHandles",
+				Image = Modify.EnableMidPointHandles,
+				Tooltip = "tip_PointInsertionHandles",
 				Tag = targetNode,
 			};
 			insertionHandlesButton.Clicked += OnShowAddPointHandles;
