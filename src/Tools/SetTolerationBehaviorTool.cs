@@ -113,7 +113,7 @@ namespace QuavoVan.Common.Tools
             bool setNewButton = false;
             // Cycles to the child after the active one; e.g. with three children and the third
             // active, the loop ends without returning and the first child is chosen below.
-            foreach (var newButton in (IEnumerable<IControl>)this.toggleButton.Children)
+            foreach (var newButton in this.toggleButton.Children)
             {
                 if (setNewButton)
                 {
