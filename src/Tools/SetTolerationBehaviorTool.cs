@@ -36,7 +36,7 @@ namespace QuavoVan.Common.Tools
         /// <summary>
         /// Creates the toggle buttons in no particular order. Eg: To create rotation 90, -90 and no rotation toggle buttons (Actually it is the base of switch case)
         /// </summary>
-        /// <param name="target">Target selected for rotation - Here vertople in polygon (verple)</param>
+        /// <param name="target">Target selected for rotation - Here a vertex in the polygon</param>
         /// <returns> Rotation toggle buttons </returns>
         protected abstract PairList<ToggleButtonControl, TolerationToolTag<TTarget, TTypes>> CreateToggleButtons(TTarget target);
 
@@ -56,7 +56,7 @@ namespace QuavoVan.Common.Tools
         /// <summary>
         /// Creates the new controls and returns later for creating a panel which contains (ToggleButton). Here control refers dialog controls.
         /// </summary>
-        /// <param name="target">Target as generic - vertople in some cases</param>
+        /// <param name="target">Target as generic - a vertex in some cases</param>
         /// <returns> Enumerable of control base</returns>
         public virtual IEnumerable<ControlBase> CreateNewControls(TTarget target)
         {
