@@ -117,7 +117,7 @@ namespace QuavoVan.Common.Tools
 
             if (Types.HasFlag(SegmentTolerationTypes.Longitudinal))
             {
-                var button2D = new ToggleButtonControl
+                var longitudinalButton = new ToggleButtonControl
                 {
                     Checked = IsLongitudinalToleration(target),
                     Image = ToolbarBitmaps.Modify.DragLongitudinal,
@@ -126,7 +126,7 @@ namespace QuavoVan.Common.Tools
                 };
 
                 controlPairs.Add(
-                    button2D,
+                    longitudinalButton,
                     new TolerationToolTag<TTarget, SegmentTolerationTypes>(
                         target,
                         (handle) => SetLongitudinalToleration(handle),
@@ -135,7 +135,7 @@ namespace QuavoVan.Common.Tools
 
             if (Types.HasFlag(SegmentTolerationTypes.Perpendicular))
             {
-                var button1D = new ToggleButtonControl
+                var perpendicularButton = new ToggleButtonControl
                 {
                     Checked = IsPerpendicularToleration(target),
                     Image = ToolbarBitmaps.Modify.DragPerpendicular,
@@ -144,7 +144,7 @@ namespace QuavoVan.Common.Tools
                 };
 
                 controlPairs.Add(
-                    button1D,
+                    perpendicularButton,
                     new TolerationToolTag<TTarget, SegmentTolerationTypes>(
                         target,
                         (target1) => SetPerpendicularToleration(target1), 
