@@ -111,7 +111,7 @@ namespace QuavoVan.Common.Tools
                     button3D,
                     new TolerationToolTag<TTarget, SegmentTolerationTypes>(
                         target,
-                        (target1) =>  Set3DToleration(target1), 
+                        (segment) =>  Set3DToleration(segment), 
                         SegmentTolerationTypes.Unrestricted));
             }
 
@@ -129,7 +129,7 @@ namespace QuavoVan.Common.Tools
                     longitudinalButton,
                     new TolerationToolTag<TTarget, SegmentTolerationTypes>(
                         target,
-                        (handle) => SetLongitudinalToleration(handle),
+                        (segment) => SetLongitudinalToleration(segment),
                         SegmentTolerationTypes.Longitudinal));
             }
 
@@ -147,7 +147,7 @@ namespace QuavoVan.Common.Tools
                     perpendicularButton,
                     new TolerationToolTag<TTarget, SegmentTolerationTypes>(
                         target,
-                        (target1) => SetPerpendicularToleration(target1), 
+                        (segment) => SetPerpendicularToleration(segment), 
                         SegmentTolerationTypes.Perpendicular));
             }
 
