@@ -177,15 +177,15 @@ namespace QuavoVan.Common.Polymesh
             return edges;
         }
 
-        private static void RemoveOpposingSegments(IList<Segment3> edgesInLocalCoord)
+        private static void RemoveOpposingSegments(IList<Segment3> edges)
         {
-            for (int i = 0; i < edgesInLocalCoord.Count; i++)
+            for (int i = 0; i < edges.Count; i++)
             {
                 // Remove only takes out the first equal reversed segment, so this depends on how
                 // Segment3 defines equality.
-                Segment3 oppositeEdge = new Segment3(edgesInLocalCoord[i].PositiveEnd, edgesInLocalCoord[i].NegativeEnd);
+                Segment3 oppositeEdge = new Segment3(edges[i].PositiveEnd, edges[i].NegativeEnd);
 
-                edgesInLocalCoord.Remove(oppositeEdge);
+                edges.Remove(oppositeEdge);
             }
         }
 
