@@ -51,7 +51,7 @@ namespace QuavoVan.Common.Tools
         protected override bool Set3DToleration(IHandle target)
         {
             // Free movement is still given the work plane as its reference plane.
-            target.DragConfiguration.Snapping.SetTolerationBehavior(TolerationBehaviors.FreeOn(new Plane3?(Tekla.BIM.Geometry.CoordinateSystem3.WorkPlane.AsPlane3())));
+            target.DragConfiguration.Snapping.SetTolerationBehavior(TolerationBehaviors.FreeOn(Tekla.BIM.Geometry.CoordinateSystem3.WorkPlane.AsPlane3()));
             return true;
         }
 
