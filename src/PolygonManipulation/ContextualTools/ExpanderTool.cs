@@ -17,12 +17,12 @@ public class ExpanderTool : List<IContextualTool<LoopNode>>, IContextualTool<Loo
 
 	private readonly LocalizedString tooltip;
 
-	public ExpanderTool(LocalizedString tooltip, params IContextualTool<LoopNode>[] controls)
+	public ExpanderTool(LocalizedString tooltip, params IContextualTool<LoopNode>[] tools)
 	{
 		this.tooltip = tooltip;
 
-		if (controls != null)
-			AddRange(controls);
+		if (tools != null)
+			AddRange(tools);
 	}
 
 	public Keys? Accelerator => null;
@@ -31,7 +31,7 @@ public class ExpanderTool : List<IContextualTool<LoopNode>>, IContextualTool<Loo
 
 	public IEnumerable<ControlBase> CreateNewControls(LoopNode targetNode)
 	{
-		var expander = new ControlExpander(this.SelectMany(control => control.CreateNewControls(targetNode)).Cast<IControl>().ToArray())
+		var expander = new ControlExpander(this.SelectMany(tool => tool.CreateNewControls(targetNode)).Cast<IControl>().ToArray())
 		{
 			Tooltip = tooltip
 		};
