@@ -97,10 +97,10 @@ namespace QuavoVan.Common.Tools
         /// <summary>
         /// This is responsible for changing 2D / 1D.
         /// </summary>
-        /// <param name="sender">The this.</param>
+        /// <param name="target">The this.</param>
         /// <param name="accelerator">Accelerator</param>
         /// <returns>True or false</returns>
-        public bool InvokeByAccelerator(TTarget sender, Keys accelerator)
+        public bool InvokeByAccelerator(TTarget target, Keys accelerator)
         {
             if (this.toggleButton == null || !this.AcceptAccelerator())
             {
