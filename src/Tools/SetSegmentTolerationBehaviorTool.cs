@@ -111,13 +111,13 @@ namespace QuavoVan.Common.Tools
                     button3D,
                     new TolerationToolTag<TTarget, SegmentTolerationTypes>(
                         target,
-                        (target1) =>  Set3DToleration(target1), 
+                        (segment) =>  Set3DToleration(segment), 
                         SegmentTolerationTypes.Unrestricted));
             }
 
             if (Types.HasFlag(SegmentTolerationTypes.Longitudinal))
             {
-                var button2D = new ToggleButtonControl
+                var longitudinalButton = new ToggleButtonControl
                 {
                     Checked = IsLongitudinalToleration(target),
                     Image = ToolbarBitmaps.Modify.DragLongitudinal,
@@ -126,16 +126,16 @@ namespace QuavoVan.Common.Tools
                 };
 
                 controlPairs.Add(
-                    button2D,
+                    longitudinalButton,
                     new TolerationToolTag<TTarget, SegmentTolerationTypes>(
                         target,
-                        (handle) => SetLongitudinalToleration(handle),
+                        (segment) => SetLongitudinalToleration(segment),
                         SegmentTolerationTypes.Longitudinal));
             }
 
             if (Types.HasFlag(SegmentTolerationTypes.Perpendicular))
             {
-                var button1D = new ToggleButtonControl
+                var perpendicularButton = new ToggleButtonControl
                 {
                     Checked = IsPerpendicularToleration(target),
                     Image = ToolbarBitmaps.Modify.DragPerpendicular,
@@ -144,10 +144,10 @@ namespace QuavoVan.Common.Tools
                 };
 
                 controlPairs.Add(
-                    button1D,
+                    perpendicularButton,
                     new TolerationToolTag<TTarget, SegmentTolerationTypes>(
                         target,
-                        (target1) => SetPerpendicularToleration(target1), 
+                        (segment) => SetPerpendicularToleration(segment), 
                         SegmentTolerationTypes.Perpendicular));
             }
 

@@ -36,7 +36,7 @@ namespace QuavoVan.Common.Tools
         /// <summary>
         /// Creates the toggle buttons in no particular order. Eg: To create rotation 90, -90 and no rotation toggle buttons (Actually it is the base of switch case)
         /// </summary>
-        /// <param name="target">Target selected for rotation - Here vertople in polygon (verple)</param>
+        /// <param name="target">Target selected for rotation - Here a vertex in the polygon</param>
         /// <returns> Rotation toggle buttons </returns>
         protected abstract PairList<ToggleButtonControl, TolerationToolTag<TTarget, TTypes>> CreateToggleButtons(TTarget target);
 
@@ -56,7 +56,7 @@ namespace QuavoVan.Common.Tools
         /// <summary>
         /// Creates the new controls and returns later for creating a panel which contains (ToggleButton). Here control refers dialog controls.
         /// </summary>
-        /// <param name="target">Target as generic - vertople in some cases</param>
+        /// <param name="target">Target as generic - a vertex in some cases</param>
         /// <returns> Enumerable of control base</returns>
         public virtual IEnumerable<ControlBase> CreateNewControls(TTarget target)
         {
@@ -97,10 +97,10 @@ namespace QuavoVan.Common.Tools
         /// <summary>
         /// This is responsible for changing 2D / 1D.
         /// </summary>
-        /// <param name="sender">The this.</param>
+        /// <param name="target">The this.</param>
         /// <param name="accelerator">Accelerator</param>
         /// <returns>True or false</returns>
-        public bool InvokeByAccelerator(TTarget sender, Keys accelerator)
+        public bool InvokeByAccelerator(TTarget target, Keys accelerator)
         {
             if (this.toggleButton == null || !this.AcceptAccelerator())
             {
@@ -113,7 +113,7 @@ namespace QuavoVan.Common.Tools
             bool setNewButton = false;
             // Cycles to the child after the active one; e.g. with three children and the third
             // active, the loop ends without returning and the first child is chosen below.
-            foreach (var newButton in (IEnumerable<IControl>)this.toggleButton.Children)
+            foreach (var newButton in this.toggleButton.Children)
             {
                 if (setNewButton)
                 {
