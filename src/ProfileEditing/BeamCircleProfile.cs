@@ -194,14 +194,14 @@ namespace QuavoVan.Common.ProfileEditing
             // Twice the accumulated radius gives the diameter written into the profile string.
             beam.Profile.ProfileString = this.ProfileInformation.GetNewProfile(newRadius * 2);
 
-            Vector3 profileOffset;
             Vector3 positionOffset;
-            this.GetProfileAndPositionOffsets(this.ProfileInformation, beam, out positionOffset, out profileOffset);
+            Vector3 profileOffset;
+            this.GetProfileAndPositionOffsets(this.ProfileInformation, beam, out profileOffset, out positionOffset);
 
             // Calculate new offset for rotated profile on both local axis.
             // If only profile has shifted, then
             // Multiply the half of the profile change with the rotated beam local axis using the transformation matrix
-            Vector3 centerPointOffset = CircleProfileOffsets.GetCenterPointOffset(beam, profileOffset, this.axisY, this.axisZ);
+            Vector3 centerPointOffset = CircleProfileOffsets.GetCenterPointOffset(beam, positionOffset, this.axisY, this.axisZ);
 
             // The center is rebuilt from the beam end and both offsets, so the preview follows
             // position shifts caused by the new size.
