@@ -104,24 +104,21 @@ namespace QuavoVan.Common.ProfileEditing
                 var cos = Math.Cos(rotationAngle);
                 var sin = Math.Sin(rotationAngle);
 
-                Vector3 positionOffset;
                 Vector3 profileOffset;
+                Vector3 positionOffset;
 
-                // Argument order is reversed against the parameter names, so the local
-                // positionOffset takes what the method calls profileOffset; the assignments follow
-                // that order.
-                this.GetProfileAndPositionOffsets(out positionOffset, out profileOffset);
+                this.GetProfileAndPositionOffsets(out profileOffset, out positionOffset);
                 // Rotates the offset about X by the position angle with the standard 2D rotation
                 // (y·cos − z·sin, y·sin + z·cos).
-                profileOffset = new Vector3(0d, profileOffset.Y * cos - profileOffset.Z * sin, profileOffset.Y * sin + profileOffset.Z * cos);
+                positionOffset = new Vector3(0d, positionOffset.Y * cos - positionOffset.Z * sin, positionOffset.Y * sin + positionOffset.Z * cos);
 
                 // Each corner is shifted before the rotation; the rotated offset is then added
                 // after it.
                 for (var i = 0; i < 4; i++)
                 {
-                    info.Vertices[i] += positionOffset;
-                    info.Vertices[i] = new Vector3(0, info.Vertices[i].Y * cos - info.Vertices[i].Z * sin, info.Vertices[i].Y * sin + info.Vertices[i].Z * cos);
                     info.Vertices[i] += profileOffset;
+                    info.Vertices[i] = new Vector3(0, info.Vertices[i].Y * cos - info.Vertices[i].Z * sin, info.Vertices[i].Y * sin + info.Vertices[i].Z * cos);
+                    info.Vertices[i] += positionOffset;
                 }
 
                 info.Height = this.profileInformation.OriginalHeight;
