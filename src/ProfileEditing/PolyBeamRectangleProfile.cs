@@ -111,11 +111,11 @@ namespace QuavoVan.Common.ProfileEditing
 
         protected override void MoveReferencePoints(double modifiedHeightChange, double modifiedWidthChange, int handleTag)
         {
-            // Despite the names, these flags are true when the change is zero, so a dimension is
+            // These flags are true when the change is zero, so a dimension is
             // skipped when its flag is set.
-            var isHeightChange = modifiedHeightChange.ZeroLength();
-            var isWidthChange = modifiedWidthChange.ZeroLength();
-            if (isHeightChange && isWidthChange)
+            var heightUnchanged = modifiedHeightChange.ZeroLength();
+            var widthUnchanged = modifiedWidthChange.ZeroLength();
+            if (heightUnchanged && widthUnchanged)
             {
                 return;
             }
@@ -152,14 +152,14 @@ namespace QuavoVan.Common.ProfileEditing
                 var normal0 = faceNormals[i - 1];
                 var normal1 = faceNormals[i];
 
-                if (!isHeightChange)
+                if (!heightUnchanged)
                 {
                     // Tag 3 is on the side opposite the normal used, so its change is negated; tag
                     // 0 is negated for width in the same way.
                     MoveReferencePoints(handleTag == 3 ? -modifiedHeightChange : modifiedHeightChange, normal0, normal1, oldPoints, newPoints, i);
                 }
 
-                if (!isWidthChange)
+                if (!widthUnchanged)
                 {
                     MoveReferencePoints(handleTag == 0 ? -modifiedWidthChange : modifiedWidthChange, normal0, normal1, oldPoints, newPoints, i);
                 }
