@@ -66,8 +66,8 @@ namespace QuavoVan.Common.ProfileEditing
                 return;
             }
 
-            var item = points[points.Count - 1] as ContourPoint;
-            if (item == null)
+            var lastPoint = points[points.Count - 1] as ContourPoint;
+            if (lastPoint == null)
             {
                 return;
             }
@@ -75,9 +75,9 @@ namespace QuavoVan.Common.ProfileEditing
             // The whole drag translation is applied to the last contour point, so the end face can
             // also move sideways, not only along the beam.
             var dragVector = (endPosition - startPosition).ToPoint();
-            item.SetPoint(new Point(item.X, item.Y, item.Z) + dragVector);
+            lastPoint.SetPoint(new Point(lastPoint.X, lastPoint.Y, lastPoint.Z) + dragVector);
 
-            points[points.Count - 1] = item;
+            points[points.Count - 1] = lastPoint;
 
             // The points are wrapped in a new Contour and assigned back so the beam takes the
             // changed list as a new contour.
@@ -93,17 +93,17 @@ namespace QuavoVan.Common.ProfileEditing
                 return;
             }
 
-            var item = points[0] as ContourPoint;
-            if (item == null)
+            var firstPoint = points[0] as ContourPoint;
+            if (firstPoint == null)
             {
                 return;
             }
 
             // As for the end face, the full drag vector is added to the first contour point.
             var dragVector = (endPosition - startPosition).ToPoint();
-            item.SetPoint(new Point(item.X, item.Y, item.Z) + dragVector);
+            firstPoint.SetPoint(new Point(firstPoint.X, firstPoint.Y, firstPoint.Z) + dragVector);
 
-            points[0] = item;
+            points[0] = firstPoint;
 
             var newContour = new Contour { ContourPoints = points };
             this.targetPolyBeam.Contour = newContour;
@@ -289,23 +289,23 @@ namespace QuavoVan.Common.ProfileEditing
                 return;
             }
 
-            var face = sender as IFaceHandle;
+            var faceHandle = sender as IFaceHandle;
 
-            if (face == null || face.Face.Points.Count < 4)
+            if (faceHandle == null || faceHandle.Face.Points.Count < 4)
             {
                 return;
             }
 
             var startPosition = e.StartLocation;
             var endPosition = sender.Location;
-            var faceNormal = face.Face.Normal;
+            var faceNormal = faceHandle.Face.Normal;
 
             var tag = (int)sender.Tag;
 
             // One edge of the face (corner 3 minus corner 0) crossed with the normal gives the
             // in-plane direction across the face. This needs at least four corners, as checked
             // above.
-            var side = (face.Face.Points[3] - face.Face.Points[0]).GetNormalized();
+            var side = (faceHandle.Face.Points[3] - faceHandle.Face.Points[0]).GetNormalized();
             var sideDirection = faceNormal.Cross(side).GetNormalized();
 
             this.UpdatePartBasedOnHandleTag(tag, startPosition, endPosition, sideDirection, faceNormal);
