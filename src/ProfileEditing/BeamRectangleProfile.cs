@@ -314,8 +314,8 @@ namespace QuavoVan.Common.ProfileEditing
             // The previous preview is cleared only once a new one will be computed.
             GraphicsContext.Clear();
 
-            Vector3 startPointInThisCase = eventArgs.StartLocation;
-            Vector3 delta = sender.Location - startPointInThisCase;
+            Vector3 startLocation = eventArgs.StartLocation;
+            Vector3 delta = sender.Location - startLocation;
             
             double moveAmountY;
             double moveAmountZ;
