@@ -26,14 +26,14 @@ namespace QuavoVan.Common.ProfileEditing
             // next 0 and previous 2.
             var oppositeVertexIndex = (vertexTag + 2) % 4;
             var nextVertexIndex = oppositeVertexIndex == 3 ? 0 : oppositeVertexIndex + 1;
-            var previusVertexIndex = oppositeVertexIndex == 0 ? 3 : oppositeVertexIndex - 1;
+            var previousVertexIndex = oppositeVertexIndex == 0 ? 3 : oppositeVertexIndex - 1;
 
-            var oppositToNext = (vertices[nextVertexIndex] - vertices[oppositeVertexIndex]).GetNormalized();
-            var oppositeToPrevious = (vertices[previusVertexIndex] - vertices[oppositeVertexIndex]).GetNormalized();
+            var oppositeToNext = (vertices[nextVertexIndex] - vertices[oppositeVertexIndex]).GetNormalized();
+            var oppositeToPrevious = (vertices[previousVertexIndex] - vertices[oppositeVertexIndex]).GetNormalized();
 
             var oppositeToToleratedPoint = toleratedPosition - vertices[oppositeVertexIndex];
             // The drag is measured as distances along the two edges leaving the opposite corner.
-            var movedWidth = oppositeToToleratedPoint.Dot(oppositToNext);
+            var movedWidth = oppositeToToleratedPoint.Dot(oppositeToNext);
             var movedHeight = oppositeToToleratedPoint.Dot(oppositeToPrevious);
 
             // Each distance is clamped separately to at least 1. The corner is rebuilt from the
@@ -43,7 +43,7 @@ namespace QuavoVan.Common.ProfileEditing
                 movedWidth = System.Math.Max(movedWidth, 1.0);
                 movedHeight = System.Math.Max(movedHeight, 1.0);
 
-                limitedPosition = vertices[oppositeVertexIndex] + (oppositToNext * movedWidth) +
+                limitedPosition = vertices[oppositeVertexIndex] + (oppositeToNext * movedWidth) +
                                   (oppositeToPrevious * movedHeight);
 
                 return false;
