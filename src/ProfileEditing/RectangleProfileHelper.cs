@@ -72,12 +72,12 @@ namespace QuavoVan.Common.ProfileEditing
                 distanceToPoint3 = distanceToPoint3 - minDistance;
                 // 0.98 is the cosine of roughly 11.5 degrees between the face normal and the part
                 // axis.
-                double invertDot = face.Normal.Dot(partAxisX);
-                if (invertDot > 0.98) //facing x
+                double normalDotAxisX = face.Normal.Dot(partAxisX);
+                if (normalDotAxisX > 0.98) //facing x
                 {
                     tag = 5;
                 }
-                else if (invertDot < -0.98) //facing -x
+                else if (normalDotAxisX < -0.98) //facing -x
                 {
                     tag = 4;
                 }
