@@ -34,12 +34,12 @@ namespace QuavoVan.Common.ProfileEditing
         /// <param name="args">ModifiedEventArgs</param>
         protected void RectangleManipulatorOnModify(object sender, ModifiedEventArgs args)
         {
-            RectangleProfileHelper.GetMovingFaces(args, out var movingFaces1, out var movingFaces2);
+            RectangleProfileHelper.GetMovingFaces(args, out var firstMovingFaces, out var secondMovingFaces);
 
             // Both face lists must be non-null and non-empty. Otherwise the drag changes nothing.
-            if (movingFaces1 != null && movingFaces2 != null && movingFaces1.Count > 0 && movingFaces2.Count > 0)
+            if (firstMovingFaces != null && secondMovingFaces != null && firstMovingFaces.Count > 0 && secondMovingFaces.Count > 0)
             {
-                UpdatePart(movingFaces1, args.Dimension01Changes, movingFaces2, args.Dimension03Changes);
+                UpdatePart(firstMovingFaces, args.Dimension01Changes, secondMovingFaces, args.Dimension03Changes);
             }
         }
 
@@ -135,18 +135,18 @@ namespace QuavoVan.Common.ProfileEditing
         {
         }
 
-        private void UpdatePart(IList<int> movingFaces1, IList<double> moves1, IList<int> movingFaces2, IList<double> moves2)
+        private void UpdatePart(IList<int> firstMovingFaces, IList<double> firstMoves, IList<int> secondMovingFaces, IList<double> secondMoves)
         {
             var somethingToMove = false;
-            for (int i = 0; i < movingFaces1.Count; i++)
+            for (int i = 0; i < firstMovingFaces.Count; i++)
             {
                 // A pair is applied when either of its moves exceeds the model tolerance. Move
                 // checks each value again, so the smaller one of the pair may still be ignored.
-                // moves1, moves2 and movingFaces2 must be at least as long as movingFaces1.
-                if (System.Math.Abs(moves1[i]) > GeometryTolerance.Model.Distance || System.Math.Abs(moves2[i]) > GeometryTolerance.Model.Distance)
+                // firstMoves, secondMoves and secondMovingFaces must be at least as long as firstMovingFaces.
+                if (System.Math.Abs(firstMoves[i]) > GeometryTolerance.Model.Distance || System.Math.Abs(secondMoves[i]) > GeometryTolerance.Model.Distance)
                 {
-                    Move(movingFaces1[i], moves1[i]);
-                    Move(movingFaces2[i], moves2[i]);
+                    Move(firstMovingFaces[i], firstMoves[i]);
+                    Move(secondMovingFaces[i], secondMoves[i]);
                     somethingToMove = true;
                 }
             }
