@@ -21,10 +21,10 @@ namespace QuavoVan.Common.ProfileEditing
         /// <summary>
         /// Turns one dragged size into a profile name and applies it to the target part.
         /// </summary>
-        protected void UpdatePart(double singleValue)
+        protected void UpdatePart(double diameter)
         {
-            var proxyProfile = ProfileInformation.GetNewProfile(singleValue);
-            if (!TryUpdateTargetProfile(proxyProfile))
+            var newProfile = ProfileInformation.GetNewProfile(diameter);
+            if (!TryUpdateTargetProfile(newProfile))
                 return;
 
             // Modify must run before CommitChanges so that the new profile string is part of the
