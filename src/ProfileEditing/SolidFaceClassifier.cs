@@ -278,14 +278,14 @@ namespace QuavoVan.Common.ProfileEditing
             {
                 // Only the movement along the dragged facet's normal is passed on, so sibling
                 // facets follow in their own normal directions.
-                double tangent = senderFaceHandle.Face.Normal.Dot(eventArgs.DeltaTranslation);
+                double normalMovement = senderFaceHandle.Face.Normal.Dot(eventArgs.DeltaTranslation);
 
                 // The dragged handle is skipped because the interaction already moves it.
                 foreach (IFaceHandle fHandle in faceHandles[tag].Where(fHandle => fHandle != sender))
                 {
                     fHandle.Visible = true;
 
-                    fHandle.Location = fHandle.Location + (tangent * fHandle.Face.Normal);
+                    fHandle.Location = fHandle.Location + (normalMovement * fHandle.Face.Normal);
                 }
             }
         }
