@@ -1,12 +1,12 @@
 using System.Collections.Generic;
 using Tekla.BIM.Geometry;
 using Tekla.Common.Geometry;
-using manipulator = Tekla.BIM.DirectManipulation.Services.Manipulators.Manipulator;
+using Manipulator = Tekla.BIM.DirectManipulation.Services.Manipulators.Manipulator;
 using IHandle = Tekla.BIM.DirectManipulation.Services.Interaction.IHandle;
 using IPointHandle = Tekla.BIM.DirectManipulation.Services.Interaction.IPointHandle;
 namespace QuavoVan.Common.ProfileEditing;
 
-public class RectangleManipulator : manipulator
+public class RectangleManipulator : Manipulator
 {
     #region Methods
 
