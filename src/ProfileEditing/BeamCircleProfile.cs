@@ -93,8 +93,7 @@ namespace QuavoVan.Common.ProfileEditing
 
             this.transformedProfileOffset = CircleProfileOffsets.GetProfileOffset(beam, profileOffset, this.axisY, this.axisZ);
             // The fixed point is the beam end, moved back by the transformed profile offset.
-            Vector3 endPointBeam = (beam.EndPoint.ToVector3() - this.transformedProfileOffset);
-            return endPointBeam;
+            return beam.EndPoint.ToVector3() - this.transformedProfileOffset;
         }
 
         private Vector3 GetPointHandleLocation()
