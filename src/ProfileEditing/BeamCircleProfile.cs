@@ -111,13 +111,13 @@ namespace QuavoVan.Common.ProfileEditing
             return this.centerPoint + this.radiusVector;
         }
 
-        private void OnRadialHandleSelectionChanged(IHandle sender, Tekla.BIM.DirectManipulation.Services.Interaction.HandleStateEventArgs<bool> eventArgs)
+        private void OnRadialHandleSelectionChanged(IHandle sender, HandleStateEventArgs<bool> eventArgs)
         {
             // The handle is shown only while it is selected.
             sender.Visible = eventArgs.State;
         }
 
-        private void OnRadialHandleLocationChanged(IHandle sender, Tekla.BIM.DirectManipulation.Services.Interaction.HandleLocationChangedEventArgs eventArgs)
+        private void OnRadialHandleLocationChanged(IHandle sender, HandleLocationChangedEventArgs eventArgs)
         {
             // Location updates with no movement are ignored, so the profile is not re-applied for
             // nothing.
