@@ -183,24 +183,24 @@ namespace QuavoVan.Common.ProfileEditing
                     return;
                 }
 
-                double width;
                 double height;
+                double width;
 
-                // Tags 0 and 2 resize the height. Every other tag except 4 and 5 resizes the
-                // width.
+                // Tags 0 and 2 resize the width. Every other tag except 4 and 5 resizes the
+                // height.
                 if (handleTag == 0 || handleTag == 2)
                 {
-                    width = 0;
-                    height = move;
+                    height = 0;
+                    width = move;
                 }
                 else
                 {
-                    width = move;
-                    height = 0;
+                    height = move;
+                    width = 0;
                 }
 
-                var newProfile = ProfileInformation.GetNewProfile(width, height);
-                TryUpdateTargetProfileAndPosition(handleTag, newProfile, width, height);
+                var newProfile = ProfileInformation.GetNewProfile(height, width);
+                TryUpdateTargetProfileAndPosition(handleTag, newProfile, height, width);
             }
         }
 
