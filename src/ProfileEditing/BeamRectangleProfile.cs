@@ -265,17 +265,17 @@ namespace QuavoVan.Common.ProfileEditing
         {
             // Tag is set to the face index in UpdateFaceHandles, so the unboxing cast to int holds
             // for every handle created here.
-            int activeFaceHandle = (int)sender.Tag;
+            int activeFaceTag = (int)sender.Tag;
 
             if (eventArgs.State)
             {
                 sender.Visible = true;
                 // lastActiveFace is remembered even if controls cannot be built, so the next
                 // Update rebuilds the controls for this face.
-                lastActiveFace = activeFaceHandle;
+                lastActiveFace = activeFaceTag;
                 if (lastActiveFace > -1 && lastActiveFace < 6 && faces.Length == 6 && faces[lastActiveFace] != null)
                 {
-                    rectangleProfileHelper.CreateControlsForFace(Target, activeFaceHandle, faces[lastActiveFace].Points, faces[lastActiveFace].Normal);
+                    rectangleProfileHelper.CreateControlsForFace(Target, activeFaceTag, faces[lastActiveFace].Points, faces[lastActiveFace].Normal);
                 }
             }
             else
