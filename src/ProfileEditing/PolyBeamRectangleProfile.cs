@@ -256,19 +256,19 @@ namespace QuavoVan.Common.ProfileEditing
                 return normals;
             }
 
-            var arrayIndex = 0;
+            var faceIndex = 0;
             for (var i = 0; i < controlPoints.Count - 1; i++)
             {
                 var segment = new Segment3(controlPoints[i], controlPoints[i + 1]);
               
                 // The index moves on at most one face per segment and never past the last face.
                 // Extra segments reuse the last face.
-                if (!faces[arrayIndex].ParallelTo(segment) && arrayIndex < faces.Count - 1)
+                if (!faces[faceIndex].ParallelTo(segment) && faceIndex < faces.Count - 1)
                 {
-                    arrayIndex++;
+                    faceIndex++;
                 }
 
-                normals.Add(faces[arrayIndex].Normal);
+                normals.Add(faces[faceIndex].Normal);
             }
 
             return normals;
