@@ -226,9 +226,9 @@ namespace QuavoVan.Common.ProfileEditing
         {
             var profileStringWithoutPrefix = profileString;
 
-            var firstDigitInProfileString = new[] { '0', '1', '2', '3', '4', '5', '6', '7', '8', '9' };
+            var digits = new[] { '0', '1', '2', '3', '4', '5', '6', '7', '8', '9' };
 
-            var positionOfFirstDigit = profileString.IndexOfAny(firstDigitInProfileString);
+            var positionOfFirstDigit = profileString.IndexOfAny(digits);
             // Only a prefix of at least one character is split off. A name starting with a digit
             // keeps an empty prefix. A name with no digit is passed on whole and then fails to
             // parse.
