@@ -93,8 +93,7 @@ namespace QuavoVan.Common.ProfileEditing
 
             this.transformedProfileOffset = CircleProfileOffsets.GetProfileOffset(beam, profileOffset, this.axisY, this.axisZ);
             // The fixed point is the beam end, moved back by the transformed profile offset.
-            Vector3 endPointBeam = (beam.EndPoint.ToVector3() - this.transformedProfileOffset);
-            return endPointBeam;
+            return beam.EndPoint.ToVector3() - this.transformedProfileOffset;
         }
 
         private Vector3 GetPointHandleLocation()
@@ -112,13 +111,13 @@ namespace QuavoVan.Common.ProfileEditing
             return this.centerPoint + this.radiusVector;
         }
 
-        private void OnRadialHandleSelectionChanged(IHandle sender, Tekla.BIM.DirectManipulation.Services.Interaction.HandleStateEventArgs<bool> eventArgs)
+        private void OnRadialHandleSelectionChanged(IHandle sender, HandleStateEventArgs<bool> eventArgs)
         {
             // The handle is shown only while it is selected.
             sender.Visible = eventArgs.State;
         }
 
-        private void OnRadialHandleLocationChanged(IHandle sender, Tekla.BIM.DirectManipulation.Services.Interaction.HandleLocationChangedEventArgs eventArgs)
+        private void OnRadialHandleLocationChanged(IHandle sender, HandleLocationChangedEventArgs eventArgs)
         {
             // Location updates with no movement are ignored, so the profile is not re-applied for
             // nothing.
@@ -194,14 +193,14 @@ namespace QuavoVan.Common.ProfileEditing
             // Twice the accumulated radius gives the diameter written into the profile string.
             beam.Profile.ProfileString = this.ProfileInformation.GetNewProfile(newRadius * 2);
 
-            Vector3 profileOffset;
             Vector3 positionOffset;
-            this.GetProfileAndPositionOffsets(this.ProfileInformation, beam, out positionOffset, out profileOffset);
+            Vector3 profileOffset;
+            this.GetProfileAndPositionOffsets(this.ProfileInformation, beam, out profileOffset, out positionOffset);
 
             // Calculate new offset for rotated profile on both local axis.
             // If only profile has shifted, then
             // Multiply the half of the profile change with the rotated beam local axis using the transformation matrix
-            Vector3 centerPointOffset = CircleProfileOffsets.GetCenterPointOffset(beam, profileOffset, this.axisY, this.axisZ);
+            Vector3 centerPointOffset = CircleProfileOffsets.GetCenterPointOffset(beam, positionOffset, this.axisY, this.axisZ);
 
             // The center is rebuilt from the beam end and both offsets, so the preview follows
             // position shifts caused by the new size.
