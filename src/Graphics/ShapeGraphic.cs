@@ -43,8 +43,7 @@ namespace QuavoVan.Common.Graphics
             // geometry instead of an error.
             if (brep == null || !brep.Select())
             {
-                IList<Segment3> lines = new List<Segment3>(0);
-                this.Edges = lines;
+                this.Edges = new List<Segment3>(0);
             }
             else
             {

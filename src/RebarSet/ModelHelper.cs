@@ -358,11 +358,10 @@ namespace QuavoVan.Common.RebarSet
             }
 
             var previewProvider = new SurfacePreviewProvider();
-            var transformedVectors = previewProvider.GetSurfaceCreationPreview(
+            return previewProvider.GetSurfaceCreationPreview(
                 toleratedFace.Identifier,
                 toleratedFace.Face.Plane.ClosestPointTo(toleratedFace.HitPoint),
                 toleratedFace.Normal);
-            return transformedVectors;
         }
 
         /// <summary>

@@ -55,8 +55,7 @@ namespace QuavoVan.Common.WarehouseItem
             get
             {
                 Vector3 extremaMin = new Vector3(), extremaMax = new Vector3();
-                bool success = CustomPartPropertySelector.GetCustomPartExtrema(CustomPartName, ref extremaMin, ref extremaMax);
-                return success;
+                return CustomPartPropertySelector.GetCustomPartExtrema(CustomPartName, ref extremaMin, ref extremaMax);
             }
         }
 
@@ -119,8 +118,7 @@ namespace QuavoVan.Common.WarehouseItem
         public override bool InsertItem()
         {
             DialogData.SetCurrentValues(this.item);
-            bool result = this.item.Insert();
-            return result;
+            return this.item.Insert();
         }
 
         public override bool ModifyItem()
