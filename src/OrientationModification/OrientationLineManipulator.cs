@@ -64,16 +64,16 @@ namespace QuavoVan.Common.OrientationModification
             var endVector = orientationLine.EndPoint.ToVector3();
 
             startHandle = this.HandleInteractor.CreatePointHandle(startVector, HandleLocationType.OnPlane, HandleTargetType.AllowUpdate, HandleCursorType.Dot);
-            ((ITranslationHandle) startHandle).Events.DragOngoing += Events_DragOngoing;
-            ((ITranslationHandle) startHandle).Events.DragEnded += Events_DragEnded;
+            startHandle.Events.DragOngoing += Events_DragOngoing;
+            startHandle.Events.DragEnded += Events_DragEnded;
 
             endHandle = this.HandleInteractor.CreatePointHandle(endVector, HandleLocationType.OnPlane, HandleTargetType.AllowUpdate, HandleCursorType.Dot);
-            ((ITranslationHandle)endHandle).Events.DragOngoing += Events_DragOngoing;
-            ((ITranslationHandle)endHandle).Events.DragEnded += Events_DragEnded;
+            endHandle.Events.DragOngoing += Events_DragOngoing;
+            endHandle.Events.DragEnded += Events_DragEnded;
 
             lineHandle = this.HandleInteractor.CreateSegmentHandle(new Segment3(startVector, endVector), HandleLocationType.InMiddle, HandleTargetType.AllowUpdate, false, HandleCursorType.Dot);
-            ((ITranslationHandle)lineHandle).Events.DragOngoing += Events_DragOngoing;
-            ((ITranslationHandle)lineHandle).Events.DragEnded += Events_DragEnded;
+            lineHandle.Events.DragOngoing += Events_DragOngoing;
+            lineHandle.Events.DragEnded += Events_DragEnded;
             // Only the middle segment handle takes typed input; the end handles are drag only.
             lineHandle.DragConfiguration.NumericInput.Enabled = true;
             lineHandle.Events.NumericInputReceived += Events_NumericInputReceived;

@@ -412,7 +412,7 @@ namespace QuavoVan.Common.RebarSet
             {
                 BooleanPart boolPart = new BooleanPart
                 {
-                    Father = rebarSet as ModelObject,
+                    Father = rebarSet,
                     OperativePart = part
                 };
 
