@@ -55,23 +55,23 @@ namespace QuavoVan.Common
             // 0, the offset (5,0,0) becomes (0,0,-5). The Y part is dropped.
             positionOffset = new Vector3(positionOffset.X * cosine + positionOffset.Z * sine, 0, positionOffset.Z * cosine - positionOffset.X * sine);
 
-            var coordinateSystemPointX = Vector3.Zero;
+            var coordinateSystemOrigin = Vector3.Zero;
             // The origin of the preview coordinate system is the transformed zero point.
-            TransformWithPositionValues(profileOffset, positionOffset, sine, cosine, ref coordinateSystemPointX, InputPointType.OnePoint);
+            TransformWithPositionValues(profileOffset, positionOffset, sine, cosine, ref coordinateSystemOrigin, InputPointType.OnePoint);
 
             var coordinateSystemPointY = new Vector3(0, -1, 0);
             TransformWithPositionValues(profileOffset, positionOffset, sine, cosine, ref coordinateSystemPointY, InputPointType.OnePoint);
-            var normalizedAxisY = (coordinateSystemPointY - coordinateSystemPointX).GetNormalized();
+            var normalizedAxisY = (coordinateSystemPointY - coordinateSystemOrigin).GetNormalized();
 
             var coordinateSystemPointZ = new Vector3(0, 0, -1);
             TransformWithPositionValues(profileOffset, positionOffset, sine, cosine, ref coordinateSystemPointZ, InputPointType.OnePoint);
-            var normalizedAxisZ = (coordinateSystemPointZ - coordinateSystemPointX).GetNormalized();
+            var normalizedAxisZ = (coordinateSystemPointZ - coordinateSystemOrigin).GetNormalized();
 
             // The X axis is negated when the coordinate system is built, so these axes must match
             // the box axes passed to the OBB below: (0,-1,0), (0,0,-1) and (1,0,0).
-            var coordinateSystemPointOriginX = new Vector3(1, 0, 0);
-            TransformWithPositionValues(profileOffset, positionOffset, sine, cosine, ref coordinateSystemPointOriginX, InputPointType.OnePoint);
-            var normalizedAxisOriginX = (coordinateSystemPointOriginX - coordinateSystemPointX).GetNormalized();
+            var coordinateSystemPointX = new Vector3(1, 0, 0);
+            TransformWithPositionValues(profileOffset, positionOffset, sine, cosine, ref coordinateSystemPointX, InputPointType.OnePoint);
+            var normalizedAxisX = (coordinateSystemPointX - coordinateSystemOrigin).GetNormalized();
 
             var boundingBoxWidth = maxPoint.X - minPoint.X;
             var boundingBoxHeight = maxPoint.Y - minPoint.Y;
@@ -88,7 +88,7 @@ namespace QuavoVan.Common
             // Shifts the box so that the extrema minimum lands on the origin. For example, a
             // minimum of (-10,0,5) gives an offset of (10,0,-5).
             extremaOffset = -1 * minPoint; //EXTREMA BOX MOVED TO BE CENTER POINT AND ADD NOW EXTREMA OFFSET TO IT
-            extremaCoordinateSystem = new CoordinateSystem3(coordinateSystemPointX, -normalizedAxisY, normalizedAxisZ, -normalizedAxisOriginX);
+            extremaCoordinateSystem = new CoordinateSystem3(coordinateSystemOrigin, -normalizedAxisY, normalizedAxisZ, -normalizedAxisX);
         }
 
         /// <summary>
@@ -102,20 +102,20 @@ namespace QuavoVan.Common
             // (0,5,0) becomes (0,0,5).
             positionOffset = new Vector3(0, positionOffset.Y * cosine - positionOffset.Z * sine, positionOffset.Y * sine + positionOffset.Z * cosine);
 
-            var coordinateSystemPointX = Vector3.Zero;
-            TransformWithPositionValues(profileOffset, positionOffset, sine, cosine, ref coordinateSystemPointX, InputPointType.TwoPoints);
+            var coordinateSystemOrigin = Vector3.Zero;
+            TransformWithPositionValues(profileOffset, positionOffset, sine, cosine, ref coordinateSystemOrigin, InputPointType.TwoPoints);
 
-            var coordinateSystemPointY = new Vector3(1, 0, 0);
-            TransformWithPositionValues(profileOffset, positionOffset, sine, cosine, ref coordinateSystemPointY, InputPointType.TwoPoints);
-            var normalizedAxisX = (coordinateSystemPointY - coordinateSystemPointX).GetNormalized();
+            var coordinateSystemPointX = new Vector3(1, 0, 0);
+            TransformWithPositionValues(profileOffset, positionOffset, sine, cosine, ref coordinateSystemPointX, InputPointType.TwoPoints);
+            var normalizedAxisX = (coordinateSystemPointX - coordinateSystemOrigin).GetNormalized();
 
             var coordinateSystemPointZ = new Vector3(0, 0, -1);
             TransformWithPositionValues(profileOffset, positionOffset, sine, cosine, ref coordinateSystemPointZ, InputPointType.TwoPoints);
-            var normalizedAxisZ = (coordinateSystemPointZ - coordinateSystemPointX).GetNormalized();
+            var normalizedAxisZ = (coordinateSystemPointZ - coordinateSystemOrigin).GetNormalized();
 
-            var coordinateSystemPointOriginY = new Vector3(0, 1, 0);
-            TransformWithPositionValues(profileOffset, positionOffset, sine, cosine, ref coordinateSystemPointOriginY, InputPointType.TwoPoints);
-            var normalizedAxisOriginY = (coordinateSystemPointOriginY - coordinateSystemPointX).GetNormalized();
+            var coordinateSystemPointY = new Vector3(0, 1, 0);
+            TransformWithPositionValues(profileOffset, positionOffset, sine, cosine, ref coordinateSystemPointY, InputPointType.TwoPoints);
+            var normalizedAxisY = (coordinateSystemPointY - coordinateSystemOrigin).GetNormalized();
 
             var boundingBoxWidth = maxPoint.X - minPoint.X;
             var boundingBoxHeight = maxPoint.Y - minPoint.Y;
@@ -130,7 +130,7 @@ namespace QuavoVan.Common
                 new Vector(0, 1, 0),
                 boundingBoxWidth, boundingBoxHeight, boundingBoxDepth);
             extremaOffset = -1 * minPoint; //EXTREMA BOX MOVED TO BE CENTER POINT AND ADD NOW EXTREMA OFFSET TO IT
-            extremaCoordinateSystem = new CoordinateSystem3(coordinateSystemPointX, normalizedAxisX, normalizedAxisZ, normalizedAxisOriginY);
+            extremaCoordinateSystem = new CoordinateSystem3(coordinateSystemOrigin, normalizedAxisX, normalizedAxisZ, normalizedAxisY);
         }
 
         /// <summary>
