@@ -26,11 +26,11 @@ namespace QuavoVan.Common.PlateModification
         {
             this.plate = plate;
 
-            var digitIndices = new [] {'0', '1', '2', '3', '4', '5', '6', '7', '8', '9'};
+            var digits = new [] {'0', '1', '2', '3', '4', '5', '6', '7', '8', '9'};
             // The profile string is split at its first digit into a prefix and a numeric
             // thickness, e.g. "PL20" gives prefix "PL" and value 20. With no digit, the value is
             // empty and the parse check refuses it.
-            var digitIndex = plate.Profile.ProfileString.IndexOfAny(digitIndices);
+            var digitIndex = plate.Profile.ProfileString.IndexOfAny(digits);
             var value = digitIndex < 0 ? string.Empty : plate.Profile.ProfileString.Substring(digitIndex);
             if (digitIndex > 0) profilePrefix = plate.Profile.ProfileString.Substring(0, digitIndex);
             if (!double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out profileValue))
@@ -119,23 +119,23 @@ namespace QuavoVan.Common.PlateModification
             double secondPointDistance = double.MaxValue;
             for (var i = 0; i < contourPoints.Count; i++)
             {
-                var i2 = i + 1 == contourPoints.Count ? 0 : i + 1;
+                var nextIndex = i + 1 == contourPoints.Count ? 0 : i + 1;
                 var currentPoint = contourPoints[i];
-                var previousPoint = contourPoints[i2];
+                var nextPoint = contourPoints[nextIndex];
 
                 if (face.Plane.Contains(currentPoint, GeometryTolerance.Model) && 
-                    face.Plane.Contains(previousPoint, GeometryTolerance.Model))
+                    face.Plane.Contains(nextPoint, GeometryTolerance.Model))
                 {
-                    var distance1 = face.DistanceTo(currentPoint);
-                    var distance2 = face.DistanceTo(previousPoint);
+                    var currentDistance = face.DistanceTo(currentPoint);
+                    var nextDistance = face.DistanceTo(nextPoint);
 
-                    if (distance1 < firstPointDistance && distance2 < secondPointDistance)
+                    if (currentDistance < firstPointDistance && nextDistance < secondPointDistance)
                     {
                         firstPointIndex = i;
-                        secondPointIndex = i2;
+                        secondPointIndex = nextIndex;
 
-                        firstPointDistance = distance1;
-                        secondPointDistance = distance2;
+                        firstPointDistance = currentDistance;
+                        secondPointDistance = nextDistance;
                     }
                 }
             }
@@ -194,12 +194,12 @@ namespace QuavoVan.Common.PlateModification
             var secondPoint = secondContourPoint.ToVector3();
             var postSecondPoint = GetContourPoint(secondPointIndex + 1).ToVector3();
 
-            var segment3 = new Segment3(firstPoint, secondPoint);
-            Vector3 firstTransX = Offset(firstPoint, segment3, new Segment3(preFirstPoint, firstPoint), translation);
-            Vector3 secondTransX = Offset(secondPoint, segment3, new Segment3(secondPoint, postSecondPoint), translation);
+            var selectedSegment = new Segment3(firstPoint, secondPoint);
+            Vector3 firstMovedPoint = Offset(firstPoint, selectedSegment, new Segment3(preFirstPoint, firstPoint), translation);
+            Vector3 secondMovedPoint = Offset(secondPoint, selectedSegment, new Segment3(secondPoint, postSecondPoint), translation);
 
-            firstContourPoint.SetPoint(firstTransX.ToPoint());
-            secondContourPoint.SetPoint(secondTransX.ToPoint());
+            firstContourPoint.SetPoint(firstMovedPoint.ToPoint());
+            secondContourPoint.SetPoint(secondMovedPoint.ToPoint());
 
             // Written back by index so the plate's own contour list holds the moved points.
             plate.Contour.ContourPoints[firstPointIndex] = firstContourPoint;
