@@ -441,12 +441,12 @@ namespace QuavoVan.Common.RebarSet
         {
             IList<Face3> faces = new List<Face3>();
 
-            Dictionary<Vector3, UnitVector3> dict = new Dictionary<Vector3, UnitVector3>
+            Dictionary<Vector3, UnitVector3> positionNormals = new Dictionary<Vector3, UnitVector3>
             {
                 { position, normal }
             };
 
-            foreach (FacetedBrep polymesh in new PourBreakPreviewSelector().GetSinglePolygonPolymeshes(concreteObject, dict, actual))
+            foreach (FacetedBrep polymesh in new PourBreakPreviewSelector().GetSinglePolygonPolymeshes(concreteObject, positionNormals, actual))
             {
                 foreach (FacetedBrepFace polymeshFace in polymesh.Faces)
                 {
@@ -455,18 +455,18 @@ namespace QuavoVan.Common.RebarSet
                     // the winding of every face taken from the polymesh.
                     points.Reverse();
 
-                    List<Face3> faces3 = new List<Face3>();
+                    List<Face3> holeFaces = new List<Face3>();
                     if (polymeshFace.HasHoles)
                     {
                         foreach (FacetedBrepFaceHole hole in polymeshFace.Holes)
                         {
-                            List<Vector3> points3 = hole.Vertices.ToVector3List();
-                            points3.Reverse();
-                            faces3.Add(new Face3(points3));
+                            List<Vector3> holePoints = hole.Vertices.ToVector3List();
+                            holePoints.Reverse();
+                            holeFaces.Add(new Face3(holePoints));
                         }
                     }
 
-                    faces.Add(new Face3(points, faces3));
+                    faces.Add(new Face3(points, holeFaces));
                 }
             }
 
