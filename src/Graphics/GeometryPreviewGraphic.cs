@@ -89,8 +89,8 @@ namespace QuavoVan.Common.Graphics
                 var segment = this.Orientation.Value;
                 // The up vector is Y plus the difference between the direction and X; for a
                 // direction along X it is plain Y.
-                var p = segment.Direction.ToVector() - UnitVector3.UnitX.ToVector();
-                var upVector = Vector3.UnitY + p.ToVector3();
+                var differenceFromX = segment.Direction.ToVector() - UnitVector3.UnitX.ToVector();
+                var upVector = Vector3.UnitY + differenceFromX.ToVector3();
                 // A zero up vector, or one parallel to the direction (a direction along plus or
                 // minus Y minus X), cannot define a plane, so nothing is drawn for this frame.
                 if (!upVector.TryGetNormalized(out var normalized) || normalized.ParallelTo(segment.Direction))

@@ -88,11 +88,11 @@ namespace QuavoVan.Common.Graphics
             // angle between the preview direction and the default local XY-direction (e.g. 0,0,-1)
             var directionDegrees = segment.Direction.AngleTo(-this.CoordinateSystem.UnitZ);
 
-            foreach (var segment3 in this.Edges)
+            foreach (var edge in this.Edges)
             {
                 // still applied for the cases with vertical direction
-                var edgeStart = segment3.NegativeEnd.Rotate(directionDegrees, startOrthogonal);
-                var edgeEnd = segment3.PositiveEnd.Rotate(directionDegrees, startOrthogonal);
+                var edgeStart = edge.NegativeEnd.Rotate(directionDegrees, startOrthogonal);
+                var edgeEnd = edge.PositiveEnd.Rotate(directionDegrees, startOrthogonal);
 
                 // move the edge to the preview start point
                 // transform shape X and Y coordinates into cross-section X and Y

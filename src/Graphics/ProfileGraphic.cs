@@ -70,23 +70,23 @@ namespace QuavoVan.Common.Graphics
             // calculate angles in degrees to allow rotation around the global Z-direction
             // angle between the preview direction and the default local XY-direction (e.g. 0,0,-1)
             var directionDegrees = segment.Direction.AngleTo(-this.CoordinateSystem.UnitZ);
-            foreach (var segment3 in this.Edges)
+            foreach (var edge in this.Edges)
             {
                 // still applied for the cases with vertical direction
-                var edgeStart = segment3.NegativeEnd.Rotate(directionDegrees, startOrthogonal);
-                var edgeEnd = segment3.PositiveEnd.Rotate(directionDegrees, startOrthogonal);
+                var edgeStart = edge.NegativeEnd.Rotate(directionDegrees, startOrthogonal);
+                var edgeEnd = edge.PositiveEnd.Rotate(directionDegrees, startOrthogonal);
 
                 // move the edge to the preview start point
                 // transform shape X and Y coordinates into cross-section X and Y
                 var adjustedEdge = new Segment3(edgeStart + segment.NegativeEnd, edgeEnd + segment.NegativeEnd);
                 // The outline is copied to both ends of the direction, and the two edges linking
                 // the ends turn each outline edge into a strip along the member.
-                var adjustedEdge1 = new Segment3(edgeStart + segment.PositiveEnd, edgeEnd + segment.PositiveEnd);
-                var adjustedEdge2 = new Segment3(adjustedEdge.NegativeEnd, adjustedEdge1.NegativeEnd);
-                var adjustedEdge3 = new Segment3(adjustedEdge.PositiveEnd, adjustedEdge1.PositiveEnd);
+                var adjustedEndEdge = new Segment3(edgeStart + segment.PositiveEnd, edgeEnd + segment.PositiveEnd);
+                var negativeEndsLink = new Segment3(adjustedEdge.NegativeEnd, adjustedEndEdge.NegativeEnd);
+                var positiveEndsLink = new Segment3(adjustedEdge.PositiveEnd, adjustedEndEdge.PositiveEnd);
                 // Each outline edge yields four segments, so edge counts grow fourfold and
                 // MaxEdges thinning starts sooner.
-                var edges = new[] { adjustedEdge, adjustedEdge1, adjustedEdge2, adjustedEdge3 }; // fills the surface in series of parallel lines
+                var edges = new[] { adjustedEdge, adjustedEndEdge, negativeEndsLink, positiveEndsLink }; // fills the surface in series of parallel lines
                 adjustedEdges.AddRange(edges);
             }
 

@@ -92,7 +92,7 @@ namespace QuavoVan.Common.Graphics
             // vertical part
             var directionPitch = direction.Direction.AngleTo(-this.CoordinateSystem.UnitZ) -
                  this.CoordinateSystem.UnitX.AngleTo(-this.CoordinateSystem.UnitZ);
-            foreach (var segment3 in this.Edges)
+            foreach (var edge in this.Edges)
             {
                 Vector3 adjustedStart;
                 Vector3 adjustedEnd;
@@ -100,15 +100,15 @@ namespace QuavoVan.Common.Graphics
                 // direction is zero only for a preview for a shape modifier
                 if (needsToBeZeroOrientationHandled)
                 {
-                    adjustedStart = segment3.NegativeEnd.Rotate(directionPitch, globalYaw);
-                    adjustedEnd = segment3.PositiveEnd.Rotate(directionPitch, globalYaw);
+                    adjustedStart = edge.NegativeEnd.Rotate(directionPitch, globalYaw);
+                    adjustedEnd = edge.PositiveEnd.Rotate(directionPitch, globalYaw);
                 }
                 else
                 {
                     // Pitch is applied before yaw; swapping the order would tilt the shape about
                     // the wrong axis.
-                    adjustedStart = segment3.NegativeEnd.Rotate(directionPitch, globalYaw).Rotate(orientation, this.CoordinateSystem.UnitZ);
-                    adjustedEnd = segment3.PositiveEnd.Rotate(directionPitch, globalYaw).Rotate(orientation, this.CoordinateSystem.UnitZ);
+                    adjustedStart = edge.NegativeEnd.Rotate(directionPitch, globalYaw).Rotate(orientation, this.CoordinateSystem.UnitZ);
+                    adjustedEnd = edge.PositiveEnd.Rotate(directionPitch, globalYaw).Rotate(orientation, this.CoordinateSystem.UnitZ);
                 }
 
                 var adjustedEdge = new Segment3(adjustedStart + direction.NegativeEnd, adjustedEnd + direction.NegativeEnd);
