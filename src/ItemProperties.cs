@@ -162,13 +162,13 @@ namespace QuavoVan.Common
             }
 
             // In case the item is one point item we must consider the provided position length anyways.
-            double start = length.ZeroLength() ? ExtremaBox.Extent0 : length;
+            double itemLength = length.ZeroLength() ? ExtremaBox.Extent0 : length;
             // The points are rebuilt in local coordinates along the X axis only, because
             // UpdateModelObject applies them under the insertion plane whose origin is the box
             // center. For example, start (1,2,3) and end (4,6,3) give length 5, so the item is
             // written from (0,0,0) to (5,0,0).
             StartPoint = new Point(0, 0, 0);
-            EndPoint = new Point(start, 0, 0);
+            EndPoint = new Point(itemLength, 0, 0);
         }
 
         /// <summary>
@@ -468,16 +468,16 @@ namespace QuavoVan.Common
         /// </summary>
         protected virtual SnappedGeometry GetSnappedGeometryInModel()
         {
-            var connectedFace = this.ModelObject.GetConnectedFaces();
-            if (connectedFace != null && connectedFace.Value.Value.Count > 1)
+            var connectedFaces = this.ModelObject.GetConnectedFaces();
+            if (connectedFaces != null && connectedFaces.Value.Value.Count > 1)
             {
                 // The set compares segments by geometric equivalence, so an edge shared by several
                 // faces is only added once.
                 var snappedEdges = new HashSet<Segment3>(CustomEqualityComparer<Segment3>.Get((segmentA, segmentB) => segmentA.Equivalent(segmentB)));
-                Face3 firstFace = connectedFace.Value.Value[0];
+                Face3 firstFace = connectedFaces.Value.Value[0];
                 var firstFaceEdges = firstFace.GetEdgeSegments();
 
-                foreach (Face3 face in connectedFace.Value.Value.Skip(1))
+                foreach (Face3 face in connectedFaces.Value.Value.Skip(1))
                 {
                     foreach (Segment3 faceEdge in face.GetEdgeSegments())
                     {
@@ -491,7 +491,7 @@ namespace QuavoVan.Common
                 // The key of the connected faces is the identifier of the object the item is
                 // snapped to.
                 return new SnappedGeometry(
-                    new Tekla.Structures.Model.Model().SelectModelObject(new Identifier(connectedFace.Value.Key)),
+                    new Tekla.Structures.Model.Model().SelectModelObject(new Identifier(connectedFaces.Value.Key)),
                     firstFace.Plane,
                     snappedEdges.ToArray());
             }

@@ -164,7 +164,7 @@ namespace QuavoVan.Common
             itemProperties.UpdateModelObjectPosition(length);
             // The points are recalculated before inserting so the inserted item uses the requested
             // length.
-            bool ret = itemProperties.UpdateModelObject(itemProperties.InsertItem);
+            bool inserted = itemProperties.UpdateModelObject(itemProperties.InsertItem);
             // The snap is written after insertion because the item must exist in the model before
             // its connected faces can be stored.
             itemProperties.SetSnappedGeometry(this.SnappedGeometry.SnappedObject, this.SnappedGeometry.OffsetPlane, this.SnappedGeometry.ReferenceEdges);
@@ -176,7 +176,7 @@ namespace QuavoVan.Common
 
             extremaBoxDrawer.IsPreviewExtrema = false;
 
-            return ret;
+            return inserted;
         }
 
         /// <summary>
@@ -186,7 +186,7 @@ namespace QuavoVan.Common
         {
             // In case the object has been attached to any work plane it should be discarded.
             itemProperties.UpdateModelObjectPosition();
-            bool ret = itemProperties.UpdateModelObject(itemProperties.ModifyItem);
+            bool modified = itemProperties.UpdateModelObject(itemProperties.ModifyItem);
 
             // The snap is only rewritten when the object reference differs, so a changed plane on
             // the same object is not written again.
@@ -200,7 +200,7 @@ namespace QuavoVan.Common
 
             extremaBoxDrawer.IsPreviewExtrema = false;
 
-            return ret;
+            return modified;
         }
 
         /// <summary>
@@ -298,18 +298,18 @@ namespace QuavoVan.Common
                 return;
 
             // The item's own children are skipped so the item never snaps to itself.
-            List<Identifier> modelObjects = Enumerator.Select<ModelObject, Identifier>(itemProperties.ModelObject.GetChildren(), modelObject => modelObject.Identifier);
+            List<Identifier> skippedIdentifiers = Enumerator.Select<ModelObject, Identifier>(itemProperties.ModelObject.GetChildren(), modelObject => modelObject.Identifier);
             // The current snapped object is skipped when it still has edges, so the loop looks for
             // a different candidate.
             if (!hasNewGeometry)
-                modelObjects.Add(snappedObject.Identifier);
+                skippedIdentifiers.Add(snappedObject.Identifier);
 
             ModelObject newSnappedObject = null;
 
             while (objects.MoveNext())
             {
                 var modelObject = objects.Current;
-                if (modelObjects.Contains(modelObject.Identifier))
+                if (skippedIdentifiers.Contains(modelObject.Identifier))
                     continue;
 
                 if (snappedObject != null && snappedObject.Identifier.Equals(modelObject.Identifier))

@@ -133,14 +133,14 @@ namespace QuavoVan.Common.Item
 
         protected override bool UpdateTarget(Identifier identifier)
         {
-            var appliedAttributes = new Brep { Identifier = identifier };
+            var target = new Brep { Identifier = identifier };
             // Returns false when the identifier does not select an existing Brep.
-            if (!appliedAttributes.Select())
+            if (!target.Select())
             {
                 return false;
             }
 
-            return base.UpdateTargetBase(appliedAttributes, InputPointType.TwoPoints);
+            return base.UpdateTargetBase(target, InputPointType.TwoPoints);
         }
 
         protected override void SetItem(ModelObject newItem)
