@@ -149,10 +149,10 @@ namespace QuavoVan.Common.OrientationModification
             var start = startHandle.Location;
 
             // Start and end at the same place give no direction, so no arrow is drawn.
-            if ((endHandle.Location - start).TryGetNormalized(out UnitVector3 perpendicularNormalVector))
+            if ((endHandle.Location - start).TryGetNormalized(out UnitVector3 arrowDirection))
             {
                 this.GraphicsContext.Draw(
-                    new ViewDependentArrowGraphic(start, perpendicularNormalVector, 12, 300, this.maximumArrowSize));
+                    new ViewDependentArrowGraphic(start, arrowDirection, 12, 300, this.maximumArrowSize));
             }
         }
 
