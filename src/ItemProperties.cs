@@ -89,12 +89,12 @@ namespace QuavoVan.Common
         public Identifier Identifier => ModelObject?.Identifier;
 
         /// <summary>
-        /// Gets the warepose item's geometry faces.
+        /// Gets the warehouse item's geometry faces.
         /// </summary>
         public IList<Face3> ItemGeometryFaces { get; protected set; }
 
         /// <summary>
-        /// Gets the warepose item's geometry edges which are defined with start and end points. 
+        /// Gets the warehouse item's geometry edges which are defined with start and end points. 
         /// </summary>
         public IList<Segment3> ItemGeometryEdges { get; protected set; }
 
