@@ -255,7 +255,7 @@ namespace QuavoVan.Common.WarehouseItem
 
         public static void SetInputPointType(this CustomPart item, InputPointType inputPointType)
         {
-            item.SetUserProperty(InputPointTypeName, inputPointType == InputPointType.OnePoint ? 1 : 2);
+            item.SetUserProperty(InputPointTypeName, inputPointType == InputPointType.OnePoint ? (int)InputPointType.OnePoint : (int)InputPointType.TwoPoints);
         }
     }
 }
