@@ -232,9 +232,9 @@ public abstract class PolygonManipulatorBase : Manipulator, ILoopNodeFactory
         // polyline built from the vertex locations.
         if(contour.CalculatePolygon(out graphicalPolygon))
         {
-            foreach (var segment3 in graphicalPolygon.ToPolySegment3())
+            foreach (var segment in graphicalPolygon.ToPolySegment3())
             {
-                graphicalSegment.Add(segment3);
+                graphicalSegment.Add(segment);
             }
         }
         else if(contour.ContourPoints.Count > 1)
@@ -439,10 +439,10 @@ public abstract class PolygonManipulatorBase : Manipulator, ILoopNodeFactory
 
         if (this.Configuration.ShowDirectionGraphic)
         {
-            foreach (Segment3 segment3 in this.Polygon.Segments.Select(h => h.Segment))
+            foreach (Segment3 segment in this.Polygon.Segments.Select(h => h.Segment))
             {
                 // Limiting the arrow to half the segment length keeps it inside short segments.
-                var directionGraphic = CreateArrowGraphic(segment3.Origin, segment3.Direction, 0.5 * segment3.Extent);
+                var directionGraphic = CreateArrowGraphic(segment.Origin, segment.Direction, 0.5 * segment.Extent);
                 this.GraphicsContext.Draw(directionGraphic);
             }
         }

@@ -76,16 +76,16 @@ namespace QuavoVan.Common.Polymesh
                                     double maximumZDif = double.MinValue;
                                     for (int i = 0; i < maxSegmentCount; i++)
                                     {
-                                        Segment3 segment3 = new Segment3(vertices[i], vertices[i + 1]);
-                                        segments.Add(segment3);
+                                        Segment3 segment = new Segment3(vertices[i], vertices[i + 1]);
+                                        segments.Add(segment);
 
-                                        if (segment3.Contains(pickedPoints[0], GeometryTolerance.Model))
+                                        if (segment.Contains(pickedPoints[0], GeometryTolerance.Model))
                                         {
                                             edgeHighlighted = true;
 
                                             // Among edges containing the picked point, the one
                                             // with the largest local Z difference wins.
-                                            double zDif = Math.Abs(segment3.NegativeEnd.ToLocal().Z - segment3.PositiveEnd.ToLocal().Z);
+                                            double zDif = Math.Abs(segment.NegativeEnd.ToLocal().Z - segment.PositiveEnd.ToLocal().Z);
                                             if (zDif > maximumZDif)
                                             {
                                                 maximumZDif = zDif;
