@@ -101,11 +101,11 @@ namespace QuavoVan.Common.PolygonManipulation
            object parent,
             LoopNodeCollection owningPolygon,
             ILoopNodeConfiguration configuration,
-            PolygonPoint location,
+            PolygonPoint polygonPoint,
             Action<LoopVertex> doInitializeVertex,
             IPointHandle pointHandle)
         {
-            var vertex = new LoopVertex(owningPolygon, configuration, location) { Parent = parent };
+            var vertex = new LoopVertex(owningPolygon, configuration, polygonPoint) { Parent = parent };
 
             doInitializeVertex.Invoke(vertex);
 
