@@ -173,11 +173,11 @@ namespace QuavoVan.Common.PolygonManipulation
 			ComplexGeometry newGeometry = new ComplexGeometry();
 			Tekla.Structures.Model.Polygon polygon = new Tekla.Structures.Model.Polygon();
 			Contour contour = new Contour();
-			foreach (LoopVertex loopPoint in Polygon.Vertices)
+			foreach (LoopVertex loopVertex in Polygon.Vertices)
 			{
 				// Copies of the points at the current vertex locations, so the geometry reflects
 				// drags while the vertices keep their original locations.
-				contour.ContourPoints.Add(new ContourPoint(loopPoint.Location.ToPoint(), (loopPoint.Point.Point as ContourPoint)?.Chamfer));
+				contour.ContourPoints.Add(new ContourPoint(loopVertex.Location.ToPoint(), (loopVertex.Point.Point as ContourPoint)?.Chamfer));
 			}
 
 			// If the contour cannot be turned into a polygon, falls back to straight segments;
