@@ -241,15 +241,15 @@ public abstract class PolygonManipulatorBase : Manipulator, ILoopNodeFactory
         {
             //fallback, if the profile is not polygonal
             var vertices = this.Polygon.Vertices;
-            Vector3 vertex = new (vertices[0].Location.X, vertices[0].Location.Y, vertices[0].Location.Z);
+            Vector3 previousPoint = new (vertices[0].Location.X, vertices[0].Location.Y, vertices[0].Location.Z);
             // Connects consecutive vertices only; no closing edge is added, so with 3 vertices
             // this gives 2 segments.
             for (int i = 1; i < vertices.Count; i++)
             {
-                Vector3 next = new (vertices[i].Location.X, vertices[i].Location.Y, vertices[i].Location.Z);
-                var segment = new Segment3(vertex, next);
+                Vector3 point = new (vertices[i].Location.X, vertices[i].Location.Y, vertices[i].Location.Z);
+                var segment = new Segment3(previousPoint, point);
                 graphicalSegment.Add(segment);
-                vertex = next;
+                previousPoint = point;
             }
         }
 
