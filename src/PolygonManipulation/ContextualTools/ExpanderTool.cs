@@ -40,7 +40,7 @@ public class ExpanderTool : List<IContextualTool<LoopNode>>, IContextualTool<Loo
 		if (ContextualSession is not null)
 		{
 			ContextualSession.Start(Identifier,
-				s => { expander.IsExpanded = s; },
+				isExpanded => { expander.IsExpanded = isExpanded; },
 				() => expander.IsExpanded);
 		}
 
