@@ -109,7 +109,7 @@ namespace QuavoVan.Common.PolygonManipulation
             var existingPoints = loopVertices.Select(vertex => vertex.Point).ToList();
             // New vertices are skipped: list entries are kept only when they match an existing
             // vertex's original location in order, and everything in between is removed.
-            foreach (var vertexPoint in existingPoints.Where(vertex => !vertex.IsNew))
+            foreach (var vertexPoint in existingPoints.Where(point => !point.IsNew))
             {
                 while (index < vertices.Count && !vertexPoint.OriginalLocation.Equivalent(((Point)vertices[index]).ToVector3()))
                 {
