@@ -83,14 +83,14 @@ namespace QuavoVan.Common.ProfileEditing
             widthChange *= movingPointTag is 1 or 2 ? 1 : -1;
             // The two neighbours of the moving corner wrap around 0 to 3. For example, tag 0 has
             // neighbours 3 and 1, and tag 3 has neighbours 2 and 0.
-            int heightChangeIndex = movingPointTag == 0 ? 3 : movingPointTag - 1;
-            int widthChangeIndex = movingPointTag == 3 ? 0 : movingPointTag + 1;
+            int previousCornerIndex = movingPointTag == 0 ? 3 : movingPointTag - 1;
+            int nextCornerIndex = movingPointTag == 3 ? 0 : movingPointTag + 1;
 
             // The dragged corner takes both changes. Each neighbour takes only the change along
             // the edge it shares, so the preview stays a rectangle.
             origPoints[movingPointTag] += heightChange + widthChange;
-            origPoints[heightChangeIndex] += heightChangeIndex % 2 == 0 ? heightChange : widthChange;
-            origPoints[widthChangeIndex] += heightChangeIndex % 2 == 0 ? widthChange : heightChange;
+            origPoints[previousCornerIndex] += previousCornerIndex % 2 == 0 ? heightChange : widthChange;
+            origPoints[nextCornerIndex] += previousCornerIndex % 2 == 0 ? widthChange : heightChange;
 
             return origPoints;
         }
