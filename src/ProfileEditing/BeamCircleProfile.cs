@@ -75,11 +75,11 @@ namespace QuavoVan.Common.ProfileEditing
 
         private Vector3 GetCenterPoint(Beam beam)
         {
-            Vector3 topLeftCorner = this.ProfileInformation.OriginalGlobalCorners[0];
-            Vector3 bottomLeftCorner = this.ProfileInformation.OriginalGlobalCorners[2];
+            Vector3 firstCorner = this.ProfileInformation.OriginalGlobalCorners[0];
+            Vector3 oppositeCorner = this.ProfileInformation.OriginalGlobalCorners[2];
             // This is the midpoint of corners 0 and 2, moved by the vector from the beam start to
             // its end.
-            return (((bottomLeftCorner + topLeftCorner) * 0.5) + (beam.EndPoint.ToVector3() - beam.StartPoint.ToVector3()));
+            return (((oppositeCorner + firstCorner) * 0.5) + (beam.EndPoint.ToVector3() - beam.StartPoint.ToVector3()));
         }
 
         private Vector3 GetFixedPoint(Beam beam)
