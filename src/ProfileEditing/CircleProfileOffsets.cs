@@ -71,31 +71,31 @@ namespace QuavoVan.Common.ProfileEditing
             }
         }
 
-        private static Vector3 GetOffsetToBeAppliedForMiddleDepth(Position.RotationEnum positionRotation, Vector3 profileOffset, UnitVector3 axisY, UnitVector3 axisZ)
+        private static Vector3 GetOffsetToBeAppliedForMiddleDepth(Position.RotationEnum positionRotation, Vector3 offset, UnitVector3 axisY, UnitVector3 axisZ)
         {
             // Compared with the common mapping, the Y terms for TOP and BELOW are negated, and the
             // Y and Z terms for BACK and FRONT are negated. For example, with TOP and an offset of
             // (0, 5, 3), the result is 3·axisZ − 5·axisY.
             return positionRotation switch
             {
-                Position.RotationEnum.TOP => (profileOffset.Z * axisZ) - (profileOffset.Y * axisY),
-                Position.RotationEnum.BELOW => -(profileOffset.Z * axisZ) + (profileOffset.Y * axisY),
-                Position.RotationEnum.BACK => (profileOffset.Y * axisZ) + (profileOffset.Z * axisY),
-                Position.RotationEnum.FRONT => -(profileOffset.Y * axisZ) - (profileOffset.Z * axisY),
+                Position.RotationEnum.TOP => (offset.Z * axisZ) - (offset.Y * axisY),
+                Position.RotationEnum.BELOW => -(offset.Z * axisZ) + (offset.Y * axisY),
+                Position.RotationEnum.BACK => (offset.Y * axisZ) + (offset.Z * axisY),
+                Position.RotationEnum.FRONT => -(offset.Y * axisZ) - (offset.Z * axisY),
                 _ => Vector3.Zero,
             };
         }
 
-        private static Vector3 GetCommonProfileOffset(Position.RotationEnum positionRotation, Vector3 positionOffset, UnitVector3 axisY, UnitVector3 axisZ)
+        private static Vector3 GetCommonProfileOffset(Position.RotationEnum positionRotation, Vector3 offset, UnitVector3 axisY, UnitVector3 axisZ)
         {
             // TOP maps offset Y to axisY and offset Z to axisZ. The other rotations permute or
             // negate these terms. An unlisted rotation gives a zero offset.
             return positionRotation switch
             {
-                Position.RotationEnum.TOP => (positionOffset.Z * axisZ) + (positionOffset.Y * axisY),
-                Position.RotationEnum.BELOW => -(positionOffset.Z * axisZ) - (positionOffset.Y * axisY),
-                Position.RotationEnum.BACK => -(positionOffset.Y * axisZ) + (positionOffset.Z * axisY),
-                Position.RotationEnum.FRONT => (positionOffset.Y * axisZ) - (positionOffset.Z * axisY),
+                Position.RotationEnum.TOP => (offset.Z * axisZ) + (offset.Y * axisY),
+                Position.RotationEnum.BELOW => -(offset.Z * axisZ) - (offset.Y * axisY),
+                Position.RotationEnum.BACK => -(offset.Y * axisZ) + (offset.Z * axisY),
+                Position.RotationEnum.FRONT => (offset.Y * axisZ) - (offset.Z * axisY),
                 _ => new Vector3(),
             };
         }
