@@ -19,11 +19,11 @@ namespace QuavoVan.Common.ProfileEditing
         public static Vector3 GetCenterPointOffset(Beam beam, Vector3 positionOffset, UnitVector3 axisY, UnitVector3 axisZ)
         {
             // A null beam produces a zero offset instead of an exception.
-            Vector3 ret = new Vector3();
+            Vector3 centerPointOffset = new Vector3();
 
             if (beam == null)
             {
-                return ret;
+                return centerPointOffset;
             }
 
             // Middle-depth handling applies only to pad footings here, while GetProfileOffset
@@ -32,19 +32,19 @@ namespace QuavoVan.Common.ProfileEditing
             {
                 if (beam.Position.Depth.Equals(Position.DepthEnum.MIDDLE))
                 {
-                    ret = GetOffsetToBeAppliedForMiddleDepth(beam.Position.Rotation, positionOffset, axisY, axisZ);
+                    centerPointOffset = GetOffsetToBeAppliedForMiddleDepth(beam.Position.Rotation, positionOffset, axisY, axisZ);
                 }
                 else
                 {
-                    ret = GetCommonProfileOffset(beam.Position.Rotation, positionOffset, axisY, axisZ);
+                    centerPointOffset = GetCommonProfileOffset(beam.Position.Rotation, positionOffset, axisY, axisZ);
                 }
             }
             else
             {
-                ret = GetCommonProfileOffset(beam.Position.Rotation, positionOffset, axisY, axisZ);
+                centerPointOffset = GetCommonProfileOffset(beam.Position.Rotation, positionOffset, axisY, axisZ);
             }
 
-            return ret;
+            return centerPointOffset;
         }
 
         /// <summary>
