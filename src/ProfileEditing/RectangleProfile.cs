@@ -183,24 +183,24 @@ namespace QuavoVan.Common.ProfileEditing
                     return;
                 }
 
-                double height;
-                double width;
+                double heightChange;
+                double widthChange;
 
                 // Tags 0 and 2 resize the width. Every other tag except 4 and 5 resizes the
                 // height.
                 if (handleTag == 0 || handleTag == 2)
                 {
-                    height = 0;
-                    width = move;
+                    heightChange = 0;
+                    widthChange = move;
                 }
                 else
                 {
-                    height = move;
-                    width = 0;
+                    heightChange = move;
+                    widthChange = 0;
                 }
 
-                var newProfile = ProfileInformation.GetNewProfile(height, width);
-                TryUpdateTargetProfileAndPosition(handleTag, newProfile, height, width);
+                var newProfile = ProfileInformation.GetNewProfile(heightChange, widthChange);
+                TryUpdateTargetProfileAndPosition(handleTag, newProfile, heightChange, widthChange);
             }
         }
 
