@@ -33,18 +33,18 @@ namespace QuavoVan.Common.ProfileEditing
 
             var oppositeToToleratedPoint = toleratedPosition - vertices[oppositeVertexIndex];
             // The drag is measured as distances along the two edges leaving the opposite corner.
-            var movedWidth = oppositeToToleratedPoint.Dot(oppositeToNext);
-            var movedHeight = oppositeToToleratedPoint.Dot(oppositeToPrevious);
+            var distanceAlongNext = oppositeToToleratedPoint.Dot(oppositeToNext);
+            var distanceAlongPrevious = oppositeToToleratedPoint.Dot(oppositeToPrevious);
 
             // Each distance is clamped separately to at least 1. The corner is rebuilt from the
             // clamped values and false is returned to signal the limit.
-            if (movedWidth < 1.0 || movedHeight < 1.0)
+            if (distanceAlongNext < 1.0 || distanceAlongPrevious < 1.0)
             {
-                movedWidth = System.Math.Max(movedWidth, 1.0);
-                movedHeight = System.Math.Max(movedHeight, 1.0);
+                distanceAlongNext = System.Math.Max(distanceAlongNext, 1.0);
+                distanceAlongPrevious = System.Math.Max(distanceAlongPrevious, 1.0);
 
-                limitedPosition = vertices[oppositeVertexIndex] + (oppositeToNext * movedWidth) +
-                                  (oppositeToPrevious * movedHeight);
+                limitedPosition = vertices[oppositeVertexIndex] + (oppositeToNext * distanceAlongNext) +
+                                  (oppositeToPrevious * distanceAlongPrevious);
 
                 return false;
             }
