@@ -63,11 +63,11 @@ namespace QuavoVan.Common.ProfileEditing
                 if (startFaceCorners.Count == 4)
                 {
                     // Start the chain of Face Classification by the start face;
-                    Segment3 startEdge = new Segment3(startFaceCorners[0], startFaceCorners[1]);
+                    Segment3 startLeftEdge = new Segment3(startFaceCorners[0], startFaceCorners[1]);
                     // The four side chains start from consecutive edges of the start face, corners
                     // 0-1, 1-2, 2-3 and 3-0, so which side gets which tag depends on the order of
                     // the matched corners.
-                    ClassifyWithTag(solidFaces, startEdge, SolidFaceType.Left, dragEndedHandler);
+                    ClassifyWithTag(solidFaces, startLeftEdge, SolidFaceType.Left, dragEndedHandler);
 
                     Segment3 startTopEdge = new Segment3(startFaceCorners[1], startFaceCorners[2]);
                     ClassifyWithTag(solidFaces, startTopEdge, SolidFaceType.Top, dragEndedHandler);
