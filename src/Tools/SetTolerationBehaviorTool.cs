@@ -172,8 +172,8 @@ namespace QuavoVan.Common.Tools
 
             if (saveState)
             {
-                var data = this.GetTolerationState(target);
-                this.SessionStore.Save(this.Id, data);
+                var tolerationState = this.GetTolerationState(target);
+                this.SessionStore.Save(this.Id, tolerationState);
             }
         }
 
