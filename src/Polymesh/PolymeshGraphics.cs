@@ -38,24 +38,24 @@ namespace QuavoVan.Common.Polymesh
                         foreach (FacetedBrepFace face in polymesh.Faces)
                         {
                             // Boundary 0 is the outer loop; each hole adds one more boundary read
-                            // from Holes[holeIndex - 1].
+                            // from Holes[boundaryIndex - 1].
                             int boundaries = 1;
                             if (face.HasHoles)
                             {
                                 boundaries += face.Holes.Count;
                             }
 
-                            for (int holeIndex = 0; holeIndex < boundaries; holeIndex++)
+                            for (int boundaryIndex = 0; boundaryIndex < boundaries; boundaryIndex++)
                             {
                                 List<Vector3> vertices = new List<Vector3>();
 
-                                if (holeIndex == 0)
+                                if (boundaryIndex == 0)
                                 {
                                     vertices = VectorConversions.ToVector3List(face.Vertices);
                                 }
                                 else
                                 {
-                                    vertices = VectorConversions.ToVector3List(face.Holes[holeIndex - 1].Vertices);
+                                    vertices = VectorConversions.ToVector3List(face.Holes[boundaryIndex - 1].Vertices);
                                 }
 
                                 // Repeating the first vertex closes the loop for drawing and
@@ -138,16 +138,16 @@ namespace QuavoVan.Common.Polymesh
                                 boundaries += facet.Holes.Count;
                             }
 
-                            for (int holeIndex = 0; holeIndex < boundaries; holeIndex++)
+                            for (int boundaryIndex = 0; boundaryIndex < boundaries; boundaryIndex++)
                             {
                                 List<Vector3> vertices = new List<Vector3>();
-                                if (holeIndex == 0)
+                                if (boundaryIndex == 0)
                                 {
                                     vertices = facet.Vertices.ToVector3List();
                                 }
                                 else
                                 {
-                                    vertices = facet.Holes[holeIndex - 1].Vertices.ToVector3List();
+                                    vertices = facet.Holes[boundaryIndex - 1].Vertices.ToVector3List();
                                 }
 
                                 // Closed loops give one segment per vertex, including the closing
