@@ -423,41 +423,41 @@ namespace QuavoVan.Common
 		/// </summary>
 		private Box3 CreateUpdatedExtremaBox()
 		{
-			var extremaBoxOrigin = new CoordinateSystem(extremaBox.Center.ToPoint(), extremaBox.Axis0.ToVector(), extremaBox.Axis1.ToVector());
+			var extremaBoxSystem = new CoordinateSystem(extremaBox.Center.ToPoint(), extremaBox.Axis0.ToVector(), extremaBox.Axis1.ToVector());
 			var extremaBoxCenterPointLocalInExtremaBoxSystem =
-				extremaBox.Center.ToLocal(extremaBoxOrigin);
+				extremaBox.Center.ToLocal(extremaBoxSystem);
 
 			var extremaBoxAxis0PointLocalInExtremaBoxSystem =
 				(extremaBox.Center +
-				extremaBox.Axis0.ToVector().ToVector3()).ToLocal(extremaBoxOrigin);
+				extremaBox.Axis0.ToVector().ToVector3()).ToLocal(extremaBoxSystem);
 
 			var extremaBoxAxis1PointLocalInExtremaBoxSystem =
 				(extremaBox.Center +
-				extremaBox.Axis1.ToVector().ToVector3()).ToLocal(extremaBoxOrigin);
+				extremaBox.Axis1.ToVector().ToVector3()).ToLocal(extremaBoxSystem);
 
 			var extremaBoxAxis2PointLocalInExtremaBoxSystem =
 				(extremaBox.Center +
-				extremaBox.Axis2.ToVector().ToVector3()).ToLocal(extremaBoxOrigin);
+				extremaBox.Axis2.ToVector().ToVector3()).ToLocal(extremaBoxSystem);
 
 			var extremaBoxCenterPoint = (this.ExtremaCoordinateSystem.Origin +
 				extremaBoxCenterPointLocalInExtremaBoxSystem.X * this.ExtremaCoordinateSystem.UnitX -
 				extremaBoxCenterPointLocalInExtremaBoxSystem.Z * this.ExtremaCoordinateSystem.UnitY +
-				extremaBoxCenterPointLocalInExtremaBoxSystem.Y * this.ExtremaCoordinateSystem.UnitZ).ToGlobal(extremaBoxOrigin);
+				extremaBoxCenterPointLocalInExtremaBoxSystem.Y * this.ExtremaCoordinateSystem.UnitZ).ToGlobal(extremaBoxSystem);
 
 			var extremaBoxAxis0Point = (this.ExtremaCoordinateSystem.Origin +
 				extremaBoxAxis0PointLocalInExtremaBoxSystem.X * this.ExtremaCoordinateSystem.UnitX -
 				extremaBoxAxis0PointLocalInExtremaBoxSystem.Z * this.ExtremaCoordinateSystem.UnitY +
-				extremaBoxAxis0PointLocalInExtremaBoxSystem.Y * this.ExtremaCoordinateSystem.UnitZ).ToGlobal(extremaBoxOrigin);
+				extremaBoxAxis0PointLocalInExtremaBoxSystem.Y * this.ExtremaCoordinateSystem.UnitZ).ToGlobal(extremaBoxSystem);
 
 			var extremaBoxAxis1Point = (this.ExtremaCoordinateSystem.Origin +
 				extremaBoxAxis1PointLocalInExtremaBoxSystem.X * this.ExtremaCoordinateSystem.UnitX -
 				extremaBoxAxis1PointLocalInExtremaBoxSystem.Z * this.ExtremaCoordinateSystem.UnitY +
-				extremaBoxAxis1PointLocalInExtremaBoxSystem.Y * this.ExtremaCoordinateSystem.UnitZ).ToGlobal(extremaBoxOrigin);
+				extremaBoxAxis1PointLocalInExtremaBoxSystem.Y * this.ExtremaCoordinateSystem.UnitZ).ToGlobal(extremaBoxSystem);
 
 			var extremaBoxAxis2Point = (this.ExtremaCoordinateSystem.Origin +
 				extremaBoxAxis2PointLocalInExtremaBoxSystem.X * this.ExtremaCoordinateSystem.UnitX -
 				extremaBoxAxis2PointLocalInExtremaBoxSystem.Z * this.ExtremaCoordinateSystem.UnitY +
-				extremaBoxAxis2PointLocalInExtremaBoxSystem.Y * this.ExtremaCoordinateSystem.UnitZ).ToGlobal(extremaBoxOrigin);
+				extremaBoxAxis2PointLocalInExtremaBoxSystem.Y * this.ExtremaCoordinateSystem.UnitZ).ToGlobal(extremaBoxSystem);
 
 			// Each axis is rebuilt from the mapped center and mapped center-plus-axis points, so
 			// it follows the same remapping as the center.
