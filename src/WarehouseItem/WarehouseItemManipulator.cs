@@ -87,12 +87,12 @@ namespace QuavoVan.Common.WarehouseItem
                 InitializeDimensions(measurementsOnPlane, measurementsZ);
                 return;
             }
-            foreach (var item in measurementsOnPlane.Union(measurementsZ))
+            foreach (var measurement in measurementsOnPlane.Union(measurementsZ))
             {
                 // This match relies on the plane and height measurements having different
                 // directions. If two of them were parallel, both would update the same dimension.
                 var dimension =
-                    dimensions.FirstOrDefault(d => d.Segment.Direction.ParallelTo(item.Segment.Direction));
+                    dimensions.FirstOrDefault(d => d.Segment.Direction.ParallelTo(measurement.Segment.Direction));
                 if (dimension == null)
                 {
                     Trace.TraceError("DM Placing tool: Could not update dimensions");
@@ -106,8 +106,8 @@ namespace QuavoVan.Common.WarehouseItem
                 }
                 using (dimension.BeginUpdate())
                 {
-                    dimension.Segment = item.Segment;
-                    dimension.Normal = item.Normal;
+                    dimension.Segment = measurement.Segment;
+                    dimension.Normal = measurement.Normal;
                 }
             }
         }
@@ -118,10 +118,10 @@ namespace QuavoVan.Common.WarehouseItem
         /// </summary>
         private void InitializeDimensions(IEnumerable<MeasurementGraphicGeometry> measurementsOnPlane, IEnumerable<MeasurementGraphicGeometry> measurementsZ)
         {
-            foreach (var item in measurementsOnPlane)
+            foreach (var measurement in measurementsOnPlane)
             {
-                var dim = ManipulatorFactory.CreateDimensionManipulator(ManipulatorManager, Parent, item.Segment, item.Normal);
-                dim.DragConfiguration.Snapping.SetTolerationBehavior(item.Segment.AsLine3());
+                var dim = ManipulatorFactory.CreateDimensionManipulator(ManipulatorManager, Parent, measurement.Segment, measurement.Normal);
+                dim.DragConfiguration.Snapping.SetTolerationBehavior(measurement.Segment.AsLine3());
                 // The start point lies on the reference edge or plane and stays fixed. Only the
                 // end point at the item moves.
                 dim.StartPoint.Enabled = false;
@@ -132,10 +132,10 @@ namespace QuavoVan.Common.WarehouseItem
                 dimensions.Add(dim);
             }
 
-            foreach (var item in measurementsZ)
+            foreach (var measurement in measurementsZ)
             {
-                var dim = ManipulatorFactory.CreateDimensionManipulator(ManipulatorManager, Parent, item.Segment, item.Normal);
-                dim.DragConfiguration.Snapping.SetTolerationBehavior(item.Segment.AsLine3());
+                var dim = ManipulatorFactory.CreateDimensionManipulator(ManipulatorManager, Parent, measurement.Segment, measurement.Normal);
+                dim.DragConfiguration.Snapping.SetTolerationBehavior(measurement.Segment.AsLine3());
                 dim.StartPoint.Enabled = false;
                 dim.MeasureChangeOngoing += OnMeasureZChangeOngoing;
                 dim.MeasureChanged += OnMeasureZChangeEnded;
@@ -186,19 +186,19 @@ namespace QuavoVan.Common.WarehouseItem
             faceNormal = itemPreview.OffsetPlane.Normal;
 
             var measurements = new List<MeasurementGraphicGeometry>();
-            foreach (var item in references)
+            foreach (var referencePoint in references)
             {
                 Segment3 measurementSegment;
                 // When the origin lies on the edge, the segment would have zero length. Instead a
                 // segment is built from the origin along the in-plane perpendicular to the edge.
-                if (item.PointOnEdge.Equivalent(originalOrigin))
+                if (referencePoint.PointOnEdge.Equivalent(originalOrigin))
                 {
-                    item.Edge.Direction.TryGetUnitCross(faceNormal, out var cross);
+                    referencePoint.Edge.Direction.TryGetUnitCross(faceNormal, out var cross);
                     measurementSegment = new Segment3(originalOrigin, originalOrigin + cross);
                 }
                 else
                 {
-                    measurementSegment = new Segment3(item.PointOnEdge, originalOrigin);
+                    measurementSegment = new Segment3(referencePoint.PointOnEdge, originalOrigin);
                 }
                 // A dimension normal cannot be parallel to its own segment, so a perpendicular
                 // from GetLocalX is used in that case.
