@@ -169,15 +169,15 @@ namespace QuavoVan.Common.WarehouseItem
                 return new List<MeasurementGraphicGeometry>(0);
             }
 
-            Vector3 originalOrigin = itemPreview.ExtremaBox.Center;
-            originalOrigin = DistancePlane3.ClosestPointTo(itemPreview.OffsetPlane, originalOrigin);
+            Vector3 origin = itemPreview.ExtremaBox.Center;
+            origin = DistancePlane3.ClosestPointTo(itemPreview.OffsetPlane, origin);
 
             var references = new List<EdgeReferencePoint>();
             foreach (var reference in DimensionReferences)
             {
                 Segment3 edge = reference.Segment;
-                Vector3 closestPoint = DistanceLine3.ClosestPointTo(edge.AsLine3(), originalOrigin);
-                references.Add(new EdgeReferencePoint(closestPoint, edge, closestPoint.DistanceTo(originalOrigin)));
+                Vector3 closestPoint = DistanceLine3.ClosestPointTo(edge.AsLine3(), origin);
+                references.Add(new EdgeReferencePoint(closestPoint, edge, closestPoint.DistanceTo(origin)));
             }
 
             // This sets the faceNormal field, which GetMeasurementsZ reads. It must therefore run
@@ -191,14 +191,14 @@ namespace QuavoVan.Common.WarehouseItem
                 Segment3 measurementSegment;
                 // When the origin lies on the edge, the segment would have zero length. Instead a
                 // segment is built from the origin along the in-plane perpendicular to the edge.
-                if (referencePoint.PointOnEdge.Equivalent(originalOrigin))
+                if (referencePoint.PointOnEdge.Equivalent(origin))
                 {
                     referencePoint.Edge.Direction.TryGetUnitCross(faceNormal, out var cross);
-                    measurementSegment = new Segment3(originalOrigin, originalOrigin + cross);
+                    measurementSegment = new Segment3(origin, origin + cross);
                 }
                 else
                 {
-                    measurementSegment = new Segment3(referencePoint.PointOnEdge, originalOrigin);
+                    measurementSegment = new Segment3(referencePoint.PointOnEdge, origin);
                 }
                 // A dimension normal cannot be parallel to its own segment, so a perpendicular
                 // from GetLocalX is used in that case.
