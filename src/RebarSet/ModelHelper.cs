@@ -272,27 +272,27 @@ namespace QuavoVan.Common.RebarSet
             double absY = Math.Abs(direction.Y);
             double absZ = Math.Abs(direction.Z);
 
-            UnitVector3 normalVector;
+            UnitVector3 dominantAxis;
 
             // Ties go to the later axis: for (0.6, 0.6, 0.5) X is not strictly greater than max(Y,
             // Z), and Y is not greater than... Y equals 0.6 > 0.5, so Y is chosen; for (0.5, 0.5,
             // 0.7) Z is chosen.
             if (absX > Math.Max(absY, absZ))
             {
-                normalVector = UnitVector3.UnitX;
+                dominantAxis = UnitVector3.UnitX;
             }
             else if (absY > absZ)
             {
-                normalVector = UnitVector3.UnitY;
+                dominantAxis = UnitVector3.UnitY;
             }
             else
             {
-                normalVector = UnitVector3.UnitZ;
+                dominantAxis = UnitVector3.UnitZ;
             }
             
             // A zero dot product (direction perpendicular to the chosen axis) also counts as not
             // positive, so the direction is negated in that case.
-            if (!(normalVector.Dot(direction) > 0.0))
+            if (!(dominantAxis.Dot(direction) > 0.0))
             {
                 return -direction;
             }
