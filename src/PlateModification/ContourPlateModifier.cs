@@ -248,16 +248,16 @@ namespace QuavoVan.Common.PlateModification
         /// </summary>
         private ContourPoint GetContourPoint(int index)
         {
-            var list = plate.Contour.ContourPoints;
-            if (index == list.Count)
+            var contourPoints = plate.Contour.ContourPoints;
+            if (index == contourPoints.Count)
             {
-                return (ContourPoint) list[0];
+                return (ContourPoint) contourPoints[0];
             }
             if (index == -1)
             {
-                return (ContourPoint)list[list.Count - 1];
+                return (ContourPoint)contourPoints[contourPoints.Count - 1];
             }
-            return (ContourPoint)list[index];
+            return (ContourPoint)contourPoints[index];
         }
     }
 
