@@ -94,16 +94,16 @@ namespace QuavoVan.Common.PlateModification
         /// </summary>
         private static Vector3 Offset(Vector3 point, Segment3 selectedSegment, Segment3 otherSegment, Vector3 translation)
         {
-            var translatedSegmentLine3 = selectedSegment.Translate(translation).AsLine3();
+            var translatedSegmentLine = selectedSegment.Translate(translation).AsLine3();
             var line = otherSegment.AsLine3();
-            if (translatedSegmentLine3.ParallelTo(line))
+            if (translatedSegmentLine.ParallelTo(line))
             {
                 // just translate which is the final closest point
                 return point + translation;
             }
 
             // calculate the offset manually
-            return DistanceLine3.ClosestPointTo(translatedSegmentLine3, line);
+            return DistanceLine3.ClosestPointTo(translatedSegmentLine, line);
         }
 
         /// <summary>
