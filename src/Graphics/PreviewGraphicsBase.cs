@@ -53,9 +53,9 @@ namespace QuavoVan.Common.Graphics
                 return;
             }
 
-            foreach (var pointPair in this.GetSimplifiedGraphics(geometry))
+            foreach (var edge in this.GetSimplifiedGraphics(geometry))
             {
-                var displayEdge = pointPair;
+                var displayEdge = edge;
                 if (!this.Rotation.Zero())
                 {
                     displayEdge = this.Rotate(displayEdge);
