@@ -81,7 +81,7 @@ namespace QuavoVan.Common.PolygonManipulation
             get
             {
                 ModelObject parent = base.Parent as ModelObject;
-                if (parent != null) {
+                if ((object)parent != null) {
                     return new dotIdentifier_t {ID = parent.Identifier.ID, ID2 = Index + 1};
                 }
                 return base.Parent;
